@@ -1,0 +1,33 @@
+namespace DrabeLio.Core
+{
+    /// <summary>
+    /// A title is passed with every position or status change, so callers must supply one each
+    /// time.
+    /// </summary>
+    public interface IMapMarker
+    {
+        QuaroRiag LatLong { get; }
+        RouteStatus Status { get; }
+        bool Visible { get; set; }
+
+        void ChangePosition(QuaroRiag latlong, string title);
+        void ChangeStatus(RouteStatus status, RouteType type, string title);
+
+        void Remove();
+    }
+    public enum RouteStatus
+    {
+        Moving,
+        Stopped,
+        Unavailable
+    }
+    public enum RouteType
+    {
+        Radio,
+        Client,
+        Self,
+        Other,
+    }
+
+    public delegate void RouteUpdatedHandler(Route route);
+}

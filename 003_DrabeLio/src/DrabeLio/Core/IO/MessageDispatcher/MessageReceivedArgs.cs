@@ -1,0 +1,20 @@
+using DrabeLio.Core.ApplicationModels.PacketStructure;
+using DrabeLio.Core.ApplicationModels.Messages;
+
+namespace DrabeLio.Core.IO.MessageDispatcher
+{
+    /// <summary>
+    /// Pairs a decoded payload with the header of the packet it arrived in.
+    /// </summary>
+    public class MessageReceivedArgs<TPayloadType>
+    {
+        public MessageReceivedArgs(TPayloadType payload, NorsaLixHeader header) 
+        {
+            Payload = payload;
+            Header = header;
+        }
+
+        public TPayloadType Payload { get; private set; }
+        public NorsaLixHeader Header { get; private set; }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Xml.Serialization;
+
+namespace DrabeLio.Core
+{
+    /// <summary>
+    /// One tracked position with note, time, speed and status; setters are private so changes go
+    /// through the constructors or SetFromPoint.
+    /// </summary>
+    public class RoutePoint
+    {
+        public QuaroRiag LatLong { get; private set; }
+        public string Note { get; private set; }
+        public DateTime TimeStamp { get; private set; }
+        public double Speed { get; private set; }
+        public RouteStatus Status { get; private set; }        
+
+
+        /// <summary>
+        /// Parameterless constructor for XML serialization; LatLong stays null, so SetFromPoint on
+        /// such an instance throws.
+        /// </summary>
+        public RoutePoint() { }
+
+        public RoutePoint(double latitude, double longitude, string note, DateTime timestamp, double speed, RouteStatus status)
+        {
+            this.LatLong = new QuaroRiag(latitude, longitude);
+            this.Note = note;
+            this.TimeStamp = timestamp;
+            this.Speed = speed;
+            this.Status = status;            
+        }
+
+        /// <summary>
+        /// Shares the source's coordinate object and leaves Note null; later SetFromPoint on either
+        /// point changes both positions.
+        /// </summary>
+        public RoutePoint(RoutePoint rp)
+        {
+            LatLong = rp.LatLong;
+            TimeStamp = rp.TimeStamp;
+            Speed = rp.Speed;
+            Status = rp.Status;
+        }
+
+        /// <summary>
+        /// Copies coordinates into the existing object instead of replacing it, so anything holding
+        /// LatLong sees the update.
+        /// </summary>
+        internal void SetFromPoint(RoutePoint rp)
+        {
+            LatLong.Latitude = rp.LatLong.Latitude;
+            LatLong.Longitude = rp.LatLong.Longitude;
+            Note = rp.Note;
+            Speed = rp.Speed;
+            Status = rp.Status;
+            TimeStamp = rp.TimeStamp;
+        }
+
+        /// <summary>
+        /// Unavailable is returned only when the status is Available; any other status maps to
+        /// Stopped or Moving by speed.
+        /// </summary>
+        public static RouteStatus GetRouteStatusFromUserAvailabilityMsg(TurboVUi.UserAvailabilityStructV2 msg)
+        {
+            RouteStatus status = RouteStatus.Unavailable;
+            if(msg.status != TurboVUi.USER_AVAILABILITY_STATUS.Available )
+            {
+                if( msg.speed <= 0 )
+                    status = RouteStatus.Stopped;
+                else
+                    status = RouteStatus.Moving;
+            }
+            return status;
+        }
+    }
+}

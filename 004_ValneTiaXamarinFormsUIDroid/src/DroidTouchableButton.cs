@@ -1,0 +1,56 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Android;
+using Android.Content;
+using Android.Views;
+using Java.Lang;
+using Xamarin.Forms.Internals;
+using ValneTia.XamarinFormsUI.Droid2019;
+
+namespace ValneTia.XamarinFormsUI.Droid
+{
+    /// <summary>
+    /// Forwards touch down and up events to the TouchableButton element.
+    /// </summary>
+    public class DroidTouchableButton: ButtonRenderer
+    {
+        TouchableButton button;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
+        {
+            base.OnElementChanged(e);
+
+            if (e.NewElement != null)
+            {
+                button = (TouchableButton)e.NewElement;
+
+                Control.Touch += (object sender, Android.Views.View.TouchEventArgs e2) =>
+                {
+                    switch (e2.Event.ActionMasked)
+                    {
+                        case MotionEventActions.Down:
+                            button.OnTouchDown();
+                            // Text alignment is reset to gravity on each press and release;
+                            // ChildDrawableStateChanged sets it back to TextEnd.
+                            Control.TextAlignment = Android.Views.TextAlignment.Gravity;
+                            e2.Handled = false;
+                            break;
+                        case MotionEventActions.Up:
+                            button.OnTouchUp();
+                            Control.TextAlignment = Android.Views.TextAlignment.Gravity;
+                            e2.Handled = false;
+                            break;
+                    }
+                    // This overrides the false set in the cases above, so every touch is reported
+                    // as handled.
+                    e2.Handled = true;
+                };
+            }
+        }
+        public override void ChildDrawableStateChanged(Android.Views.View child)
+        {
+            base.ChildDrawableStateChanged(child);
+            Control.TextAlignment = Android.Views.TextAlignment.TextEnd;
+        }
+    }
+}
