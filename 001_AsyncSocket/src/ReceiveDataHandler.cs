@@ -6,6 +6,6 @@ namespace AsyncSocket
     /// <summary>
     /// Receives the raw bytes together with the socket they arrived on.
     /// </summary>
-    public delegate void ReceiveDataHandler(AsyncMulticastSocket socket, byte[] data);
+    public delegate void ReceiveDataHandler(UDPAsyncSocket socket, byte[] data);
     
 }

@@ -13,7 +13,7 @@ namespace AsyncSocket
     /// Wraps one TCP socket. Received bytes are appended to ReceiveStream, and outgoing bytes are
     /// queued in sendBuffer and sent in chunks.
     /// </summary>
-    public class TCPAsyncSocket : IDisposable
+    public partial class TCPAsyncSocket : IDisposable
     {
         public Socket Socket { get; private set; }
         public Stream ReceiveStream { get; private set; }
@@ -199,7 +199,7 @@ namespace AsyncSocket
                 if (eventArgs.BytesTransferred > 0)
                 {
                     total += eventArgs.BytesTransferred;
-                    ReceiveStream.Write(eventArgs.Buffer, eventArgs.Offset, eventArgs.BytesTransferred);
+                    lock (ReceiveStream) ReceiveStream.Write(eventArgs.Buffer, eventArgs.Offset, eventArgs.BytesTransferred);
 
                     // The data is written before this event, so handlers can read it from
                     // ReceiveStream. Handler exceptions are swallowed.

@@ -13,7 +13,7 @@ namespace AsyncSocket
 	/// Accepts TCP clients. Every 5 s a timer removes clients that are no longer connected and
 	/// restarts accepting if it stopped.
 	/// </summary>
-	public class TCPAsyncSocketServer : IDisposable
+	public partial class TCPAsyncSocketServer : IDisposable
 	{
 		public event OnSocketAcceptDel OnSocketAccept;
 		public event OnSocketRemovalDel OnSocketRemoval;
@@ -26,6 +26,11 @@ namespace AsyncSocket
 		private bool isDisposed	= false;
 		
 		public TCPAsyncSocketServer(IPAddress address, int port)
+		{
+			Listen(address, port);
+		}
+
+		private void Listen(IPAddress address, int port)
 		{
 			Console.WriteLine("TCPAsyncSocketServer Started on " + address?.ToString() + ":" + port.ToString());
 			listener = new TcpListener(address, port);
@@ -47,7 +52,7 @@ namespace AsyncSocket
 			isDisposed = true;
 			GC.SuppressFinalize(this);
 			// Closing the listening socket ends the accept loop.
-			listener.Server.Close(); //stop accepting from this port
+			listener?.Server.Close(); //stop accepting from this port
 			timer.Dispose();
 			lock (connectedSockets)
 			{

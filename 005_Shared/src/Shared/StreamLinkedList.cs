@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace Shared
+namespace AsyncSocket
 {
     // A Stream contains a linked list of byte[] nodes.
     public class LinkedListStream : Stream

@@ -8,7 +8,7 @@ namespace DrabeLio.Core.Client.Managers
     using TurboVUi;
     using Managers;
     using DrabeLio.Core.IO;
-    using static DrabeLio.Core.IO.MessageDispatcher;
+    using DrabeLio.Core.IO.MessageDispatcher;
 
     /// <summary>
     /// Common logic for tracking Radio display data sent to the client

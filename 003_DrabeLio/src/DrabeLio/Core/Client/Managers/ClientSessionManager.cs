@@ -11,7 +11,7 @@ namespace DrabeLio.Core.Client.Managers
 {
     using TurboVUi;
     using DrabeLio.Core.ApplicationModels.Objects;
-    using static DrabeLio.Core.IO.MessageDispatcher;
+    using DrabeLio.Core.IO.MessageDispatcher;
 
     
     /// <summary>

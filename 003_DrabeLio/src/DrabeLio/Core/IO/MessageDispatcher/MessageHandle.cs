@@ -78,7 +78,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
                         // When true, the callback runs on another thread. When false, it runs on
                         // the dispatching thread.
                         if (CallAsync)
-                            this.callback.BeginInvoke(connection, message, null, null); // Not calling back on the main thread is safer and more efficient.
+                            System.Threading.Tasks.Task.Run(() => this.callback(connection, message)); // Not calling back on the main thread is safer and more efficient.
                         else
                             this.callback(connection, message);
                     }

@@ -1,5 +1,4 @@
 using DrabeLio.Core.ApplicationModels.PacketStructure;
-using DrabeLio.Core.ApplicationModels.Messages;
 
 namespace DrabeLio.Core.IO.MessageDispatcher
 {

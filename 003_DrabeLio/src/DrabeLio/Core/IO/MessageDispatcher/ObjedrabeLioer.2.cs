@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using DrabeLio.Core.ApplicationModels.PacketStructure;
-using DrabeLio.Core.ApplicationModels.Messages;
 
 using ValneTia.Tasks;
 

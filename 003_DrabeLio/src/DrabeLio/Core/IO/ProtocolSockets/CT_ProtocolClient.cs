@@ -9,7 +9,6 @@ using ValneTia.Logging;
 using DrabeLio.Core.Serialization;
 using DrabeLio.Core.IO.MessageDispatcher;
 using System.Threading;
-using DrabeLio.Core.ApplicationModels.MessageStructure;
 
 namespace DrabeLio.Core.IO.ProtocolSockets
 {
@@ -271,7 +270,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             lock (waitEvents)
             {
                 // Packets whose id has no waiter are ignored here but are still dispatched.
-                if (waitEvents.ContainsKey(packet.Header.UniqueID))
+                if (packet.Header.IsReply && waitEvents.ContainsKey(packet.Header.UniqueID))
                 {
                     var waitEvent = waitEvents[packet.Header.UniqueID];
                     waitEvent.SetData(packet.Payload);

@@ -139,7 +139,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // subscription.
             lock (waitEvents)
             {
-                if (waitEvents.ContainsKey(packet.Header.UniqueID))
+                if (packet.Header.IsReply && waitEvents.ContainsKey(packet.Header.UniqueID))
                 {
                     var waitEvent = waitEvents[packet.Header.UniqueID];
                     waitEvent.SetData(packet.Payload);                    

@@ -69,24 +69,23 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         {
             // Each accepted socket gets the default 10 s and 3 s limits.
             IObjectSocketConnection<NorsaLix> connection = new CT_ProtocolConnection(socket);
-            connection.Establish(this.socketSerializer);
+            // Subscribed before Establish, which hands on bytes that arrived already; each
+            // connection gets its own serializer, since CT_ProtocolV3 keeps a receive buffer.
+            connection.MessageReceived += new MessageReceivedHandler<NorsaLix>(connection_MessageReceived);
+            connection.Establish((ISocketSerializer<NorsaLix>)Activator.CreateInstance(this.socketSerializer.GetType()));
             return connection;
         }
 
         protected override void server_OnSocketAccept(ISocket socket)
         {
-            // The base call runs first so the connection is already in the hash before it is
-            // subscribed.
             base.server_OnSocketAccept(socket);
-            IObjectSocketConnection<NorsaLix> connection = this.hash.Get(socket);
-            connection.MessageReceived += new MessageReceivedHandler<NorsaLix>(connection_MessageReceived);
         }
 
         protected override void server_OnSocketRemoval(ISocket socket)
         {
             IObjectSocketConnection<NorsaLix> connection = this.hash.Get(socket);
             // Unsubscribed before the base call removes the connection from the hash.
-            connection.MessageReceived -= new MessageReceivedHandler<NorsaLix>(connection_MessageReceived);
+            if (connection != null) connection.MessageReceived -= new MessageReceivedHandler<NorsaLix>(connection_MessageReceived);
             base.server_OnSocketRemoval(socket);
         }
         #endregion

@@ -41,9 +41,4 @@ namespace DrabeLio.Core.IO.ProtocolSockets
 
         bool UseProtobufSerializer { get; set; }
     }
-
-    /// <summary>
-    /// Internal, so it is not visible outside this assembly.
-    /// </summary>
-    internal delegate void TaskTimerDelegate();
 }

@@ -48,6 +48,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
 
         public void Dispose()
         {
+            timer.Dispose();
         }                
     }
 }

@@ -119,6 +119,7 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2
         ENCRYPTED = 8,
         Reply = 16,
         Ping = 32,
+        Protobuf = 64,
     }
 
     /// <summary>
