@@ -103,7 +103,7 @@ namespace TurboVUi.Tests
                 stream.Write(bad, 0, bad.Length);
                 stream.Write(new TurboVUiProtocol().ToBytes(new RadioStateChangeMsg(true), 9, false));
                 Assert.Equal((ushort)9, NextAtServer().Item3);
-                Assert.Equal(0, atServer.Count);
+                Assert.Empty(atServer);
                 Assert.Single(listener.GetActiveConnections());
             }
         }

@@ -1,4 +1,3 @@
-using DrabeLio.Core.ApplicationModels.PointStructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;

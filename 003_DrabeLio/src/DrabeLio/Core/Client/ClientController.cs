@@ -1,6 +1,5 @@
 using System;
 
-using DrabeLio.Core.ApplicationModels.Messages;
 using DrabeLio.Core.ApplicationModels.Objects;
 using DrabeLio.Core.ApplicationModels.PacketStructure;
 using DrabeLio.Core.IO.MessageDispatcher;

@@ -1,7 +1,6 @@
 using System;
 
 using DrabeLio.Core.ApplicationModels.Objects;
-using DrabeLio.Core.ApplicationModels.Messages;
 
 namespace DrabeLio.Core.Client
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using DrabeLio.Core.ApplicationModels.Messages;
 using DrabeLio.Core.IO.MessageDispatcher;
 using ValneTia.Audio;
 using ValneTia.Logging;
@@ -63,8 +62,10 @@ namespace DrabeLio.Core.Client.Managers
             TurboVUi.HistoryAudioFileStateChangeMsg payload = args.Payload;
 
             if ( (_compression != payload.audioFormat.compression) && playerCreated ) {
+                _compression = payload.audioFormat.compression;
                 IAudioPlayer player = getAudioPlayer();
                 currentStreamInfo.AudioPlayer = player;
+                player.Start();
             }
             _compression = payload.audioFormat.compression;
 
@@ -147,6 +148,7 @@ namespace DrabeLio.Core.Client.Managers
                     Logger.Exception(e);
                     Logger.Debug("DrabeLioEndpoint.TogglePause() Exception: " + e.Message);
                 }
+                Paused = true;
             }
             else
             {
@@ -154,7 +156,6 @@ namespace DrabeLio.Core.Client.Managers
                 if (audioId != null)
                     Play(audioId, currentStreamInfo.Position);
             }
-            Paused = !Paused;
         }
 
         public void Play(TurboVUi.AudioID audioEvt)

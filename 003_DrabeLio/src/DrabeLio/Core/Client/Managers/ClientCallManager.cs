@@ -969,6 +969,7 @@ namespace DrabeLio.Core.Client.Managers
                             player.Volume = volume;
                             playerMap[key] = player;
                             playerMap[key].Start();
+                            SignalAudioGo();
                         }
                     }
                     else
@@ -1031,6 +1032,7 @@ namespace DrabeLio.Core.Client.Managers
             {
                 player.Stop();
                 checkRemoveDisposePlayers();
+                SignalAudioStop();
             }
         }//connection_AudioStreamEnd
         //-----------------------------------------------------------

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using DrabeLio.Core.Client.Managers;
 using TurboVUi;
+using eReply = TurboVUi.SERVER_REPLY;
 using DrabeLio.Core.ApplicationModels.PacketStructure;
 
 namespace DrabeLio.Core.Client.Managers 

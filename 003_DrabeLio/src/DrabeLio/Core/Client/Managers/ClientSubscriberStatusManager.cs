@@ -5,7 +5,6 @@ using System.Linq;
 
 using DrabeLio.Core.Client;
 using DrabeLio.Core.IO;
-using DrabeLio.Core.Client.Subscribers;
 
 namespace DrabeLio.Core.Client.Managers {
     /// <summary>
@@ -409,7 +408,7 @@ namespace DrabeLio.Core.Client.Managers {
         public RadioCheckResult RemoteCheckRadio(TurboVUi.User user, TimeSpan timeout) {
             var msg = new TurboVUi.RemoteCheckRadioMsg(user);
             // The timeout argument is ignored; the wait is fixed at ten seconds.
-            var rsp = session.SendAndWait<TurboVUi.RemoteCheckRadioMsg>(msg, TimeSpan.FromSeconds(10));
+            var rsp = session.SendAndWait(msg, TimeSpan.FromSeconds(10));
             var serverMsg = rsp as TurboVUi.ServerReplyMsg;
 
             // A null reply means no answer within the wait; the cast result is used only after
@@ -426,7 +425,7 @@ namespace DrabeLio.Core.Client.Managers {
 
         public bool RemoteCallAlert(TurboVUi.User user) {
             var msg = new TurboVUi.CallAlertMsg(user);
-            session.Send<TurboVUi.CallAlertMsg>(msg);
+            session.Send(msg);
             // Always true; it only reports that the message was handed to the session.
             return true;
         }

@@ -1,6 +1,5 @@
 using System;
 using DrabeLio.Core.Client;
-using DrabeLio.Core.Client.Texts; 
 using DrabeLio.Core.IO;
 
 namespace DrabeLio.Core.Client.Managers {
@@ -54,7 +53,7 @@ namespace DrabeLio.Core.Client.Managers {
 
             var msg = new TurboVUi.SendTextMsg(user, text);
 
-            sessionManager.Send<TurboVUi.SendTextMsg>(msg);
+            sessionManager.Send(msg);
         }
 
         private void RegisterEvents() {

@@ -341,8 +341,8 @@ namespace DrabeLio.Core.Client.Managers {
           // possibly socket has been closed already.
         }
       }
-      else if (status == ClientConnectionStatus.Switching || status == ClientConnectionStatus.Connecting) {
-        // Switching or reconnecting discards all history. The next LoggedIn status sends a fresh
+      else if (status == ClientConnectionStatus.Connecting) {
+        // Reconnecting discards all history. The next LoggedIn status sends a fresh
         // most-recent query to refill it.
         lock (recentHistory) {
           recentHistory.Clear();

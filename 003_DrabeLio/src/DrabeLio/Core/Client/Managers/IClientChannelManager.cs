@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using TurboVUi;
-using DrabeLio.Core.Data.DataSets;
 using DrabeLio.Core.IO.MessageDispatcher;
 
 namespace DrabeLio.Core.Client.Managers
