@@ -5,7 +5,7 @@ using System.Threading;
 using DrabeLio.Core.Client;
 using DrabeLio.Core.Client.Managers;
 using DrabeLio.Core.IO;
-using DrabeLio.Core.TextMessageCache;
+using static DrabeLio.Core.TextMessageCache;
 using TurboVUi;
 
 namespace TurboVUiAppController
@@ -40,8 +40,8 @@ namespace TurboVUiAppController
 
         private void OnConnectionStatusChange(object sender, ClientConnectionStatus status)
         {
-            // Entering Standby drops the cache so that the next request queries the gateway again.
-            if (status == ClientConnectionStatus.Standby)
+            // A disconnect drops the cache so that the next request queries the gateway again.
+            if (status == ClientConnectionStatus.Disconnected)
             {
                 userTexts.Clear();
                 hasGottenRecentTexts = false;

@@ -10,8 +10,8 @@ namespace TurboVUiAppController
     /// </summary>
     public class ClientData
     {
-        public UserPreferencesData UserPreferences { get; private set; }
-        public List<Gateway> Gateways { get; private set; }
+        public UserPreferencesData UserPreferences { get; set; }
+        public List<Gateway> Gateways { get; set; }
 
         public ClientData()
             : this(new Gateway[0], new UserPreferencesData())
@@ -55,42 +55,42 @@ namespace TurboVUiAppController
         public DateTime LastConnected { get; set; }
         public string GWVersion { get; set; }
         public string Alias { get; set; }
-        public string IP { get; private set; }
-        public int Port { get; private set; }
-        public string Username { get; private set; }
-        public string Password { get; private set; }
+        public string IP { get; set; }
+        public int Port { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
     }
 
     public class UserPreferencesData
     {
 
-        public bool VibrateOnRxCall { get; private set; }
-        public bool VibrateOnRxText { get; private set; }
-        public bool CloseConnectionOnAppEnterBackground { get; private set; }
-        public bool UseNoiseReductionforVoice { get; private set; }
-        public bool UseMicAutomaticGainControl { get; private set; }
-        public bool UseAutomaticGainControl { get; private set; }
-        public bool UseBluetoothPtt { get; private set; }
-        public string BluetoothPttUuid { get; private set; }
-        public string BluetoothPttProfileUuid { get; private set; }
-        public bool BluetoothConnectAsServer { get; private set; }
-        public bool BluetoothVendorSpecificHeadset { get; private set; }
-        public bool UseBluetoothBLE { get; private set; }
-        public string BluetoothBLEServiceUuid { get; private set; }
-        public string BluetoothBLEDeviceName { get; private set; }
-        public int RecordGainmB { get; private set; }
-        public int PlaybackGainmB { get; private set; }
-        public bool DefaultToSpeaker { get; private set; }
-        public bool UseDataCompression { get; private set; }
-        public bool UseVolumeButtonForPtt { get; private set; }
-        public bool AllowBluetoothHandsfree { get; private set; }
-        public bool AllowHighQualityBluetooth { get; private set; }
-        public bool UseBluetoothForAudio { get; private set; }
-        public bool MaintainRadioConnectionOnAppClose { get; private set; }
-        public bool BluetoothAudioConnect_UserHasBeenAsked { get; private set; }
-        public bool InterruptPhoneConversations { get; private set; }
-        public int HardwarePttButtonId { get; private set; }
-        public bool LegacyGatewayConnectionAccepted { get; private set; }
+        public bool VibrateOnRxCall { get; set; }
+        public bool VibrateOnRxText { get; set; }
+        public bool CloseConnectionOnAppEnterBackground { get; set; }
+        public bool UseNoiseReductionforVoice { get; set; }
+        public bool UseMicAutomaticGainControl { get; set; }
+        public bool UseAutomaticGainControl { get; set; }
+        public bool UseBluetoothPtt { get; set; }
+        public string BluetoothPttUuid { get; set; }
+        public string BluetoothPttProfileUuid { get; set; }
+        public bool BluetoothConnectAsServer { get; set; }
+        public bool BluetoothVendorSpecificHeadset { get; set; }
+        public bool UseBluetoothBLE { get; set; }
+        public string BluetoothBLEServiceUuid { get; set; }
+        public string BluetoothBLEDeviceName { get; set; }
+        public int RecordGainmB { get; set; }
+        public int PlaybackGainmB { get; set; }
+        public bool DefaultToSpeaker { get; set; }
+        public bool UseDataCompression { get; set; }
+        public bool UseVolumeButtonForPtt { get; set; }
+        public bool AllowBluetoothHandsfree { get; set; }
+        public bool AllowHighQualityBluetooth { get; set; }
+        public bool UseBluetoothForAudio { get; set; }
+        public bool MaintainRadioConnectionOnAppClose { get; set; }
+        public bool BluetoothAudioConnect_UserHasBeenAsked { get; set; }
+        public bool InterruptPhoneConversations { get; set; }
+        public int HardwarePttButtonId { get; set; }
+        public bool LegacyGatewayConnectionAccepted { get; set; }
 
         /// <summary>
         /// Default values, listed in parameter order. Noise reduction, speaker by default,

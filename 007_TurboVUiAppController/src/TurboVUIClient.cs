@@ -17,7 +17,6 @@ using TurboVUi;
 using System.Xml.Serialization;
 using DrabeLio.Core.IO.ProtocolSockets;
 using ValneTia.Common.HelperObjects;
-using DrabeLio.Core.Client.History;
 using DrabeLio.Core.IO.MessageDispatcher;
 using ValneTia.Bluetooth;
 using ValneTia.Logging;
@@ -456,7 +455,7 @@ namespace TurboVUiAppController
 
             if ((status == LOGIN_REPLY.LOGIN_REPLY_APPROVED ||
                 status == LOGIN_REPLY.LOGIN_REPLY_ALREADY_LOGGED_IN)
-                && connectionStatus == ClientConnectionStatus.Connected)
+                && connectionStatus == ClientConnectionStatus.LoggedIn)
             {
                 return true;
             }
@@ -569,7 +568,7 @@ namespace TurboVUiAppController
         /// </summary>
         private void sendMobileGpsInfo(Double lat, Double lon, Double speed)
         {
-            if (ClientController.Session.ConnectionStatus == ClientConnectionStatus.Connected)
+            if (ClientController.Session.ConnectionStatus == ClientConnectionStatus.LoggedIn)
             {
                 UpdateMobileGpsInfoMsg msg = new UpdateMobileGpsInfoMsg
                 {
@@ -592,21 +591,13 @@ namespace TurboVUiAppController
         {
             switch (status)
             {
-                case ClientConnectionStatus.NotConnected:
-                {
-                    break;
-                }
-                case ClientConnectionStatus.InProgress:
+                case ClientConnectionStatus.Connecting:
                 {
                     break;
                 }
                 case ClientConnectionStatus.Connected:
                 {
                     connectionStatusEvent.Set();
-                    break;
-                }
-                case ClientConnectionStatus.DisconnectInProgress:
-                {
                     break;
                 }
                 case ClientConnectionStatus.Disconnected:
@@ -924,6 +915,8 @@ namespace TurboVUiAppController
 
         public IAppSounds AppSounds { get; private set; }
         public ValneTia.Common.Debounce debounce;
+        public PermissionHelper PermissionHelper { get; } = new PermissionHelper();
+        public AudioDisplayAvailability ShowAudioDisplay { get; set; }
         bool pttDown = false;
         IDataStorage DataStorage { get; set; }
         /// <summary>

@@ -12,10 +12,17 @@ namespace ValneTia
         Clear,
     }
 
+    /// <summary>
+    /// Precise is the high-accuracy request under the name the location manager reads.
+    /// </summary>
     public enum LocationPrecision
     {
         Default,
         High,
         Low,
+        Best,
+        BestForNavigation,
+        Tactical,
+        Precise = BestForNavigation,
     }
 }
