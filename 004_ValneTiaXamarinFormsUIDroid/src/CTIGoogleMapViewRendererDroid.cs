@@ -194,7 +194,7 @@ namespace ValneTia.XamarinFormsUI.Droid
                                 createRouteMarker(rt);
                                 // Off-duty units and the dispatcher's own marker stay hidden
                                 // unless InactiveRoutesVisible is set.
-                                rt.Visible = curCTIMapView.InactiveRoutesVisible || !(rt.Status == RouteStatus.Offduty || rt.RouteType == RouteType.Dispatcher);
+                                rt.Visible = curCTIMapView.InactiveRoutesVisible || !(rt.Status == RouteStatus.Unavailable || rt.RouteType == RouteType.Self);
                                 rt.routeUpdate -= Rt_routeUpdate;
                                 rt.routeUpdate += Rt_routeUpdate;
                             }
@@ -247,7 +247,7 @@ namespace ValneTia.XamarinFormsUI.Droid
 
             mm.ChangeStatus(route.CurrentPoint.Status, route.RouteType, title);
 
-            route.Visible = curCTIMapView.InactiveRoutesVisible || !(route.Status == RouteStatus.Offduty || route.RouteType == RouteType.Dispatcher);
+            route.Visible = curCTIMapView.InactiveRoutesVisible || !(route.Status == RouteStatus.Unavailable || route.RouteType == RouteType.Self);
 
             if (curCTIMapView.AutoResetBoundary || !bFirstBoundReset)
             {

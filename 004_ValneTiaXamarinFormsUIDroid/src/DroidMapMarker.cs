@@ -60,7 +60,7 @@ namespace ValneTia.XamarinFormsUI.Droid
         {
             BitmapDescriptor ret = null;
 
-            if (status == RouteStatus.Offduty)
+            if (status == RouteStatus.Unavailable)
             {
                 if (_unavailableBitMap == null)
                     _unavailableBitMap = drawMarker(name, status, type);
@@ -146,7 +146,7 @@ namespace ValneTia.XamarinFormsUI.Droid
                 _status = status;
 
                 // A unit coming back on duty is made visible again.
-                if (status != RouteStatus.Offduty && !Visible)
+                if (status != RouteStatus.Unavailable && !Visible)
                     Visible = true;
 
                 Device.BeginInvokeOnMainThread(
@@ -170,7 +170,7 @@ namespace ValneTia.XamarinFormsUI.Droid
             Color color2;
             Color color3;
 
-            if (markerStatus == RouteStatus.Offduty)
+            if (markerStatus == RouteStatus.Unavailable)
             {
                 color1 = Color.Gray;
                 color2 = Color.Black;
@@ -185,7 +185,7 @@ namespace ValneTia.XamarinFormsUI.Droid
 
             int iHeight = 55;
 
-            if (markerType == RouteType.Dispatcher)
+            if (markerType == RouteType.Self)
             {
                 // The dispatcher marker always shows " Me " inside a blue circle of radius 30,
                 // whatever the route name.
@@ -208,7 +208,7 @@ namespace ValneTia.XamarinFormsUI.Droid
             RectF rectOutline = new RectF(0, 0, 31.0f + width, 35.0f + fm.Bottom);
             RectF rectShape = new RectF(2, 2, 29.0f + width, 33.0f + fm.Bottom);
 
-            if (markerType == RouteType.Dispatcher)
+            if (markerType == RouteType.Self)
             {
                 paint.Color = Color.Blue;
                 canvas.DrawCircle(iWidth/2, iHeight/2, 30, paint);
@@ -218,7 +218,7 @@ namespace ValneTia.XamarinFormsUI.Droid
                 return tmpBitmap;
             }
 
-            if (markerType == RouteType.Truck)
+            if (markerType == RouteType.Radio)
             {
                 paint.Color = color3;
                 canvas.DrawOval(rectOutline, paint);

@@ -111,11 +111,11 @@ namespace TurboVUiForms
                 else
                 {
                     // Any other status leaves the current state unchanged.
-                    if (status == ClientConnectionStatus.Offline)
+                    if (status == ClientConnectionStatus.Disconnected)
                         SetUIState(ConnectionState.Idle);
                     else if (status == ClientConnectionStatus.Connecting)
                         SetUIState(ConnectionState.Connecting);
-                    else if (status == ClientConnectionStatus.Online)
+                    else if (status == ClientConnectionStatus.LoggedIn)
                         SetUIState(ConnectionState.Connected);
                 }
             }

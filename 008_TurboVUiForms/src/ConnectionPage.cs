@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using DrabeLio;
 using DrabeLio.Core.IO.MessageDispatcher;
-using FK.Controls;
 using TurboVUiAppController;
 using Xamarin.Forms;
 using DrabeLio.Core.Client.Managers;
@@ -35,7 +34,7 @@ namespace TurboVUiForms
         /// </summary>
         public bool IsConnecting => TurboVUIClient.Instance.ClientController.Session.ConnectionStatus == ClientConnectionStatus.Connecting;
 
-        public bool IsConnected => TurboVUIClient.Instance.ClientController.Session.ConnectionStatus == ClientConnectionStatus.Connected;
+        public bool IsConnected => TurboVUIClient.Instance.ClientController.Session.ConnectionStatus == ClientConnectionStatus.LoggedIn;
         public void Disconnect()
         {
             try
@@ -513,10 +512,10 @@ namespace TurboVUiForms
                     listview.IsEnabled = true;
                 }
             }
-            // The whole tap handler runs off the UI thread through a delegate BeginInvoke, so
+            // The whole tap handler runs off the UI thread through Task.Run, so
             // every UI call inside it (PushAsync, DisplayAlert, the idle timer) is marshalled back
             // with BeginInvokeOnMainThread. Code added to handle() must do the same.
-            new Action(handle).BeginInvoke(null,null);
+            System.Threading.Tasks.Task.Run(handle);
         }
 
         private bool CheckVersion7Gateway(ConnectionItemModel item)

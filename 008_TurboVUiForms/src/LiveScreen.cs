@@ -302,7 +302,7 @@ namespace TurboVUiForms
 
             bool isReconnecting = false;
 
-            if (status == ClientConnectionStatus.Reconnecting)
+            if (status == ClientConnectionStatus.Connecting)
             {
                 isReconnecting = true;
             }
@@ -653,9 +653,9 @@ namespace TurboVUiForms
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (status == ClientConnectionStatus.Reconnecting ||
-                    status == ClientConnectionStatus.LoggedOut ||
-                    status == ClientConnectionStatus.Closed)
+                if (status == ClientConnectionStatus.Connecting ||
+                    status == ClientConnectionStatus.Disconnected ||
+                    status == ClientConnectionStatus.Disconnected)
                 {
                     ClearDisplay_ClientDisconnected(status);
                 }
@@ -977,11 +977,11 @@ namespace TurboVUiForms
                             DisplayAlert(user.ToDisplayString(), "Available", "OK");
                             break;
 
-                        case RadioCheckResult.RadioNotFound:
+                        case RadioCheckResult.Unavailable:
                             DisplayAlert(user.ToDisplayString(), "Radio not found", "OK");
                             break;
 
-                        case RadioCheckResult.TimedOut:
+                        case RadioCheckResult.Timeout:
                             DisplayAlert(user.ToDisplayString(), "Radio check timed out", "OK");
                             break;
                     }
@@ -1066,7 +1066,7 @@ namespace TurboVUiForms
             // Transmit start and stop run off the calling thread, so a slow request never blocks
             // the debounce or the UI thread. A pressed button with no subscriber selected asks to
             // transmit to an unknown-id user rather than skipping the request.
-            new Action(() =>
+            Task.Run(() =>
             {
                 ClientCallManager calls = client.ClientController.Calls;
 
@@ -1084,7 +1084,7 @@ namespace TurboVUiForms
                 {
                     calls.StopTransmitting();
                 }
-            }).BeginInvoke(null, null);
+            });
         }
     }
 }

@@ -7,9 +7,6 @@ using System.Net.Sockets;
 using Xamarin.Forms;
 
 using ValneTia.XamarinFormsUI;
-using ValneTia.ServiceManagers;
-using ValneTia.Platform;
-using ValneTia.Extensions;
 
 using DrabeLio;
 using DrabeLio.Core;
@@ -20,7 +17,6 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 
 using TurboVUi;
-using TurboVUi.Controller.TurboVUiController;
 using TurboVUiAppController;
 
 
@@ -308,12 +304,12 @@ namespace TurboVUiForms
                     }
                     else
                     {
-                        routeType = RouteType.Clients;
+                        routeType = RouteType.Client;
                     }
                 }
                 else
                 {
-                    routeType = RouteType.Mobiles;
+                    routeType = RouteType.Radio;
                 }
                 // A zero latitude or longitude is treated as no fix and the update is dropped.
                 if (msg.latitude != 0.00f && msg.longitude != 0.00f)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using TurboVUiAppController;
-using ValneTia.Common.Display;
 using System.ComponentModel;
 using ValneTia.Common.HelperObjects;
 using DrabeLio.Core.ApplicationModels.Objects;

@@ -139,11 +139,11 @@ namespace TurboVUiForms
         private void CallStatusChange(IClientCallManager manager, TurboVUi.User fromUser, TurboVUi.User toUser, CallStatus status)
         {
             SubscriberCallStatus oldStatus = callStatus;
-            if (status == CallStatus.TRANSMITTING && user.IsEqualTo(toUser))
+            if (status == CallStatus.Transmitting && user.IsEqualTo(toUser))
             {
                 callStatus = SubscriberCallStatus.Transmitting;
             }
-            else if (status == CallStatus.RECEIVING && user.IsEqualTo(fromUser))
+            else if (status == CallStatus.Receiving && user.IsEqualTo(fromUser))
             {
                 callStatus = SubscriberCallStatus.Receiving;
             }
@@ -309,6 +309,11 @@ namespace TurboVUiForms
         }
 
         /// <summary>
+        /// The id of the last call heard from this subscriber, for replay; null when none.
+        /// </summary>
+        public string CallId => client?.ClientController.AudioHistoryPlayer.GetLastCallId(user);
+
+        /// <summary>
         /// This hides the base property, so the selection colours only apply when it is set through
         /// a SubscriberItemModel reference.
         /// </summary>
@@ -414,14 +419,14 @@ namespace TurboVUiForms
         private void ConnectionStatusChanged(object sender, ClientConnectionStatus status)
         {
             // A reconnect drops only desktop clients, and a disconnect empties the whole list.
-            if (status == ClientConnectionStatus.CONNECTED)
+            if (status == ClientConnectionStatus.LoggedIn)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     ClearPCClients();
                 });
             }
-            else if (status == ClientConnectionStatus.DISCONNECTED)
+            else if (status == ClientConnectionStatus.Disconnected)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {

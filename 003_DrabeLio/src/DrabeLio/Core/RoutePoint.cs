@@ -58,13 +58,12 @@ namespace DrabeLio.Core
         }
 
         /// <summary>
-        /// Unavailable is returned only when the status is Available; any other status maps to
-        /// Stopped or Moving by speed.
+        /// An available subscriber is Stopped or Moving by speed; any other status is Unavailable.
         /// </summary>
         public static RouteStatus GetRouteStatusFromUserAvailabilityMsg(TurboVUi.UserAvailabilityStructV2 msg)
         {
             RouteStatus status = RouteStatus.Unavailable;
-            if(msg.status != TurboVUi.USER_AVAILABILITY_STATUS.Available )
+            if(msg.status == TurboVUi.USER_AVAILABILITY_STATUS.Available )
             {
                 if( msg.speed <= 0 )
                     status = RouteStatus.Stopped;

@@ -11,7 +11,7 @@ namespace DrabeLio.Core.Client.Managers
     /// Plays recorded audio history streamed from the gateway. Only one stream is current at a
     /// time, and it starts paused with no stream selected.
     /// </summary>
-    public class AudioHistoryPlayer
+    public partial class AudioHistoryPlayer
     {
         readonly AudioManager audioManager;
         readonly IConnectionManager connection;
@@ -55,6 +55,7 @@ namespace DrabeLio.Core.Client.Managers
 
             connection.RegisterObject<TurboVUi.HistoryAudioFileDataMsg>(connection_HistoryAudioFileDataMsg);
             connection.RegisterObject<TurboVUi.HistoryAudioFileStateChangeMsg>(connection_HistoryAudioFileStateChangedMsg);
+            connection.RegisterObject<TurboVUi.AudioStreamBeginMsg>(connection_AudioStreamBegin, false);
         }
 
         void connection_HistoryAudioFileStateChangedMsg(object connection, MessageReceivedArgs<TurboVUi.HistoryAudioFileStateChangeMsg> args)
