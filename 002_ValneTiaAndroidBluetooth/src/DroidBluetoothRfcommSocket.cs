@@ -7,7 +7,6 @@ using Android.Content;
 using Java.Util;
 using ValneTia.Bluetooth;
 using System.IO;
-using TurboVUiAppController.Models;
 using Microsoft.AppCenter.Crashes;
 using System.Threading.Tasks;
 

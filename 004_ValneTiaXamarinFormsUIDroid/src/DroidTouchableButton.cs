@@ -24,7 +24,7 @@ namespace ValneTia.XamarinFormsUI.Droid
             {
                 button = (TouchableButton)e.NewElement;
 
-                Control.Touch += (object sender, Android.Views.View.TouchEventArgs e2) =>
+                Control.Touch += (object sender, global::Android.Views.View.TouchEventArgs e2) =>
                 {
                     switch (e2.Event.ActionMasked)
                     {
@@ -32,12 +32,12 @@ namespace ValneTia.XamarinFormsUI.Droid
                             button.OnTouchDown();
                             // Text alignment is reset to gravity on each press and release;
                             // ChildDrawableStateChanged sets it back to TextEnd.
-                            Control.TextAlignment = Android.Views.TextAlignment.Gravity;
+                            Control.TextAlignment = global::Android.Views.TextAlignment.Gravity;
                             e2.Handled = false;
                             break;
                         case MotionEventActions.Up:
                             button.OnTouchUp();
-                            Control.TextAlignment = Android.Views.TextAlignment.Gravity;
+                            Control.TextAlignment = global::Android.Views.TextAlignment.Gravity;
                             e2.Handled = false;
                             break;
                     }
@@ -47,10 +47,10 @@ namespace ValneTia.XamarinFormsUI.Droid
                 };
             }
         }
-        public override void ChildDrawableStateChanged(Android.Views.View child)
+        public override void ChildDrawableStateChanged(global::Android.Views.View child)
         {
             base.ChildDrawableStateChanged(child);
-            Control.TextAlignment = Android.Views.TextAlignment.TextEnd;
+            Control.TextAlignment = global::Android.Views.TextAlignment.TextEnd;
         }
     }
 }

@@ -20,6 +20,7 @@ using ValneTia;
 using ValneTia.Logging;
 
 using TurboVUiAppController;
+using TurboVUiForms.Android;
 
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

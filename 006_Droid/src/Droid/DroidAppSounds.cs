@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Media;
 
 using TurboVUiAppController;
+using TurboVUiForms.Android;
 
 
 namespace Droid

@@ -38,6 +38,7 @@ namespace Droid
 			// so changes apply only to recorders created later.
 			DroidAudioRecorder audioRecorder = new DroidAudioRecorder(format, minRecordBufferSizeInBytes, TurboVUIClient.Instance.ClientPreferences.UseNoiseReductionforVoice, 
 				TurboVUIClient.Instance.ClientPreferences.RecordGainmB,	TurboVUIClient.Instance.ClientPreferences.UseMicAutomaticGainControl);
+			lock (recorders) recorders.Add(audioRecorder);
 			return audioRecorder;
 		}
 
@@ -46,6 +47,20 @@ namespace Droid
 		/// here.
 		/// </summary>
 		public bool CanCreateRecorder { get { return true; } }
-		public void StopAllRecording() { }
+		private readonly System.Collections.Generic.List<DroidAudioRecorder> recorders = new System.Collections.Generic.List<DroidAudioRecorder>();
+
+		/// <summary>
+		/// Stops every recorder this factory made; a stopped recorder is not started again.
+		/// </summary>
+		public void StopAllRecording()
+		{
+			DroidAudioRecorder[] made;
+			lock (recorders)
+			{
+				made = recorders.ToArray();
+				recorders.Clear();
+			}
+			foreach (var recorder in made) recorder.Stop();
+		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
+using Timer = System.Threading.Timer;
 
 using Android;
 using Android.App;
@@ -507,7 +508,7 @@ namespace Droid
 		// other status removes it.
 		private void OnConnectionStatusChanged(object sender, ClientConnectionStatus status)
 		{
-			if (status == ClientConnectionStatus.Connected)
+			if (status == ClientConnectionStatus.LoggedIn)
 			{
 				// Notify user that connection is good to go.
 				TurboVUIClient.Instance.DeviceNativeCall.LocalNotification(notificationId, "Connected!");

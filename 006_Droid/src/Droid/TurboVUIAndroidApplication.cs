@@ -48,6 +48,9 @@ namespace Droid {
 		public override void OnCreate()
 		{
 			base.OnCreate();
+			// Before anything can build the client, which reads the storage (the Bluetooth SCO
+			// timer may do so from its own thread).
+			PerpetualEngine.Storage.SimpleStorage.SetContext(this);
 
 			// One format shared by recorder and player: 11025 Hz, 16-bit, mono, so captured and
 			// played audio match.

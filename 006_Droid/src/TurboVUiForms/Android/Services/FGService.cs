@@ -11,7 +11,6 @@ using Android.OS;
 using Android.Util;
 using Android.Widget;
 
-using ValneTia.Helpers;
 using ValneTia.Logging;
 
 using DrabeLio.Core.Client.Managers;

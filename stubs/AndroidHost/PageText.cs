@@ -1,0 +1,52 @@
+using System.Collections;
+using System.Linq;
+using System.Text;
+using TurboVUiForms;
+using Xamarin.Forms;
+
+namespace TurboVUi.AndroidHost
+{
+    /// <summary>
+    /// A page as text: its type and title, then its labels, buttons, entries and list rows.
+    /// </summary>
+    public static class PageText
+    {
+        public static string Describe(Page page)
+        {
+            var text = new StringBuilder("Page shown: " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\""));
+            if (page is ContentPage content) Append(text, content.Content, "  ");
+            if (page is TabbedPage tabs) text.Append("\n  tab: " + tabs.CurrentPage?.Title);
+            return text.ToString();
+        }
+
+        private static void Append(StringBuilder text, Element element, string indent)
+        {
+            switch (element)
+            {
+                case Label label when !string.IsNullOrEmpty(label.Text):
+                    text.Append("\n" + indent + "label: " + label.Text);
+                    return;
+                case Button button when !string.IsNullOrEmpty(button.Text):
+                    text.Append("\n" + indent + "button: " + button.Text);
+                    return;
+                case Entry entry:
+                    text.Append("\n" + indent + "entry: " + (entry.Text ?? "") + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")"));
+                    return;
+                case ListView list:
+                    foreach (object item in (list.ItemsSource as IEnumerable ?? new object[0]))
+                        text.Append("\n" + indent + "row: " + Row(item));
+                    return;
+            }
+            if (element is IElementController controller)
+                foreach (Element child in controller.LogicalChildren)
+                    Append(text, child, indent);
+        }
+
+        private static string Row(object item)
+        {
+            if (item is ListViewItemModel row)
+                return string.Join(" | ", new[] { row.Title, row.Detail, row.Time }.Where(s => !string.IsNullOrEmpty(s)));
+            return item?.ToString();
+        }
+    }
+}

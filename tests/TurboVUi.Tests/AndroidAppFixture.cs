@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Droid;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TurboVUi.Tests
+{
+    /// <summary>
+    /// One app per test process, started as stubs/AndroidHost starts it, with its data folder, mic
+    /// and speaker files in a fresh temp folder. The Android stand-in and Forms are process-wide,
+    /// so every test that runs the app is in this collection.
+    /// </summary>
+    public sealed class AndroidAppFixture : IDisposable
+    {
+        public AndroidAppFixture()
+        {
+            Home = Path.Combine(Path.GetTempPath(), "turbovui-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home);
+            Environment.SetEnvironmentVariable("TURBOVUI_HOME", Home);
+            Host = AndroidHost.Current;
+            Host.CreateApplication<TurboVUIAndroidApplication>();
+            Activity = Host.LaunchActivity<MainActivity>();
+            Host.RunPending();
+        }
+
+        public string Home { get; private set; }
+        public AndroidHost Host { get; private set; }
+        public MainActivity Activity { get; private set; }
+
+        public Page CurrentPage
+        {
+            get { return (Application.Current.MainPage as NavigationPage)?.CurrentPage ?? Application.Current.MainPage; }
+        }
+
+        public void Dispose()
+        {
+            Host.Pause();
+            Host.RunPending();
+        }
+    }
+
+    [CollectionDefinition("Android app")]
+    public class AndroidAppCollection : ICollectionFixture<AndroidAppFixture> { }
+}
