@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -37,7 +38,7 @@ namespace Xamarin.Forms
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             // Page alerts and action sheets are shown as console lines; nobody answers them here.
             MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, (page, a) =>
-                AndroidHost.Current.Print("Alert: " + a.Title + " - " + a.Message + " [" + a.Accept + "]" + (a.Cancel != null ? " [" + a.Cancel + "]" : "")));
+                AndroidHost.Current.Print("Alert: " + a.Title + " - " + a.Message + string.Concat(new[] { a.Accept, a.Cancel }.Where(b => b != null).Select(b => " [" + b + "]"))));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Forms), Page.ActionSheetSignalName, (page, a) =>
                 AndroidHost.Current.Print("Action sheet: " + a.Title + " [" + string.Join("] [", a.Buttons) + "]"));
             IsInitialized = true;
@@ -203,7 +204,43 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             Xamarin.Forms.Application.SetCurrentApplication(application);
             application.SendStart();
+            Enable(application.MainPage);
             application.MainPage?.SendAppearing();
+            shownPage = (application.MainPage as NavigationPage)?.CurrentPage ?? application.MainPage;
+            Enable(shownPage);
+            if (shownPage is TabbedPage firstTabs) { shownTab = firstTabs.CurrentPage; firstTabs.CurrentPageChanged += TabChanged; }
+            if (application.MainPage is NavigationPage navigation)
+            {
+                // The renderers tell a page it appears or disappears as navigation changes it.
+                navigation.Pushed += (s, e) => Show(navigation.CurrentPage);
+                navigation.Popped += (s, e) => Show(navigation.CurrentPage);
+                navigation.PoppedToRoot += (s, e) => Show(navigation.CurrentPage);
+            }
+        }
+        Page shownPage;
+        void Show(Page page)
+        {
+            if (page == shownPage) return;
+            if (shownPage is TabbedPage oldTabs) oldTabs.CurrentPageChanged -= TabChanged;
+            shownPage?.SendDisappearing();
+            shownPage = page;
+            Enable(page);
+            if (page is TabbedPage tabs) { shownTab = tabs.CurrentPage; tabs.CurrentPageChanged += TabChanged; }
+            page?.SendAppearing();
+        }
+        /// <summary>A page on screen has its platform: its pending alerts show.</summary>
+        static void Enable(Page page)
+        {
+            if (page == null) return;
+            page.IsPlatformEnabled = true;
+            if (page is TabbedPage tabs) foreach (var tab in tabs.Children) tab.IsPlatformEnabled = true;
+        }
+        Page shownTab;
+        void TabChanged(object sender, EventArgs e)
+        {
+            shownTab?.SendDisappearing();
+            shownTab = ((TabbedPage)sender).CurrentPage;
+            shownTab?.SendAppearing();
         }
         protected override void OnCreate(ABundle savedInstanceState) => base.OnCreate(savedInstanceState);
         protected override void OnResume() { base.OnResume(); if (paused) application?.SendResume(); paused = false; }

@@ -15,12 +15,17 @@ namespace TurboVUi.AndroidHost
         {
             var text = new StringBuilder("Page shown: " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\""));
             if (page is ContentPage content) Append(text, content.Content, "  ");
-            if (page is TabbedPage tabs) text.Append("\n  tab: " + tabs.CurrentPage?.Title);
+            if (page is TabbedPage tabs && tabs.CurrentPage is ContentPage tab)
+            {
+                text.Append("\n  tab: " + tab.Title);
+                Append(text, tab.Content, "    ");
+            }
             return text.ToString();
         }
 
         private static void Append(StringBuilder text, Element element, string indent)
         {
+            if (element is VisualElement visual && !visual.IsVisible) return;
             switch (element)
             {
                 case Label label when !string.IsNullOrEmpty(label.Text):

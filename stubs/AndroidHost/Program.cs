@@ -1,7 +1,7 @@
 // Stand-in for the Android system's part in running the app: it creates the Application and calls
 // OnCreate, creates MainActivity and calls OnCreate, OnStart and OnResume, then runs the main
-// thread's queue and prints the page shown whenever it changes. At the end of standard input it
-// calls OnPause and exits.
+// thread's queue and prints the page shown whenever it changes. Each line of standard input is
+// something the user does (see Commands.cs); at the end of standard input it calls OnPause and exits.
 using System;
 using System.Linq;
 using System.Threading;
@@ -22,24 +22,39 @@ namespace TurboVUi.AndroidHost
             bool inputEnded = false;
             new Thread(() =>
             {
-                while (Console.In.ReadLine() != null) { }
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    if (line.StartsWith("wait ")) Thread.Sleep(int.Parse(line.Substring(5)));
+                    else
+                    {
+                        string command = line;
+                        host.Post(() => Commands.Run(command, CurrentPage()));
+                    }
+                }
                 inputEnded = true;
             }) { IsBackground = true }.Start();
 
-            Page shown = null;
+            object shown = null;
             do
             {
                 host.RunNext(100);
-                Page current = (Application.Current?.MainPage as NavigationPage)?.CurrentPage ?? Application.Current?.MainPage;
-                if (current != null && current != shown)
+                Page current = CurrentPage();
+                object key = (current as TabbedPage)?.CurrentPage ?? current;
+                if (current != null && key != shown)
                 {
-                    shown = current;
+                    shown = key;
                     host.Print(PageText.Describe(current));
                 }
             } while (!inputEnded || host.RunNext(0));
             host.Pause();
             host.RunPending();
             return 0;
+        }
+
+        private static Page CurrentPage()
+        {
+            return (Application.Current?.MainPage as NavigationPage)?.CurrentPage ?? Application.Current?.MainPage;
         }
     }
 }

@@ -1,0 +1,98 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using TurboVUiForms;
+using Xamarin.Forms;
+
+namespace TurboVUi.AndroidHost
+{
+    /// <summary>
+    /// What a user does, one line of standard input each, carried out on the main thread:
+    ///   tap TEXT          a toolbar item (by text or icon file), button, tab, list row (by title) or
+    ///                     tappable label with that text on the page shown
+    ///   type HINT=TEXT    types TEXT into the entry whose hint is HINT
+    ///   back              the back button
+    ///   show              prints the page shown again
+    ///   wait MS           waits before the next line
+    /// </summary>
+    public static class Commands
+    {
+        public static void Run(string line, Page page)
+        {
+            string command = line.Trim();
+            string argument = command.Contains(' ') ? command.Substring(command.IndexOf(' ') + 1).Trim() : "";
+            switch (command.Split(' ')[0])
+            {
+                case "tap": Tap(page, argument); break;
+                case "type": Type(page, argument); break;
+                case "back": page.Navigation.PopAsync(); break;
+                case "show": global::AndroidHost.Current.Print(PageText.Describe(page)); break;
+                case "": break;
+                default: global::AndroidHost.Current.Print("Unknown command: " + line); break;
+            }
+        }
+
+        private static void Tap(Page page, string text)
+        {
+            Page shown = page is TabbedPage tabs ? tabs.CurrentPage : page;
+            ToolbarItem tool = page.ToolbarItems.Concat(shown.ToolbarItems)
+                .FirstOrDefault(t => t.Text == text || (t.IconImageSource as FileImageSource)?.File == text);
+            if (tool != null)
+            {
+                ((IMenuItemController)tool).Activate();
+                return;
+            }
+            if (page is TabbedPage tabbed && tabbed.Children.FirstOrDefault(c => c.Title == text) is Page tab)
+            {
+                tabbed.CurrentPage = tab;
+                return;
+            }
+            foreach (Element element in Elements(shown))
+            {
+                if (element is Button button && button.Text == text)
+                {
+                    ((IButtonController)button).SendClicked();
+                    return;
+                }
+                if (element is ListView list)
+                {
+                    object[] rows = (list.ItemsSource as IEnumerable ?? new object[0]).Cast<object>().ToArray();
+                    int index = Array.FindIndex(rows, r => r is ListViewItemModel m && m.Title == text);
+                    if (index >= 0)
+                    {
+                        list.NotifyRowTapped(index, null);
+                        return;
+                    }
+                }
+                if (element is View view && (element as Label)?.Text == text)
+                {
+                    foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                        tap.Command?.Execute(tap.CommandParameter);
+                    return;
+                }
+            }
+            global::AndroidHost.Current.Print("Nothing to tap: " + text);
+        }
+
+        private static void Type(Page page, string argument)
+        {
+            int equals = argument.IndexOf('=');
+            string hint = argument.Substring(0, equals), text = argument.Substring(equals + 1);
+            Page shown = page is TabbedPage tabs ? tabs.CurrentPage : page;
+            Entry entry = Elements(shown).OfType<Entry>().FirstOrDefault(e => e.Placeholder == hint);
+            if (entry == null) global::AndroidHost.Current.Print("No entry: " + hint);
+            else entry.Text = text;
+        }
+
+        public static IEnumerable<Element> Elements(Element root)
+        {
+            yield return root;
+            if (root is IElementController controller)
+                foreach (Element child in controller.LogicalChildren.ToArray())
+                    foreach (Element element in Elements(child))
+                        yield return element;
+        }
+    }
+}
