@@ -336,11 +336,11 @@ namespace TurboVUiForms
             // the settings page take effect before the next connect.
             if (userprefs.UseDataCompression)
             {
-                TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.MP3;
+                TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.GSM;
             }
             else
             {
-                TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.None;
+                TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.INTERNAL_PCM;
             }
 
             Device.BeginInvokeOnMainThread(() =>

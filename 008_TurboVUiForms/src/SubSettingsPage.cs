@@ -358,18 +358,18 @@ namespace TurboVUiForms
             CreateHeading("Compression", layout);
 
             chkUseDataCompression = CreateCheckBox(layout, "Use Data Compression", "UseDataCompression");
-            // The preference and the live codec change together. On selects IMBE, off selects
-            // PCM_16.
+            // The preference and the live codec change together. On selects GSM, off selects
+            // uncompressed PCM.
             chkUseDataCompression.Toggled += (sender, e) =>
             {
                 TurboVUIClient.Instance.ClientPreferences.UseDataCompression = chkUseDataCompression.IsToggled;
                 if (chkUseDataCompression.IsToggled == true)
                 {
-                    TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.IMBE;
+                    TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.GSM;
                 }
                 else
                 {
-                    TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.PCM_16;
+                    TurboVUIClient.Instance.ClientController.Settings.AudioCodec = TurboVUi.AudioFormatCompression.INTERNAL_PCM;
                 }
             };
 

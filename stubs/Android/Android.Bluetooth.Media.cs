@@ -103,11 +103,18 @@ namespace Android.Media
     public static class RingtoneManager { public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse("content://settings/system/notification_sound"); }
     public class SoundPool : Java.Lang.Object
     {
-        int next = 1;
+        readonly System.Collections.Generic.List<int> loaded = new System.Collections.Generic.List<int>();
         [Obsolete] public SoundPool(int maxStreams, Stream streamType, int srcQuality) { }
         SoundPool() { }
-        public int Load(Context context, int resId, int priority) => next++;
-        public int Play(int soundID, float leftVolume, float rightVolume, int priority, int loop, float rate) { AndroidHost.Current.Log("SoundPool", "play " + soundID); return soundID; }
+        public int Load(Context context, int resId, int priority) { lock (loaded) { loaded.Add(resId); return loaded.Count; } }
+        /// <summary>The speaker plays the sound: printed with its resource name.</summary>
+        public int Play(int soundID, float leftVolume, float rightVolume, int priority, int loop, float rate)
+        {
+            int resId;
+            lock (loaded) resId = soundID >= 1 && soundID <= loaded.Count ? loaded[soundID - 1] : 0;
+            AndroidHost.Current.Print("Sound: " + AndroidHost.ResourceName(resId));
+            return soundID;
+        }
         public class Builder : Java.Lang.Object { public Builder SetMaxStreams(int maxStreams) => this; public SoundPool Build() => new SoundPool(); }
     }
     public class MediaPlayer : Java.Lang.Object

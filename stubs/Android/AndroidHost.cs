@@ -119,6 +119,15 @@ public sealed class AndroidHost
         var alert = d as AlertDialog;
         Print("Dialog: " + d.Title + (alert?.Message != null ? " - " + alert.Message : "") + (alert?.PositiveButtonText != null ? " [" + alert.PositiveButtonText + "]" : "") + (alert?.NegativeButtonText != null ? " [" + alert.NegativeButtonText + "]" : ""));
     }
+    /// <summary>The name of an app resource id (a constant of a Resource class), or the id in hex.</summary>
+    public static string ResourceName(int id)
+    {
+        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var type in assembly.GetTypes().Where(t => t.DeclaringType?.Name == "Resource"))
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                    if (field.IsLiteral && field.FieldType == typeof(int) && (int)field.GetRawConstantValue() == id) return field.Name;
+        return "0x" + id.ToString("x");
+    }
     /// <summary>What the user would see (dialogs, toasts, notifications, alerts), on the console.</summary>
     public void Print(string line) { lock (Logcat) Console.WriteLine(line); }
     internal void DismissDialog(Dialog d) { }

@@ -192,6 +192,19 @@ namespace Xamarin.Forms.Platform.Android
             r.SetElement(element);
             return r;
         }
+
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => renderers.TryGetValue(element, out var r) ? r : null;
+
+        /// <summary>Gives each element of the page that has a registered renderer its renderer, as the platform does when it draws the page.</summary>
+        internal static void Render(Element element, AContext context)
+        {
+            if (element is VisualElement visual && GetRenderer(visual) == null && Registrar.Registered.GetHandlerTypeForObject(visual) != null)
+                renderers.Add(visual, CreateRendererWithContext(visual, context));
+            if (element is IElementController controller)
+                foreach (var child in controller.LogicalChildren.ToArray()) Render(child, context);
+        }
     }
 
     public class FormsApplicationActivity : global::Android.App.Activity
@@ -208,6 +221,7 @@ namespace Xamarin.Forms.Platform.Android
             application.MainPage?.SendAppearing();
             shownPage = (application.MainPage as NavigationPage)?.CurrentPage ?? application.MainPage;
             Enable(shownPage);
+            if (shownPage != null) Platform.Render(shownPage, this);
             if (shownPage is TabbedPage firstTabs) { shownTab = firstTabs.CurrentPage; firstTabs.CurrentPageChanged += TabChanged; }
             if (application.MainPage is NavigationPage navigation)
             {
@@ -225,6 +239,7 @@ namespace Xamarin.Forms.Platform.Android
             shownPage?.SendDisappearing();
             shownPage = page;
             Enable(page);
+            if (page != null) Platform.Render(page, this);
             if (page is TabbedPage tabs) { shownTab = tabs.CurrentPage; tabs.CurrentPageChanged += TabChanged; }
             page?.SendAppearing();
         }

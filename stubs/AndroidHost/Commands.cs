@@ -3,8 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Android.Views;
+using ValneTia.XamarinFormsUI;
+using View = Xamarin.Forms.View;
 using TurboVUiForms;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 
 namespace TurboVUi.AndroidHost
 {
@@ -13,6 +17,7 @@ namespace TurboVUi.AndroidHost
     ///   tap TEXT          a toolbar item (by text or icon file), button, tab, list row (by title) or
     ///                     tappable label with that text on the page shown
     ///   type HINT=TEXT    types TEXT into the entry whose hint is HINT
+    ///   ptt down|up       a finger down on, or off, the push-to-talk button
     ///   back              the back button
     ///   show              prints the page shown again
     ///   wait MS           waits before the next line
@@ -27,6 +32,7 @@ namespace TurboVUi.AndroidHost
             {
                 case "tap": Tap(page, argument); break;
                 case "type": Type(page, argument); break;
+                case "ptt": Touch(page, argument == "down" ? MotionEventActions.Down : MotionEventActions.Up); break;
                 case "back": page.Navigation.PopAsync(); break;
                 case "show": global::AndroidHost.Current.Print(PageText.Describe(page)); break;
                 case "": break;
@@ -66,14 +72,30 @@ namespace TurboVUi.AndroidHost
                         return;
                     }
                 }
-                if (element is View view && (element as Label)?.Text == text)
+                if (element is Label label && label.Text == text)
                 {
-                    foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    // The tap goes to the nearest view around the label that takes taps.
+                    for (Element target = label; target != null; target = target.Parent)
+                    {
+                        TapGestureRecognizer tap = (target as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                        if (tap == null) continue;
                         tap.Command?.Execute(tap.CommandParameter);
-                    return;
+                        return;
+                    }
                 }
             }
             global::AndroidHost.Current.Print("Nothing to tap: " + text);
+        }
+
+        /// <summary>
+        /// The touch goes to the native button that the button's renderer made.
+        /// </summary>
+        private static void Touch(Page page, MotionEventActions action)
+        {
+            TouchableButton button = Elements(page).OfType<TouchableButton>().FirstOrDefault();
+            var renderer = button == null ? null : Platform.GetRenderer(button) as ButtonRenderer;
+            if (renderer == null) global::AndroidHost.Current.Print("No push-to-talk button on this page");
+            else renderer.Control.DispatchTouch(new MotionEvent(action));
         }
 
         private static void Type(Page page, string argument)

@@ -1,6 +1,6 @@
 // Stand-in for the Android system's part in running the app: it creates the Application and calls
 // OnCreate, creates MainActivity and calls OnCreate, OnStart and OnResume, then runs the main
-// thread's queue and prints the page shown whenever it changes. Each line of standard input is
+// thread's queue and prints the page shown whenever it or its text changes. Each line of standard input is
 // something the user does (see Commands.cs); at the end of standard input it calls OnPause and exits.
 using System;
 using System.Linq;
@@ -35,16 +35,16 @@ namespace TurboVUi.AndroidHost
                 inputEnded = true;
             }) { IsBackground = true }.Start();
 
-            object shown = null;
+            string shown = null;
             do
             {
                 host.RunNext(100);
                 Page current = CurrentPage();
-                object key = (current as TabbedPage)?.CurrentPage ?? current;
-                if (current != null && key != shown)
+                string text = current == null ? null : PageText.Describe(current);
+                if (text != null && text != shown)
                 {
-                    shown = key;
-                    host.Print(PageText.Describe(current));
+                    shown = text;
+                    host.Print(text);
                 }
             } while (!inputEnded || host.RunNext(0));
             host.Pause();
