@@ -48,6 +48,8 @@ public sealed class AndroidHost
     public Dictionary<Type, Service> Services { get; } = new Dictionary<Type, Service>();
     public (Service service, int id, Notification n)? Foreground { get; private set; }
     public bool ScoOn { get; private set; }
+    /// <summary>The alert or action sheet shown last, until the user answers it.</summary>
+    public object PendingChoice { get; set; }
     public bool Killed { get; private set; }
 
     readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();

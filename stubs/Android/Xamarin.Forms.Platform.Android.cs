@@ -36,11 +36,18 @@ namespace Xamarin.Forms
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new StandInSystemResources());
             DependencyService.RegisterSingleton<IDeserializer>(new StandInProperties());
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            // Page alerts and action sheets are shown as console lines; nobody answers them here.
+            // Page alerts and action sheets are shown as console lines; the one shown last waits for
+            // the user's choice (AndroidHost.PendingChoice).
             MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, (page, a) =>
-                AndroidHost.Current.Print("Alert: " + a.Title + " - " + a.Message + string.Concat(new[] { a.Accept, a.Cancel }.Where(b => b != null).Select(b => " [" + b + "]"))));
+            {
+                AndroidHost.Current.PendingChoice = a;
+                AndroidHost.Current.Print("Alert: " + a.Title + " - " + a.Message + string.Concat(new[] { a.Accept, a.Cancel }.Where(b => b != null).Select(b => " [" + b + "]")));
+            });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Forms), Page.ActionSheetSignalName, (page, a) =>
-                AndroidHost.Current.Print("Action sheet: " + a.Title + " [" + string.Join("] [", a.Buttons) + "]"));
+            {
+                AndroidHost.Current.PendingChoice = a;
+                AndroidHost.Current.Print("Action sheet: " + a.Title + string.Concat(a.Buttons.Concat(new[] { a.Cancel, a.Destruction }).Where(b => b != null).Select(b => " [" + b + "]")));
+            });
             IsInitialized = true;
         }
 

@@ -8,15 +8,20 @@ using ValneTia.XamarinFormsUI;
 using View = Xamarin.Forms.View;
 using TurboVUiForms;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
 namespace TurboVUi.AndroidHost
 {
     /// <summary>
     /// What a user does, one line of standard input each, carried out on the main thread:
-    ///   tap TEXT          a toolbar item (by text or icon file), button, tab, list row (by title) or
-    ///                     tappable label with that text on the page shown
+    ///   tap TEXT          a toolbar item or icon button (by text or icon file), button, tab, list row
+    ///                     (by title) or tappable label with that text on the page shown
     ///   type HINT=TEXT    types TEXT into the entry whose hint is HINT
+    ///   choose TEXT       answers the alert or action sheet shown last with its button TEXT
+    ///   menu TEXT         the context-menu button of the list row with that title
+    ///   text NAME=TEXT    sends TEXT to the subscriber NAME (through ClientController.Texts; the
+    ///                     app has no page to write a text)
     ///   ptt down|up       a finger down on, or off, the push-to-talk button
     ///   back              the back button
     ///   show              prints the page shown again
@@ -32,6 +37,9 @@ namespace TurboVUi.AndroidHost
             {
                 case "tap": Tap(page, argument); break;
                 case "type": Type(page, argument); break;
+                case "choose": Choose(argument); break;
+                case "menu": Menu(page, argument); break;
+                case "text": SendText(argument); break;
                 case "ptt": Touch(page, argument == "down" ? MotionEventActions.Down : MotionEventActions.Up); break;
                 case "back": page.Navigation.PopAsync(); break;
                 case "show": global::AndroidHost.Current.Print(PageText.Describe(page)); break;
@@ -57,6 +65,13 @@ namespace TurboVUi.AndroidHost
             }
             foreach (Element element in Elements(shown))
             {
+                if (element is ImageButton icon && (icon.Source as FileImageSource)?.File == text)
+                {
+                    icon.SendPressed();
+                    icon.SendReleased();
+                    icon.SendClicked();
+                    return;
+                }
                 if (element is Button button && button.Text == text)
                 {
                     ((IButtonController)button).SendClicked();
@@ -85,6 +100,33 @@ namespace TurboVUi.AndroidHost
                 }
             }
             global::AndroidHost.Current.Print("Nothing to tap: " + text);
+        }
+
+        private static void Choose(string button)
+        {
+            object pending = global::AndroidHost.Current.PendingChoice;
+            global::AndroidHost.Current.PendingChoice = null;
+            if (pending is ActionSheetArguments sheet) sheet.SetResult(button);
+            else if (pending is AlertArguments alert) alert.SetResult(button == alert.Accept);
+            else global::AndroidHost.Current.Print("Nothing to choose from");
+        }
+
+        private static void Menu(Page page, string title)
+        {
+            ListViewItemModel row = Elements(page).OfType<ListView>().SelectMany(l => (l.ItemsSource as IEnumerable ?? new object[0]).OfType<ListViewItemModel>())
+                .FirstOrDefault(r => r.Title == title && r.IsContextMenuIconVisible);
+            if (row == null) global::AndroidHost.Current.Print("No menu on row: " + title);
+            else row.ContextMenuClickCommand.Execute(null);
+        }
+
+        private static void SendText(string argument)
+        {
+            int equals = argument.IndexOf('=');
+            string name = argument.Substring(0, equals);
+            var controller = TurboVUiAppController.TurboVUIClient.Instance.ClientController;
+            var status = controller.Statuses.GetAllSubscriberStatus().FirstOrDefault(s => s.user.ToDisplayString() == name);
+            if (status == null) global::AndroidHost.Current.Print("No subscriber: " + name);
+            else controller.Texts.SendText(argument.Substring(equals + 1), status.user);
         }
 
         /// <summary>

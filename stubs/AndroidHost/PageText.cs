@@ -31,6 +31,9 @@ namespace TurboVUi.AndroidHost
                 case Label label when !string.IsNullOrEmpty(label.Text):
                     text.Append("\n" + indent + "label: " + label.Text);
                     return;
+                case ImageButton icon when icon.Source is FileImageSource file:
+                    text.Append("\n" + indent + "icon: " + file.File);
+                    return;
                 case Button button when !string.IsNullOrEmpty(button.Text):
                     text.Append("\n" + indent + "button: " + button.Text);
                     return;

@@ -144,10 +144,5 @@ namespace TurboVUiGateway
         }
 
         partial void CallKept(CallRecord call);
-
-        private QueryMostRecentHistoryReply MostRecentHistory(QueryHistoryFilter filter)
-        {
-            return new QueryMostRecentHistoryReply();
-        }
     }
 }

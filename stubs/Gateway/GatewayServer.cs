@@ -41,6 +41,8 @@ namespace TurboVUiGateway
             listener.RegisterObject<SetClientModeMsg>((c, a) => Log(c, "SetClientModeMsg " + a.Payload.mode), false);
             listener.RegisterObject<QueryMostRecentHistoryMsg>(OnQueryMostRecentHistory, false);
             RegisterRelays();
+            RegisterMessages();
+            RegisterHistory();
             presenceTimer = new Timer(state => SendPresence(), null, TimeSpan.FromSeconds(20), TimeSpan.FromSeconds(20));
         }
 
@@ -65,6 +67,7 @@ namespace TurboVUiGateway
             public PCUserEx User;
             public bool Welcomed;
             public MobileGpsInfo Gps = new MobileGpsInfo();
+            public volatile object Replay;
         }
 
         private ClientSession Session(object connection)
@@ -144,7 +147,7 @@ namespace TurboVUiGateway
                 session.Welcomed = true;
                 Welcome(session);
             }
-            Reply(connection, args, MostRecentHistory(args.Payload.Filter));
+            Reply(connection, args, MostRecentHistory(session, args.Payload.Filter));
         }
 
         private void Welcome(ClientSession session)
