@@ -208,7 +208,12 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Render(Element element, AContext context)
         {
             if (element is VisualElement visual && GetRenderer(visual) == null && Registrar.Registered.GetHandlerTypeForObject(visual) != null)
-                renderers.Add(visual, CreateRendererWithContext(visual, context));
+            {
+                var renderer = CreateRendererWithContext(visual, context);
+                renderers.Add(visual, renderer);
+                // The native view is laid out on the screen once it is attached.
+                if (renderer is global::Android.Views.ViewGroup group) AndroidHost.Current.Post(() => group.Layout(0, 0, 1080, 1920));
+            }
             if (element is IElementController controller)
                 foreach (var child in controller.LogicalChildren.ToArray()) Render(child, context);
         }

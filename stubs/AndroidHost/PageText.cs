@@ -1,7 +1,9 @@
 using System.Collections;
 using System.Linq;
 using System.Text;
+using DrabeLio.Core;
 using TurboVUiForms;
+using ValneTia.XamarinFormsUI;
 using Xamarin.Forms;
 
 namespace TurboVUi.AndroidHost
@@ -39,6 +41,11 @@ namespace TurboVUi.AndroidHost
                     return;
                 case Entry entry:
                     text.Append("\n" + indent + "entry: " + (entry.Text ?? "") + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")"));
+                    return;
+                case CTIGoogleMapView map:
+                    text.Append("\n" + indent + "map" + (map.CenterOnInitialPoint ? " centred on " + map.CurLat + ", " + map.CurLong : ""));
+                    foreach (Route route in map.Routes.Where(r => r.Visible).ToArray())
+                        text.Append("\n" + indent + "route: " + route.Name + " at " + route.CurrentPoint.LatLong.Latitude + ", " + route.CurrentPoint.LatLong.Longitude + " (" + route.Status + ")");
                     return;
                 case ListView list:
                     foreach (object item in (list.ItemsSource as IEnumerable ?? new object[0]))

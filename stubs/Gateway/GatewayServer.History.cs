@@ -13,7 +13,7 @@ namespace TurboVUiGateway
         {
             listener.RegisterObject<QueryHistoryMsg>(OnQueryHistory, false);
             listener.RegisterObject<HistoryAudioFileStartMsg>(OnHistoryAudioFileStart, false);
-            listener.RegisterObject<HistoryAudioFileStopMsg>((c, a) => { Log(c, "HistoryAudioFileStopMsg"); Session(c).Replay = null; }, false);
+            listener.RegisterObject<HistoryAudioFileStopMsg>(OnHistoryAudioFileStop, false);
         }
 
         /// <summary>
@@ -101,6 +101,15 @@ namespace TurboVUiGateway
         }
 
         /// <summary>
+        /// Ends the replay where it is; the client has paused it already.
+        /// </summary>
+        private void OnHistoryAudioFileStop(object connection, MessageReceivedArgs<HistoryAudioFileStopMsg> args)
+        {
+            Log(connection, "HistoryAudioFileStopMsg");
+            Session(connection).Replay = null;
+        }
+
+        /// <summary>
         /// Plays a kept call back from the position asked (0 to 1), a recorded buffer at a time at
         /// the pace it was recorded, then reports the player idle. A stop or a new start ends it.
         /// </summary>
@@ -123,7 +132,8 @@ namespace TurboVUiGateway
                     Send(session, new HistoryAudioFileDataMsg { aid = call.AudioId, data = call.Data[i], pos = (i + 1) / (float)count });
                     Thread.Sleep(200);
                 }
-                if (session.Replay == replay) session.Replay = null;
+                if (session.Replay != replay) return;
+                session.Replay = null;
                 Send(session, new HistoryAudioFileStateChangeMsg { audioFormat = call.Format, audioId = call.AudioId, state = FILESTREAMERSTATE.FST_IDLE });
             }) { IsBackground = true }.Start();
         }

@@ -20,6 +20,21 @@ namespace TurboVUiGateway
             listener.RegisterObject<RemoteCheckRadioMsg>(OnRemoteCheckRadio, false);
             listener.RegisterObject<CallAlertMsg>((c, a) => Log(c, "CallAlertMsg to " + a.Payload.user?.ToDisplayString()), false);
             listener.RegisterObject<EmergencyStateMsg>(OnEmergencyState, false);
+            listener.RegisterObject<UpdateMobileGpsInfoMsg>(OnUpdateMobileGpsInfo, false);
+        }
+
+        /// <summary>
+        /// Keeps the client's position and tells the others, as its current location.
+        /// </summary>
+        private void OnUpdateMobileGpsInfo(object connection, MessageReceivedArgs<UpdateMobileGpsInfoMsg> args)
+        {
+            ClientSession session = Session(connection);
+            UpdateMobileGpsInfoMsg gps = args.Payload;
+            Log(connection, "UpdateMobileGpsInfoMsg " + gps.Status + " " + gps.Lat + "," + gps.Lon + " speed " + gps.Speed);
+            if (session.User == null) return;
+            session.Gps = new MobileGpsInfo { Status = MobileGpsStatus.CurrentLocation, Lat = gps.Lat, Lon = gps.Lon, Speed = gps.Speed };
+            foreach (ClientSession other in Others(session))
+                Send(other, Presence(new[] { session }, true));
         }
 
         /// <summary>
