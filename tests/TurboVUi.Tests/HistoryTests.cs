@@ -20,13 +20,6 @@ namespace TurboVUi.Tests
             this.gateway = gateway;
         }
 
-        private static User Subscriber(Phone phone, string name)
-        {
-            UserAvailabilityStructV2 status = null;
-            Wait.Until(() => (status = phone.Controller.Statuses.GetAllSubscriberStatus().FirstOrDefault(s => s.user.name == name)) != null);
-            return status?.user;
-        }
-
         /// <summary>
         /// ann talks for a moment on the channel; bob hears it. Returns the call's stream id.
         /// </summary>
@@ -43,7 +36,7 @@ namespace TurboVUi.Tests
             ann.Controller.Calls.StopTransmitting();
             Assert.True(Wait.Until(() => idle));
             Environment.SetEnvironmentVariable("TURBOVUI_MIC", null);
-            return bob.Controller.AudioHistoryPlayer.GetAudioByCallId(bob.Controller.AudioHistoryPlayer.GetLastCallId(Subscriber(bob, "ann")));
+            return bob.Controller.AudioHistoryPlayer.GetAudioByCallId(bob.Controller.AudioHistoryPlayer.GetLastCallId(bob.Subscriber("ann")));
         }
 
         [Fact]
@@ -57,13 +50,13 @@ namespace TurboVUi.Tests
                     using (var bob = new Phone(gateway.Port, "bob", "bob123"))
                     {
                         Assert.NotNull(Talk(ann, bob, speaker));
-                        ann.Controller.Texts.SendText("Back at base", Subscriber(ann, "bob"));
+                        ann.Controller.Texts.SendText("Back at base", ann.Subscriber("bob"));
                     }
                     using (var bob = new Phone(gateway.Port, "bob", "bob123"))
                     {
                         Assert.True(Wait.Until(() => bob.Controller.History.GetRecentHistory().Any(e => e.user.name == "ann")));
 
-                        var fetcher = bob.Controller.History.GetHistoryFetcherForUser(Subscriber(bob, "ann"));
+                        var fetcher = bob.Controller.History.GetHistoryFetcherForUser(bob.Subscriber("ann"));
                         var page = fetcher.Next(TimeSpan.FromSeconds(3)).ToList();
                         Assert.NotEmpty(page.OfType<GWAudioHistoryEventV2>());
                         Assert.Equal("Back at base", Assert.Single(page.OfType<GWTextHistoryEvent>()).text);

@@ -15,13 +15,6 @@ namespace TurboVUi.Tests
             this.gateway = gateway;
         }
 
-        private static User Subscriber(Phone phone, string name)
-        {
-            UserAvailabilityStructV2 status = null;
-            Wait.Until(() => (status = phone.Controller.Statuses.GetAllSubscriberStatus().FirstOrDefault(s => s.user.name == name)) != null);
-            return status?.user;
-        }
-
         [Fact]
         public void TextIsEchoedToTheSenderAndDeliveredToTheAddressee()
         {
@@ -33,7 +26,7 @@ namespace TurboVUi.Tests
                 a.Controller.Texts.TextMessageSent += m => echoed = m;
                 b.Controller.Texts.TextMessageReceived += m => received = m;
 
-                a.Controller.Texts.SendText("Gate 3 is open", Subscriber(a, "bob"));
+                a.Controller.Texts.SendText("Gate 3 is open", a.Subscriber("bob"));
 
                 Assert.True(Wait.Until(() => echoed != null && received != null));
                 Assert.Equal("Gate 3 is open", received.text);
@@ -51,7 +44,7 @@ namespace TurboVUi.Tests
                 a.Controller.Statuses.SubscriberStatusRemoved += (m, s) => removed |= s.user.name == "bob";
                 using (var b = new Phone(gateway.Port, "bob", "bob123"))
                 {
-                    Assert.NotNull(Subscriber(a, "bob"));
+                    Assert.NotNull(a.Subscriber("bob"));
                     Assert.Equal(new[] { "Truck 1", "Truck 2" }, a.Controller.Statuses.GetAllSubscriberStatus().Where(s => s.user.isMototrboRadio).Select(s => s.user.name).OrderBy(n => n));
                 }
                 Assert.True(Wait.Until(() => removed));
@@ -63,8 +56,8 @@ namespace TurboVUi.Tests
         {
             using (var a = new Phone(gateway.Port, "ann", "ann123"))
             {
-                Assert.Equal(RadioCheckResult.Available, a.Controller.Statuses.RemoteCheckRadio(Subscriber(a, "Truck 1"), System.TimeSpan.FromSeconds(5)));
-                Assert.Equal(RadioCheckResult.Unavailable, a.Controller.Statuses.RemoteCheckRadio(Subscriber(a, "Truck 2"), System.TimeSpan.FromSeconds(5)));
+                Assert.Equal(RadioCheckResult.Available, a.Controller.Statuses.RemoteCheckRadio(a.Subscriber("Truck 1"), System.TimeSpan.FromSeconds(5)));
+                Assert.Equal(RadioCheckResult.Unavailable, a.Controller.Statuses.RemoteCheckRadio(a.Subscriber("Truck 2"), System.TimeSpan.FromSeconds(5)));
             }
         }
 

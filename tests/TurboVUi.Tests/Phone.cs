@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DrabeLio.Core.ApplicationModels.Objects;
 using DrabeLio.Core.Client;
 using DrabeLio.Core.Client.Managers;
@@ -28,6 +29,16 @@ namespace TurboVUi.Tests
         }
 
         public ClientController Controller { get; private set; }
+
+        /// <summary>
+        /// The subscriber of that name once the phone lists it; null when it does not in time.
+        /// </summary>
+        public TurboVUi.User Subscriber(string name)
+        {
+            TurboVUi.UserAvailabilityStructV2 status = null;
+            Wait.Until(() => (status = Controller.Statuses.GetAllSubscriberStatus().FirstOrDefault(s => s.user.name == name)) != null);
+            return status?.user;
+        }
 
         public void Dispose()
         {
