@@ -79,8 +79,19 @@ public sealed class AndroidHost
     /// <summary>Runs queued main-thread work until the queue stays empty for idleMs.</summary>
     public void RunPending(int idleMs = 50) { while (RunNext(idleMs)) { } }
     /// <summary>Runs one piece of queued main-thread work, waiting up to waitMs for it; false when none came.</summary>
-    public bool RunNext(int waitMs) { if (!mainQueue.TryTake(out var a, waitMs)) return false; Run(a); return true; }
-    void Run(Action a) { try { a(); } catch (Exception e) { if (!Android.Runtime.AndroidEnvironment.Raise(e)) throw; } }
+    public bool RunNext(int waitMs) { MainThreadId = Environment.CurrentManagedThreadId; if (!mainQueue.TryTake(out var a, waitMs)) return false; Run(a); return true; }
+    void Run(Action a)
+    {
+        // As on Android's main looper, an await started here resumes on the main thread.
+        SynchronizationContext.SetSynchronizationContext(mainContext);
+        try { a(); } catch (Exception e) { if (!Android.Runtime.AndroidEnvironment.Raise(e)) throw; }
+    }
+    sealed class MainThreadContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state) => AndroidHost.Current.Post(() => d(state));
+        public override SynchronizationContext CreateCopy() => this;
+    }
+    readonly SynchronizationContext mainContext = new MainThreadContext();
 
     // ---- process / application ----
     public TApp CreateApplication<TApp>() where TApp : Application
@@ -114,7 +125,7 @@ public sealed class AndroidHost
         if (dlg != null && dlg.DispatchKey(code, e)) return true;
         return action == KeyEventActions.Down ? Activity.OnKeyDown(code, e) : Activity.OnKeyUp(code, e);
     }
-    internal void StartActivity(Context from, Intent intent) { StartedActivities.Add(intent); Log("ActivityManager", "START " + intent); }
+    internal void StartActivity(Context from, Intent intent) { StartedActivities.Add(intent); Print("Activity started: " + intent); }
     internal void ShowDialog(Dialog d)
     {
         if (!Dialogs.Contains(d)) Dialogs.Add(d);

@@ -11,7 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
-namespace TurboVUi.AndroidHost
+namespace TurboVUiAndroidHost
 {
     /// <summary>
     /// What a user does, one line of standard input each, carried out on the main thread:
@@ -23,6 +23,7 @@ namespace TurboVUi.AndroidHost
     ///   text NAME=TEXT    sends TEXT to the subscriber NAME (through ClientController.Texts; the
     ///                     app has no page to write a text)
     ///   ptt down|up       a finger down on, or off, the push-to-talk button
+    ///   slide TEXT=VALUE  moves the slider under the label starting with TEXT to VALUE
     ///   back              the back button
     ///   show              prints the page shown again
     ///   wait MS           waits before the next line
@@ -41,6 +42,7 @@ namespace TurboVUi.AndroidHost
                 case "menu": Menu(page, argument); break;
                 case "text": SendText(argument); break;
                 case "ptt": Touch(page, argument == "down" ? MotionEventActions.Down : MotionEventActions.Up); break;
+                case "slide": Slide(page, argument); break;
                 case "back": page.Navigation.PopAsync(); break;
                 case "show": global::AndroidHost.Current.Print(PageText.Describe(page)); break;
                 case "": break;
@@ -94,7 +96,7 @@ namespace TurboVUi.AndroidHost
                     {
                         TapGestureRecognizer tap = (target as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                         if (tap == null) continue;
-                        tap.Command?.Execute(tap.CommandParameter);
+                        tap.SendTapped((View)target);
                         return;
                     }
                 }
@@ -138,6 +140,17 @@ namespace TurboVUi.AndroidHost
             var renderer = button == null ? null : Platform.GetRenderer(button) as ButtonRenderer;
             if (renderer == null) global::AndroidHost.Current.Print("No push-to-talk button on this page");
             else renderer.Control.DispatchTouch(new MotionEvent(action));
+        }
+
+        private static void Slide(Page page, string argument)
+        {
+            int equals = argument.IndexOf('=');
+            string text = argument.Substring(0, equals);
+            Page shown = page is TabbedPage tabs ? tabs.CurrentPage : page;
+            Label label = Elements(shown).OfType<Label>().FirstOrDefault(l => l.Text != null && l.Text.StartsWith(text));
+            Slider slider = (label?.Parent as Layout<View>)?.Children.OfType<Slider>().FirstOrDefault();
+            if (slider == null) global::AndroidHost.Current.Print("No slider: " + text);
+            else slider.Value = double.Parse(argument.Substring(equals + 1), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static void Type(Page page, string argument)

@@ -6,7 +6,7 @@ using TurboVUiForms;
 using ValneTia.XamarinFormsUI;
 using Xamarin.Forms;
 
-namespace TurboVUi.AndroidHost
+namespace TurboVUiAndroidHost
 {
     /// <summary>
     /// A page as text: its type and title, then its labels, buttons, entries and list rows.
@@ -38,6 +38,12 @@ namespace TurboVUi.AndroidHost
                     return;
                 case Button button when !string.IsNullOrEmpty(button.Text):
                     text.Append("\n" + indent + "button: " + button.Text);
+                    return;
+                case Switch toggle:
+                    text.Append("\n" + indent + "switch: " + (toggle.IsToggled ? "on" : "off"));
+                    return;
+                case Slider slider:
+                    text.Append("\n" + indent + "slider: " + slider.Value);
                     return;
                 case Entry entry:
                     text.Append("\n" + indent + "entry: " + (entry.Text ?? "") + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")"));

@@ -9,7 +9,7 @@ using Droid;
 using TurboVUiForms;
 using Xamarin.Forms;
 
-namespace TurboVUi.AndroidHost
+namespace TurboVUiAndroidHost
 {
     public static class Program
     {

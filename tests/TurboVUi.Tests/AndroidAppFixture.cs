@@ -33,6 +33,31 @@ namespace TurboVUi.Tests
             get { return (Application.Current.MainPage as NavigationPage)?.CurrentPage ?? Application.Current.MainPage; }
         }
 
+        /// <summary>
+        /// Something the user does, as stubs/AndroidHost takes it from its input, on the main thread.
+        /// </summary>
+        public void Do(string command)
+        {
+            bool done = false;
+            Host.Post(() => { TurboVUiAndroidHost.Commands.Run(command, CurrentPage); done = true; });
+            Until(() => done);
+            Until(() => false, 300);
+        }
+
+        /// <summary>
+        /// Runs the main thread until the condition holds (true) or the time is up (false).
+        /// </summary>
+        public bool Until(Func<bool> condition, int timeoutMs = 8000)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.ElapsedMilliseconds > timeoutMs) return false;
+                Host.RunNext(20);
+            }
+            return true;
+        }
+
         public void Dispose()
         {
             Host.Pause();
