@@ -32,7 +32,68 @@ public sealed class AndroidHost
     public Dictionary<string, string> SecureSettings { get; } = new Dictionary<string, string>();
     public HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
     public Func<string, bool> AnswerPermissionRequest { get; set; } = p => true;   // what the user taps
-    public Android.Bluetooth.BluetoothAdapter BluetoothAdapter { get; set; }       // null = no Bluetooth
+    /// <summary>
+    /// The phone's Bluetooth: its bonded devices are the lines of DataFolder/bluetooth.txt,
+    /// "name|address|uuid,uuid|file", all of them connected as headsets; a device's serial port
+    /// (RFCOMM) delivers what its file holds and what is appended to it later. No file, no devices.
+    /// </summary>
+    public Android.Bluetooth.BluetoothAdapter BluetoothAdapter
+    {
+        get
+        {
+            lock (this)
+            {
+                if (adapter != null) return adapter;
+                adapter = new Android.Bluetooth.BluetoothAdapter("StandIn Phone");
+                string list = System.IO.Path.Combine(DataFolder, "bluetooth.txt");
+                if (!System.IO.File.Exists(list)) return adapter;
+                foreach (string line in System.IO.File.ReadAllLines(list).Where(l => l.Contains('|') && !l.StartsWith("#")))
+                {
+                    string[] part = line.Split('|');
+                    string file = part.Length > 3 ? part[3].Trim() : null;
+                    var device = new Android.Bluetooth.BluetoothDevice(part[0].Trim(), part[1].Trim(), Android.Bluetooth.BluetoothDeviceType.Classic,
+                        part[2].Split(',').Select(u => u.Trim()).Where(u => u.Length > 0).ToArray());
+                    if (!string.IsNullOrEmpty(file)) device.RfcommPeer = () => new FollowedFile(System.IO.Path.Combine(DataFolder, file));
+                    adapter.Bonded.Add(device);
+                    adapter.HeadsetProxy.Connected.Add(device);
+                }
+                return adapter;
+            }
+        }
+    }
+    Android.Bluetooth.BluetoothAdapter adapter;
+
+    /// <summary>A file read as a serial port: a read waits for bytes appended later, until closed.</summary>
+    sealed class FollowedFile : System.IO.Stream
+    {
+        readonly System.IO.FileStream file;
+        volatile bool closed;
+        public FollowedFile(string path) { file = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite); }
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            try
+            {
+                while (!closed)
+                {
+                    int n = file.Read(buffer, offset, count);
+                    if (n > 0) return n;
+                    Thread.Sleep(50);
+                }
+            }
+            catch (ObjectDisposedException) { }
+            return 0;
+        }
+        protected override void Dispose(bool disposing) { closed = true; file.Dispose(); base.Dispose(disposing); }
+        public override bool CanRead => true;
+        public override bool CanSeek => false;
+        public override bool CanWrite => false;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => file.Position; set => throw new NotSupportedException(); }
+        public override void Flush() { }
+        public override long Seek(long offset, System.IO.SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
+        public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+    }
     public PackageManager PackageManager { get; } = new PackageManager();
     public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
     public ContentResolver ContentResolver { get; } = new ContentResolver();

@@ -18,11 +18,14 @@ namespace TurboVUiAndroidHost
     ///   tap TEXT          a toolbar item or icon button (by text or icon file), button, tab, list row
     ///                     (by title) or tappable label with that text on the page shown
     ///   type HINT=TEXT    types TEXT into the entry whose hint is HINT
-    ///   choose TEXT       answers the alert or action sheet shown last with its button TEXT
+    ///   choose TEXT       answers the dialog, alert or action sheet shown last with its button TEXT
     ///   menu TEXT         the context-menu button of the list row with that title
     ///   text NAME=TEXT    sends TEXT to the subscriber NAME (through ClientController.Texts; the
     ///                     app has no page to write a text)
     ///   ptt down|up       a finger down on, or off, the push-to-talk button
+    ///   key down|up CODE  a hardware key (Android key code) goes down or up
+    ///   notification ID   taps the notification with that id
+    ///   removetask        swipes the app away from the recent apps
     ///   slide TEXT=VALUE  moves the slider under the label starting with TEXT to VALUE
     ///   back              the back button
     ///   show              prints the page shown again
@@ -43,6 +46,9 @@ namespace TurboVUiAndroidHost
                 case "text": SendText(argument); break;
                 case "ptt": Touch(page, argument == "down" ? MotionEventActions.Down : MotionEventActions.Up); break;
                 case "slide": Slide(page, argument); break;
+                case "key": Key(argument); break;
+                case "notification": global::AndroidHost.Current.TapNotification(int.Parse(argument)); break;
+                case "removetask": global::AndroidHost.Current.RemoveTask(); break;
                 case "back": page.Navigation.PopAsync(); break;
                 case "show": global::AndroidHost.Current.Print(PageText.Describe(page)); break;
                 case "": break;
@@ -104,8 +110,20 @@ namespace TurboVUiAndroidHost
             global::AndroidHost.Current.Print("Nothing to tap: " + text);
         }
 
+        private static void Key(string argument)
+        {
+            string[] part = argument.Split(' ');
+            global::AndroidHost.Current.PressKey((Keycode)int.Parse(part[1]), part[0] == "down" ? KeyEventActions.Down : KeyEventActions.Up);
+        }
+
         private static void Choose(string button)
         {
+            var dialog = global::AndroidHost.Current.Dialogs.LastOrDefault(d => d.IsShowing) as global::Android.App.AlertDialog;
+            if (dialog != null && (dialog.PositiveButtonText == button || dialog.NegativeButtonText == button))
+            {
+                dialog.Click(dialog.PositiveButtonText == button ? -1 : -2);
+                return;
+            }
             object pending = global::AndroidHost.Current.PendingChoice;
             global::AndroidHost.Current.PendingChoice = null;
             if (pending is ActionSheetArguments sheet) sheet.SetResult(button);

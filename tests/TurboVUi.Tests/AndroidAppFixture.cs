@@ -18,6 +18,9 @@ namespace TurboVUi.Tests
             Home = Path.Combine(Path.GetTempPath(), "turbovui-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("TURBOVUI_HOME", Home);
+            // A bonded PTT headset, connected, whose serial port is the file headset.txt.
+            File.WriteAllText(Path.Combine(Home, "bluetooth.txt"), "APTT Headset|00:11:22:33:44:55|00001108-0000-1000-8000-00805f9b34fb,00001101-0000-1000-8000-00805f9b34fb|headset.txt\n");
+            File.WriteAllText(Path.Combine(Home, "headset.txt"), "");
             Host = AndroidHost.Current;
             Host.CreateApplication<TurboVUIAndroidApplication>();
             Activity = Host.LaunchActivity<MainActivity>();

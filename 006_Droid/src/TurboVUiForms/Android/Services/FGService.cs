@@ -189,10 +189,10 @@ namespace TurboVUiForms.Android.Services
         {
             base.OnTaskRemoved(rootIntent);
 
-            // The service survives a swipe only if the radio is Connected and the user chose to
+            // The service survives a swipe only if the radio is logged in and the user chose to
             // keep the connection on app close. Any other combination stops it.
             bool allowKill = true;
-            if ((TurboVUiAppController.TurboVUIClient.Instance.ClientController.Connection.ConnectionStatus == ClientConnectionStatus.Connected &&
+            if ((TurboVUiAppController.TurboVUIClient.Instance.ClientController.Connection.ConnectionStatus == ClientConnectionStatus.LoggedIn &&
                 TurboVUiAppController.TurboVUIClient.Instance.ClientPreferences.MaintainRadioConnectionOnAppClose == true))
             {
                 allowKill = false;

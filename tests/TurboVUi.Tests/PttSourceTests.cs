@@ -1,0 +1,87 @@
+using System.IO;
+using System.Threading;
+using Android.Views;
+using TurboVUiAppController;
+using ValneTia.Common;
+using Xunit;
+
+namespace TurboVUi.Tests
+{
+    [Collection("Android app")]
+    public class PttSourceTests
+    {
+        private readonly AndroidAppFixture app;
+
+        public PttSourceTests(AndroidAppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// The settled PTT state that PTTDown and PTTUp drive, as the live screen owns it.
+        /// </summary>
+        private static Debounce WatchPtt()
+        {
+            var debounce = new Debounce(50, 50);
+            TurboVUIClient.Instance.debounce = debounce;
+            return debounce;
+        }
+
+        [Fact]
+        public void HeadsetPressAndReleaseOnItsSerialPortReachPttDownAndUp()
+        {
+            Debounce ptt = WatchPtt();
+            var headset = TurboVUIClient.Instance.BluetoothManager.ActiveDevice;
+            Assert.Equal("APTT Headset", headset.Name);
+            try
+            {
+                Assert.True(headset.StartConnectionTest());
+                File.AppendAllText(Path.Combine(app.Home, "headset.txt"), "+PTT=P\r\n");
+                Assert.True(Wait.Until(() => ptt.CurrentValue));
+                File.AppendAllText(Path.Combine(app.Home, "headset.txt"), "+PTT=R\r\n");
+                Assert.True(Wait.Until(() => !ptt.CurrentValue));
+            }
+            finally
+            {
+                headset.StopConnectionTest();
+                ((ValneTia.Android.Bluetooth.DroidBluetoothDevice)headset).DisconnectSpp();
+                TurboVUIClient.Instance.debounce = null;
+            }
+        }
+
+        [Fact]
+        public void TheConfiguredHardwareKeyReachesPttDownAndUpAndOtherKeysDoNot()
+        {
+            Debounce ptt = WatchPtt();
+            TurboVUIClient.Instance.AltPttSources.HardwarePttButtonId = 27;
+            try
+            {
+                Assert.False(app.Host.PressKey((Keycode)24, KeyEventActions.Down));
+                Thread.Sleep(150);
+                Assert.False(ptt.CurrentValue);
+
+                Assert.True(app.Host.PressKey((Keycode)27, KeyEventActions.Down));
+                Assert.True(Wait.Until(() => ptt.CurrentValue));
+                Assert.True(app.Host.PressKey((Keycode)27, KeyEventActions.Up));
+                Assert.True(Wait.Until(() => !ptt.CurrentValue));
+            }
+            finally
+            {
+                TurboVUIClient.Instance.AltPttSources.HardwarePttButtonId = 0;
+                TurboVUIClient.Instance.debounce = null;
+            }
+        }
+
+        [Fact]
+        public void TappingANotificationClearsIt()
+        {
+            TurboVUIClient.Instance.DeviceNativeCall.LocalNotification(11, "Text message received from ann: hi");
+            Assert.True(app.Host.Notifications.ContainsKey(11));
+
+            app.Host.TapNotification(11);
+            app.Host.RunPending();
+
+            Assert.False(app.Host.Notifications.ContainsKey(11));
+        }
+    }
+}
