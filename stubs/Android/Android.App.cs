@@ -1,3 +1,5 @@
+// Stand-in for Android.App of Mono.Android (Application, Activity, Service, dialogs, notifications):
+// the members the app calls; lifecycle methods do nothing, dialogs and notifications are printed.
 using System;
 using System.Collections.Generic;
 using Android.Content;

@@ -1,3 +1,6 @@
+// Stand-in for Android.Bluetooth and Android.Media of Mono.Android: the adapter, devices and serial
+// sockets the Bluetooth code calls (devices from AndroidHost.BluetoothAdapter), the audio manager,
+// sound pool (a played sound is printed) and audio effects list.
 using System;
 using System.Collections.Generic;
 using System.IO;

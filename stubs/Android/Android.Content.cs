@@ -1,3 +1,5 @@
+// Stand-in for Android.Content of Mono.Android (Context, Intent, receivers, package info): the members
+// the app calls; the system side is AndroidHost.
 using System;
 using System.Collections.Generic;
 using Android.OS;

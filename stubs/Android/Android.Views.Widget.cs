@@ -1,3 +1,5 @@
+// Stand-in for Android.Views and Android.Widget of Mono.Android: views with touch events, keys,
+// spinners and toasts (a toast is printed), the members the app calls.
 using System;
 using System.Collections.Generic;
 using Android.Content;

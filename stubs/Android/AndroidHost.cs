@@ -102,7 +102,6 @@ public sealed class AndroidHost
     public Application Application { get; private set; }
     public Activity Activity { get; private set; }
     public List<string> Logcat { get; } = new List<string>();
-    public List<Intent> StartedActivities { get; } = new List<Intent>();
     public List<Dialog> Dialogs { get; } = new List<Dialog>();
     public Dictionary<int, Notification> Notifications { get; } = new Dictionary<int, Notification>();
     public Dictionary<string, NotificationChannel> Channels { get; } = new Dictionary<string, NotificationChannel>();
@@ -111,7 +110,6 @@ public sealed class AndroidHost
     public bool ScoOn { get; private set; }
     /// <summary>The alert or action sheet shown last, until the user answers it.</summary>
     public object PendingChoice { get; set; }
-    public bool Killed { get; private set; }
 
     readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
     readonly List<(Context ctx, BroadcastReceiver r, IntentFilter f)> receivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
@@ -129,7 +127,6 @@ public sealed class AndroidHost
         systemServices[Context.ConnectivityService] = new Android.Net.ConnectivityManager();
     }
 
-    public T SystemService<T>(string name) where T : Java.Lang.Object => (T)systemServices[name];
     internal Java.Lang.Object GetSystemService(string name) => systemServices.TryGetValue(name, out var s) ? s : null;
     public void Log(string tag, string msg, char level = 'I') { lock (Logcat) Logcat.Add($"{level}/{tag}: {msg}"); }
     internal string RunCommand(string cmd) { lock (Logcat) return cmd.StartsWith("logcat") ? string.Join("\n", Logcat) : ""; }
@@ -164,7 +161,7 @@ public sealed class AndroidHost
         app.OnCreate();
         return app;
     }
-    internal void KillProcess(int pid) { Killed = true; Log("Process", "killProcess " + pid, 'W'); }
+    internal void KillProcess(int pid) { Log("Process", "killProcess " + pid, 'W'); }
 
     // ---- activities ----
     public TAct LaunchActivity<TAct>(Bundle savedState = null) where TAct : Activity, new()
@@ -175,7 +172,6 @@ public sealed class AndroidHost
         return a;
     }
     public void Pause() { Activity.PerformPause(); Activity.PerformStop(); }
-    public void Resume() { Activity.PerformStart(); Activity.PerformResume(); }
     public void NewIntent(Intent i) { Activity.PerformPause(); Activity.PerformNewIntent(i); Activity.PerformResume(); }
     public void TapNotification(int id) => NewIntent(Notifications[id].ContentIntent.Intent);
     /// <summary>A hardware key: to the focused dialog if one shows, else to the activity.</summary>
@@ -186,7 +182,7 @@ public sealed class AndroidHost
         if (dlg != null && dlg.DispatchKey(code, e)) return true;
         return action == KeyEventActions.Down ? Activity.OnKeyDown(code, e) : Activity.OnKeyUp(code, e);
     }
-    internal void StartActivity(Context from, Intent intent) { StartedActivities.Add(intent); Print("Activity started: " + intent); }
+    internal void StartActivity(Context from, Intent intent) { Print("Activity started: " + intent); }
     internal void ShowDialog(Dialog d)
     {
         if (!Dialogs.Contains(d)) Dialogs.Add(d);
@@ -216,7 +212,6 @@ public sealed class AndroidHost
     internal Intent RegisterReceiver(Context ctx, BroadcastReceiver r, IntentFilter f) { lock (receivers) receivers.Add((ctx, r, f)); return null; }
     internal void UnregisterReceiver(BroadcastReceiver r)
     { lock (receivers) { if (receivers.RemoveAll(x => x.r == r) == 0) throw new ArgumentException("Receiver not registered: " + r); } }
-    public int ReceiverCount(string action) { lock (receivers) return receivers.Count(x => x.f.HasAction(action)); }
     /// <summary>Delivers on the main thread, as Android does.</summary>
     public void SendBroadcast(Intent intent)
     {
@@ -245,12 +240,8 @@ public sealed class AndroidHost
         var svc = GetOrCreateService(intent.ComponentType);
         var name = new ComponentName(PackageName, intent.ComponentType.FullName);
         Post(() => conn.OnServiceConnected(name, svc.OnBind(intent)));
-        boundConnections.Add((svc, conn, name));
         return true;
     }
-    readonly List<(Service s, IServiceConnection c, ComponentName n)> boundConnections = new List<(Service, IServiceConnection, ComponentName)>();
-    /// <summary>The service's process dies: bound clients get OnServiceDisconnected.</summary>
-    public void CrashService(Type t) { foreach (var b in boundConnections.Where(b => b.s.GetType() == t)) Post(() => b.c.OnServiceDisconnected(b.n)); }
     /// <summary>The user swipes the app out of Recents.</summary>
     public void RemoveTask() { foreach (var s in Services.Values.ToList()) s.OnTaskRemoved(Activity?.Intent); }
     Service GetOrCreateService(Type t)

@@ -1,3 +1,4 @@
+// Part of the Android system stand-in (see Program.cs): the user's actions read from standard input.
 using System;
 using System.Collections;
 using System.Collections.Generic;

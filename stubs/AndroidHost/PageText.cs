@@ -1,3 +1,4 @@
+// Part of the Android system stand-in (see Program.cs): the screen, as text.
 using System.Collections;
 using System.Linq;
 using System.Text;

@@ -1,3 +1,4 @@
+// Part of the gateway stand-in (see GatewayServer.cs): its settings file.
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;

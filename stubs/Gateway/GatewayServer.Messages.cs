@@ -1,3 +1,5 @@
+// Part of the gateway stand-in (see GatewayServer.cs): texts, radio checks, call alerts,
+// emergencies and positions.
 using System;
 using System.Collections.Generic;
 using System.Linq;

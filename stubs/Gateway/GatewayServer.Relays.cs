@@ -1,3 +1,4 @@
+// Part of the gateway stand-in (see GatewayServer.cs): channels and calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;

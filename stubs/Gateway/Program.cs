@@ -1,3 +1,4 @@
+// The gateway stand-in's console program (see GatewayServer.cs).
 using System;
 using System.IO;
 using System.Threading;
