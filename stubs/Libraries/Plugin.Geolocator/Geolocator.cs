@@ -1,6 +1,7 @@
 // Stand-in for the Plugin.Geolocator library (not served by any registry): a GPS device that reports
-// the position given in the environment variable TURBOVUI_POSITION ("lat,lon[,speed]") when listening
-// starts and then at the requested interval; it reports nothing when the variable is unset.
+// the position given in the environment variable TURBOVUI_POSITION ("lat,lon[,speed]") once it has a
+// fix, a second after listening starts, and then at the requested interval; it reports nothing when
+// the variable is unset.
 using System;
 using System.Globalization;
 using System.Threading;
@@ -65,7 +66,7 @@ namespace Plugin.Geolocator
             {
                 Position position = ReadPosition();
                 if (position != null) PositionChanged?.Invoke(this, new PositionEventArgs(position));
-            }, null, TimeSpan.Zero, minimumTime);
+            }, null, TimeSpan.FromSeconds(1), minimumTime);
             return Task.CompletedTask;
         }
 
