@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Input;
 
 namespace TurboVUiForms
 {
@@ -46,7 +45,7 @@ namespace TurboVUiForms
             return int.Parse(version.Trim().Split('.')[0]);
         }
 
-        public class DeleteCommand : ICommand
+        public class DeleteCommand : RowCommand
         {
             private readonly GatewayItemModel item;
 
@@ -56,14 +55,8 @@ namespace TurboVUiForms
             }
 
             public event Action<GatewayItemModel> OnExecute;
-            public event EventHandler CanExecuteChanged { add { } remove { } }
 
-            public bool CanExecute(object parameter)
-            {
-                return true;
-            }
-
-            public void Execute(object parameter)
+            public override void Execute(object parameter)
             {
                 OnExecute?.Invoke(item);
             }

@@ -73,9 +73,24 @@ namespace TurboVUiForms
         }
 
         /// <summary>
+        /// A button of a row, always enabled.
+        /// </summary>
+        public abstract class RowCommand : ICommand
+        {
+            public event EventHandler CanExecuteChanged { add { } remove { } }
+
+            public bool CanExecute(object parameter)
+            {
+                return true;
+            }
+
+            public abstract void Execute(object parameter);
+        }
+
+        /// <summary>
         /// The row's context-menu button: a tap raises OnClick with the row.
         /// </summary>
-        public class ContextMenuCommand : ICommand
+        public class ContextMenuCommand : RowCommand
         {
             private readonly ListViewItemModel item;
 
@@ -85,14 +100,8 @@ namespace TurboVUiForms
             }
 
             public event Action<ListViewItemModel> OnClick;
-            public event EventHandler CanExecuteChanged { add { } remove { } }
 
-            public bool CanExecute(object parameter)
-            {
-                return true;
-            }
-
-            public void Execute(object parameter)
+            public override void Execute(object parameter)
             {
                 OnClick?.Invoke(item);
             }
