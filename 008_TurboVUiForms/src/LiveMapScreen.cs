@@ -22,11 +22,8 @@ namespace TurboVUiForms
         public LiveMapScreen(TurboVUIClient client, LiveMapApplicationMode mode)
         {
             this.client = client;
-            Mode = mode;
             Title = client.ClientController.Session.GatewayName;
         }
-
-        public LiveMapApplicationMode Mode { get; private set; }
 
         public User TargetUser
         {

@@ -17,10 +17,10 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; } public bool MainLauncher { get; set; } public string Icon { get; set; } public string Theme { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; } public LaunchMode LaunchMode { get; set; } public bool Exported { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; } public LaunchMode LaunchMode { get; set; }
     }
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ServiceAttribute : Attribute { public string Label { get; set; } public string Permission { get; set; } public bool Enabled { get; set; } public bool Exported { get; set; } public string Name { get; set; } }
+    public sealed class ServiceAttribute : Attribute { public string Label { get; set; } public string Permission { get; set; } public bool Enabled { get; set; } public string Name { get; set; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute { public IntentFilterAttribute(string[] actions) { Actions = actions; } public string[] Actions { get; } public string[] Categories { get; set; } }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]

@@ -97,7 +97,6 @@ namespace Android.Media
         [Obsolete] public void StopBluetoothSco() => AndroidHost.Current.ScoRequested(false);
         public int GetStreamMaxVolume(Stream streamType) => 15;
         public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags) => vol[streamType] = index;
-        public int GetStreamVolume(Stream streamType) => vol.TryGetValue(streamType, out var v) ? v : 0;   // host side
     }
     public sealed class AudioAttributes : Java.Lang.Object
     {

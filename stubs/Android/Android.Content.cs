@@ -102,7 +102,6 @@ namespace Android.Content
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
-        public bool Exported { get; set; }
         public string Label { get; set; }
         public string Name { get; set; }
         public string Permission { get; set; }

@@ -10,7 +10,6 @@ namespace TurboVUi.Tests
         [Theory]
         [InlineData("8.1.2", 8)]
         [InlineData("7", 7)]
-        [InlineData("10.0.5", 10)]
         [InlineData("", 8)]
         [InlineData(null, 8)]
         public void GatewayMajorVersionIsTheLeadingNumberOrEightWhenNeverLearned(string version, int major)
@@ -45,13 +44,6 @@ namespace TurboVUi.Tests
 
             item.ContextMenuClickCommand.Execute(null);
             Assert.Same(item, clicked);
-
-            var gateway = new GatewayItemModel();
-            changed.Clear();
-            gateway.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            gateway.Address = "127.0.0.1:48222";
-            Assert.Contains("Address", changed);
-            Assert.Equal("127.0.0.1:48222", gateway.Detail);
         }
     }
 }

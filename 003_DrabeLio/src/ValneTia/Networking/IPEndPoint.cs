@@ -14,10 +14,5 @@ namespace ValneTia.Networking
 
         public string Address { get; private set; }
         public int Port { get; private set; }
-
-        public override string ToString()
-        {
-            return IPAddressHelper.CombineAddressAndPort(Address, Port);
-        }
     }
 }

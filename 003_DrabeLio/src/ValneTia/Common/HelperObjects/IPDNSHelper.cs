@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 
 namespace ValneTia.Common.HelperObjects
 {
@@ -18,11 +17,8 @@ namespace ValneTia.Common.HelperObjects
         /// </summary>
         public static bool CanParseToIp(string address)
         {
-            string host;
-            int port;
-            IPAddress ip;
-            return Split(address, out host, out port) && host.Split('.').Length == 4
-                && IPAddress.TryParse(host, out ip) && ip.AddressFamily == AddressFamily.InterNetwork;
+            IPEndPoint endpoint;
+            return Shared.IPEndPointParser.TryParse((address ?? "").Trim(), DefaultPort, out endpoint);
         }
 
         /// <summary>
