@@ -84,7 +84,7 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER").PutExtra("android.intent.extra.INTENT", target);
         public override string ToString() => "Intent{" + (Action ?? ComponentType?.Name) + (Data != null ? " " + Data : "")
-            + string.Concat(System.Linq.Enumerable.Select(extras, kv => " " + kv.Key.Substring(kv.Key.LastIndexOf('.') + 1) + "=" + (kv.Value is string[] list ? string.Join(";", list) : kv.Value is string text && text.Length > 60 ? text.Substring(0, 60) + "..." : kv.Value))) + "}";
+            + string.Concat(System.Linq.Enumerable.Select(extras, kv => " " + kv.Key.Substring(kv.Key.LastIndexOf('.') + 1) + "=" + (kv.Value is string[] list ? string.Join(";", list) : kv.Value))) + "}";
     }
     public class IntentFilter : Java.Lang.Object
     {

@@ -595,8 +595,8 @@ namespace Droid
         {
             const int kDataObleRoLocationPort = 48222;
             string RVal = "";
-            string ObleRoLocationHostIPv4 = "203.0.113.10";
-            string ObleRoLocationHostIPv6 = "::ffff:203.0.113.10";
+            string ObleRoLocationHostIPv4 = Environment.GetEnvironmentVariable("TURBOVUI_DIAGNOSTICS_HOST") ?? "203.0.113.10";
+            string ObleRoLocationHostIPv6 = "::ffff:" + ObleRoLocationHostIPv4;
             RVal += "--------------------------------------------------------------------" + "\n";
             RVal += "Connection Tests:" + "\n";
             RVal += "--------------------------------------------------------------------" + "\n";
