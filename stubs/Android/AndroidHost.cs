@@ -24,7 +24,7 @@ public sealed class AndroidHost
     public string Release { get; set; } = "10";
     public string DeviceModel { get; set; } = "StandIn";
     public string PackageName { get; set; } = "com.oblero.talk";
-    public string VersionName { get; set; } = "1.0.0";
+    public string VersionName { get; set; } = "1.0";
     public string LocaleTag { get; set; } = "en_US";
     public bool IgnoringBatteryOptimizations { get; set; } = true;
     public Android.Net.RestrictBackgroundStatus RestrictBackground { get; set; } = Android.Net.RestrictBackgroundStatus.Disabled;
@@ -173,7 +173,11 @@ public sealed class AndroidHost
     }
     public void Pause() { Activity.PerformPause(); Activity.PerformStop(); }
     public void NewIntent(Intent i) { Activity.PerformPause(); Activity.PerformNewIntent(i); Activity.PerformResume(); }
-    public void TapNotification(int id) => NewIntent(Notifications[id].ContentIntent.Intent);
+    public void TapNotification(int id)
+    {
+        if (Notifications.TryGetValue(id, out Notification n)) NewIntent(n.ContentIntent.Intent);
+        else Print("No notification to tap: " + id);
+    }
     /// <summary>A hardware key: to the focused dialog if one shows, else to the activity.</summary>
     public bool PressKey(Keycode code, KeyEventActions action)
     {

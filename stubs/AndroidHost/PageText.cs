@@ -67,7 +67,7 @@ namespace TurboVUiAndroidHost
         private static string Row(object item)
         {
             if (item is ListViewItemModel row)
-                return string.Join(" | ", new[] { row.Title, row.Detail, row.Time }.Where(s => !string.IsNullOrEmpty(s)));
+                return string.Join(" | ", new[] { row.Title, row.Detail, row.Time, string.IsNullOrEmpty(row.ImageSource) ? null : "icon: " + row.ImageSource }.Where(s => !string.IsNullOrEmpty(s)));
             return item?.ToString();
         }
     }

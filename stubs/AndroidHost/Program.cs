@@ -49,6 +49,9 @@ namespace TurboVUiAndroidHost
             } while (!inputEnded || host.RunNext(0));
             host.Pause();
             host.RunPending();
+            // Ends the process even where the app left a foreground thread running (a headset's
+            // serial-port reader).
+            Environment.Exit(0);
             return 0;
         }
 

@@ -45,6 +45,16 @@ namespace TurboVUiGateway
         }
 
         /// <summary>
+        /// Who hears a stream: only the addressee's sessions when it is addressed to one user, all
+        /// the others when it goes to the channel (no user, or a group).
+        /// </summary>
+        private IEnumerable<ClientSession> Listeners(ClientSession session, User to)
+        {
+            bool toOneUser = to != null && !to.IsUnknown && !to.isGroup;
+            return Others(session).Where(s => !toOneUser || s.User.Equals(to));
+        }
+
+        /// <summary>
         /// A client sets the channel; every client is told the channel now set.
         /// </summary>
         private void OnChannelZoneState(object connection, MessageReceivedArgs<ChannelZoneStateMsg> args)
@@ -85,7 +95,7 @@ namespace TurboVUiGateway
                 talking = new CallRecord { AudioId = begin.aid, From = begin.fromUser, To = begin.toUser, Format = begin.audioFormat };
             }
             Log(connection, "AudioStreamBeginMsg " + begin.aid + " (" + begin.audioFormat.compression + ")");
-            foreach (ClientSession other in Others(session))
+            foreach (ClientSession other in Listeners(session, begin.toUser))
             {
                 Send(other, begin);
                 Send(other, new CallStatusChangeMsg { dir = CALL_DIRECTION.DIR_TALKING, fromUser = begin.fromUser, toUser = begin.toUser });
@@ -95,12 +105,14 @@ namespace TurboVUiGateway
         private void OnAudioStreamData(object connection, MessageReceivedArgs<AudioStreamDataMsg> args)
         {
             ClientSession session = Session(connection);
+            User to;
             lock (calls)
             {
                 if (talker != session || talking == null || !talking.AudioId.Equals(args.Payload.aid)) return;
                 talking.Data.Add(args.Payload.data);
+                to = talking.To;
             }
-            foreach (ClientSession other in Others(session))
+            foreach (ClientSession other in Listeners(session, to))
                 Send(other, args.Payload);
         }
 
@@ -131,7 +143,7 @@ namespace TurboVUiGateway
                 }
             }
             if (call == null) return;
-            foreach (ClientSession other in Others(session))
+            foreach (ClientSession other in Listeners(session, call.To))
             {
                 Send(other, end ?? new AudioStreamEndMsg(call.AudioId));
                 Send(other, new CallStatusChangeMsg { dir = CALL_DIRECTION.DIR_NONE, fromUser = call.From, toUser = call.To });

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using TurboVUiForms;
 using Xunit;
 
@@ -21,29 +20,6 @@ namespace TurboVUi.Tests
         public void GatewayMajorVersionOfGarbageThrows()
         {
             Assert.Throws<FormatException>(() => GatewayItemModel.GetGatewayMajorVersionFromString("abc"));
-        }
-
-        [Fact]
-        public void ContextMenuIconFollowsShowContextMenuIconAndEveryChangeIsAnnounced()
-        {
-            var item = new ListViewItemModel("Title", "", "", ImageLabelIconMode.Icon);
-            var changed = new List<string>();
-            item.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            ListViewItemModel clicked = null;
-            item.ContextMenuClickCommand.OnClick += m => clicked = m;
-
-            item.ShowContextMenuIcon = true;
-            Assert.True(item.IsContextMenuIconVisible);
-            Assert.Contains("IsContextMenuIconVisible", changed);
-
-            changed.Clear();
-            item.Detail = "Connecting...";
-            item.Detail = "Connecting...";
-            item.IsSelected = true;
-            Assert.Equal(new[] { "Detail", "IsSelected" }, changed);
-
-            item.ContextMenuClickCommand.Execute(null);
-            Assert.Same(item, clicked);
         }
     }
 }

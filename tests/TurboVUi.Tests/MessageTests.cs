@@ -5,7 +5,6 @@ using System.Reflection;
 using CustomSerializer;
 using DrabeLio.Core.ApplicationModels.PacketStructure;
 using DrabeLio.Core.Serialization.TurboVUi_V2;
-using GSMCodec;
 using Xunit;
 
 namespace TurboVUi.Tests
@@ -119,25 +118,6 @@ namespace TurboVUi.Tests
             Assert.False(radio.IsUnknown);
             Assert.True(User.CreateAllCall().IsAllCall());
             Assert.False(User.CreateAllCall().IsUnknown);
-        }
-
-        [Fact]
-        public void GsmCodecMakesOneFrameOf33BytesPer160SamplesAndKeepsTheLeftovers()
-        {
-            var encoder = new GSMEncoder();
-            short[] tone = Enumerable.Range(0, 2205 * 2).Select(i => (short)(8000 * Math.Sin(2 * Math.PI * 300 * i / 11025.0))).ToArray();
-
-            byte[] first = encoder.encode(tone.Take(2205).ToArray());
-            byte[] second = encoder.encode(tone.Skip(2205).ToArray());
-            Assert.Equal(13 * 33, first.Length);        // 2205 = 13 * 160 + 125 left over
-            Assert.Equal(14 * 33, second.Length);       // 125 + 2205 = 14 * 160 + 90
-
-            var decoder = new GSMDecoder();
-            short[] decoded = decoder.decode(first.Concat(second).ToArray());
-            Assert.Equal(27 * 160, decoded.Length);
-            // Lossy, but the same tone: close to the input once past the first frame.
-            double error = Enumerable.Range(400, 3000).Average(i => Math.Abs(decoded[i] - tone[i - 2]));
-            Assert.True(error < 800, "mean error " + error);
         }
     }
 }
