@@ -435,6 +435,7 @@ namespace TurboVUiForms
         {
             if (TurboVUIClient.Instance.AltPttSources.SupportsHardwarePttButton)
             {
+                chkUseHardwarePtt.Toggled -= ChkUseHardwarePtt_Toggled;
                 chkUseHardwarePtt.Toggled += ChkUseHardwarePtt_Toggled;
             }
         }

@@ -1,7 +1,9 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Android.Views;
 using TurboVUiAppController;
+using TurboVUiForms;
 using ValneTia.Common;
 using Xunit;
 
@@ -69,6 +71,29 @@ namespace TurboVUi.Tests
             {
                 TurboVUIClient.Instance.AltPttSources.HardwarePttButtonId = 0;
                 TurboVUIClient.Instance.debounce = null;
+            }
+        }
+
+        [Fact]
+        public void OneTapOnTheHardwarePttSwitchOpensOneKeyDialogOnceTheSettingsPageHasAppearedAgain()
+        {
+            app.Do("tap settings.png");
+            Assert.True(app.Until(() => app.CurrentPage is SettingsPage));
+            try
+            {
+                app.Do("tap add.png");
+                Assert.True(app.Until(() => app.CurrentPage is EditGatewayPage));
+                app.Do("back");
+                Assert.True(app.Until(() => app.CurrentPage is SettingsPage));
+                app.Do("tap Settings");
+                app.Do("tap Use Hardware PTT Button");
+
+                Assert.Equal(1, app.Host.Dialogs.Count(d => d.IsShowing));
+            }
+            finally
+            {
+                while (app.Host.Dialogs.Any(d => d.IsShowing)) app.Do("choose Cancel");
+                app.Do("back");
             }
         }
 
