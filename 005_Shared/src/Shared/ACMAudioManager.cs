@@ -85,6 +85,7 @@ namespace Shared
                 if (hash.ContainsKey(aid))
                 {
                     strmHolder = hash[aid];
+                    strmHolder.lastUsed = DateTime.Now; // under the hash lock, so the cleanup pass cannot dispose it before Convert uses it
                 }
                 else
                 {

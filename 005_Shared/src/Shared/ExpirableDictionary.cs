@@ -16,6 +16,7 @@ namespace Shared
         {
             lock (this)
             {
+                foreach (var container in dictionary.Values) container.Dispose();
                 dictionary.Clear();
             }
         }
@@ -57,6 +58,7 @@ namespace Shared
             var itemContainer = new ExpirableListItemContainer<K, V>(key, value, itemLifeSpan, ExpireItem);
             lock (this)
             {
+                RemoveItem_Internal(key);
                 dictionary.Add(key, itemContainer);
             }
         }
@@ -116,9 +118,12 @@ namespace Shared
                     OnItemExpired(itemContainer.Key, itemContainer.Value, ref remove);
                 }
 
-                if (remove)
+                lock (this)
                 {
-                    RemoveItem_Internal(itemContainer.Key);
+                    if (remove && dictionary.TryGetValue(itemContainer.Key, out var current) && current == itemContainer)
+                    {
+                        RemoveItem_Internal(itemContainer.Key);
+                    }
                 }
             }
         }

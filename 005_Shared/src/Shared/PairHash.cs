@@ -28,6 +28,8 @@ namespace Shared
             {
                 if (t != null && r != null)
                 {
+                    if (THash.ContainsKey(t)) RHash.Remove(THash[t]);
+                    if (RHash.ContainsKey(r)) THash.Remove(RHash[r]);
                     THash[t] = r;
                     RHash[r] = t;
                 }

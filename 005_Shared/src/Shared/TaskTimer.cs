@@ -12,7 +12,7 @@ namespace Shared
         public TaskTimer(TaskTimerDelegate taskTimerDelegate, int milliseconds)
             : this(taskTimerDelegate, TimeSpan.FromMilliseconds(milliseconds))
         { }
-        private Boolean lockCallback = false;
+        private int lockCallback = 0;
         public TaskTimer(TaskTimerDelegate taskTimerDelegate, TimeSpan interval)
         {
             this.taskTimerDelegate = taskTimerDelegate;
@@ -40,11 +40,10 @@ namespace Shared
         {
             if (taskTimerDelegate != null)
             {
-                if (lockCallback == false)
+                if (Interlocked.CompareExchange(ref lockCallback, 1, 0) == 0)
                 {
                     try
                     {
-                        lockCallback = true;
                         taskTimerDelegate.Invoke();
                     }
                     catch (Exception ex)
@@ -53,7 +52,7 @@ namespace Shared
                     }
                     finally
                     {
-                        lockCallback = false;
+                        Interlocked.Exchange(ref lockCallback, 0);
                     }
                 }
             }
