@@ -103,14 +103,13 @@ namespace AsyncSocket
 
         private void BeginConnectCallback(IAsyncResult res)
         {
-            // Only the first of connect completion or timeout gets past this flag; the second one
-            // returns.
-            if (!isWaitingForConnectCallback) return;
-            isWaitingForConnectCallback = false;
-
             //call stop so callback event is removed from timer
             lock (this)
             {
+                // Only the first of connect completion or timeout gets past this flag; the second one
+                // returns.
+                if (!isWaitingForConnectCallback) return;
+                isWaitingForConnectCallback = false;
                 if(connectCallback != null) connectCallback.Stop();
                 lastConnectState = Connected;
             }
@@ -141,9 +140,12 @@ namespace AsyncSocket
         /// </summary>
         public void Close(string closeReason)
         {
-			if (isClosing)
-				return;
-			isClosing = true;
+			lock (this)
+			{
+				if (isClosing)
+					return;
+				isClosing = true;
+			}
 
 			try { Socket.Shutdown(SocketShutdown.Both); Socket.Disconnect(false); Socket.Close(); } catch (Exception) { }
 			sendBuffer.Clear();

@@ -162,7 +162,8 @@ namespace AsyncSocket
 		private void RemoveDisconnectedSockets()
 		{
 			// Iterates over a copy because RemoveSocket changes the list.
-			var clients = connectedSockets.ToArray();
+			TCPAsyncSocket[] clients;
+			lock (connectedSockets) clients = connectedSockets.ToArray();
 			foreach (var s in clients)
 			{
 				if (!s.Connected)
@@ -190,7 +191,7 @@ namespace AsyncSocket
 			
 			if (didRemove)
 			{
-				if (socket.Connected) socket.Close(closeReason);
+				socket.Close(closeReason);
 				try
 				{
 					if (OnSocketRemoval != null) OnSocketRemoval(socket, closeReason);

@@ -61,7 +61,7 @@ namespace AsyncSocket
         public const int SIO_UDP_CONNRESET = -1744830452;
 
         /// <summary>
-        /// With no bind endpoint, the socket is never bound explicitly.
+        /// With no bind endpoint, the socket is bound to a free port of its own.
         /// </summary>
         public UDPAsyncSocket() : this(null, 100000, false) { }
         public UDPAsyncSocket(int receivePort) : this(new IPEndPoint(IPAddress.Any, receivePort)) { }
@@ -132,13 +132,13 @@ namespace AsyncSocket
 					{
 						try 
 						{
-							// Init calls CleanupSocket, which sets Connected to false, so
-							// Connected must be set after Init.
+							// Init calls CleanupSocket, which sets Connected to false, and then
+							// sets Connected before it arms the first receive.
 							Init(udpClient, bufferSize);
-							Connected = true;
 						}
 						catch (Exception ex) 
 						{
+							Connected = false;
 							Logger.Error("UDPAsyncSocket error initializing: " + this.receiveEndPoint?.ToString() + ",   " + ex?.ToString());
 						}
 					}
@@ -174,9 +174,9 @@ namespace AsyncSocket
             
             try
             {
-				// A null endpoint, as from the parameterless constructor, leaves the socket
-				// unbound.
-				if (this.receiveEndPoint != null) sock.Bind(this.receiveEndPoint);
+				// A null endpoint, as from the parameterless constructor, binds to any free port,
+				// since a receive needs a bound socket.
+				sock.Bind(this.receiveEndPoint ?? new IPEndPoint(IPAddress.Any, 0));
                 SetMulticast(sock);
 				Logger.Debug("UDPAsyncSocket Connecting: " + this.receiveEndPoint?.ToString());
                 System.Console.WriteLine("UDPAsyncSocket Connecting: " + this.receiveEndPoint?.ToString());
@@ -216,6 +216,7 @@ namespace AsyncSocket
         {
             CleanupSocket();
             this.udpClient = udpClient;
+            Connected = true;
             StartReceive();
         }
 

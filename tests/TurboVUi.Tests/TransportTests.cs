@@ -86,6 +86,23 @@ namespace TurboVUi.Tests
         }
 
         [Fact]
+        public void UdpSocketWithoutBindEndpointReceivesOnAPortOfItsOwn()
+        {
+            using (var udp = new UDPAsyncSocket())
+            using (var sender = new UdpClient())
+            {
+                var received = new BlockingCollection<byte[]>();
+                udp.OnReceiveData += (socket, data, from, at) => received.Add(data);
+                Assert.True(udp.Connected);
+                int udpPort = ((System.Net.IPEndPoint)udp.UdpClient.Client.LocalEndPoint).Port;
+                sender.Send(new byte[] { 1, 2, 3 }, 3, "127.0.0.1", udpPort);
+                byte[] got;
+                Assert.True(received.TryTake(out got, Wait));
+                Assert.Equal(new byte[] { 1, 2, 3 }, got);
+            }
+        }
+
+        [Fact]
         public void SplitFrameIsDecodedOnceAndBadChecksumIsDroppedWithoutClosingTheLink()
         {
             using (var raw = new TcpClient("127.0.0.1", port))
