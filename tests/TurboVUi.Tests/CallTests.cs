@@ -62,10 +62,13 @@ namespace TurboVUi.Tests
                     b.Controller.Calls.RequestToTransmit(User.CreateUnknownId());
                     Assert.True(Wait.Until(() => bRefused));
                     Assert.True(Wait.Until(() => File.Exists(speaker) && new FileInfo(speaker).Length >= 8000));
+                    Assert.False(aRefused);
+                    // A second press while talking is refused on the phone; the release still ends the call.
+                    a.Controller.Calls.RequestToTransmit(User.CreateUnknownId());
+                    Assert.True(aRefused);
                     a.Controller.Calls.StopTransmitting();
 
                     Assert.True(Wait.Until(() => bHeardAnn && bIdleAgain));
-                    Assert.False(aRefused);
                     byte[] heard = File.ReadAllBytes(speaker);
                     short[] samples = Enumerable.Range(0, heard.Length / 2).Select(i => BitConverter.ToInt16(heard, i * 2)).ToArray();
                     int crossings = Enumerable.Range(1, samples.Length - 1).Count(i => (samples[i - 1] < 0) != (samples[i] < 0));

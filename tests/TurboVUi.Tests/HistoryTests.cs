@@ -49,12 +49,14 @@ namespace TurboVUi.Tests
                 {
                     using (var bob = new Phone(gateway.Port, "bob", "bob123"))
                     {
-                        Assert.NotNull(Talk(ann, bob, speaker));
                         ann.Controller.Texts.SendText("Back at base", ann.Subscriber("bob"));
+                        Assert.NotNull(Talk(ann, bob, speaker));
                     }
                     using (var bob = new Phone(gateway.Port, "bob", "bob123"))
                     {
+                        // ann's newest event, the call after her text, is her recent history.
                         Assert.True(Wait.Until(() => bob.Controller.History.GetRecentHistory().Any(e => e.user.name == "ann")));
+                        Assert.IsAssignableFrom<GWAudioHistoryEvent>(bob.Controller.History.GetRecentHistory().Single(e => e.user.name == "ann"));
 
                         var fetcher = bob.Controller.History.GetHistoryFetcherForUser(bob.Subscriber("ann"));
                         var page = fetcher.Next(TimeSpan.FromSeconds(3)).ToList();

@@ -157,9 +157,8 @@ namespace ValneTia.Audio
             float ranMax = (max + min) / 2.0f;
 
 
-            // A constant signal makes max equal the midpoint, so scale is infinite; an empty array
-            // gives NaN.
-            float scale = 1.0f / (max - ranMax);
+            // A constant signal has max equal to the midpoint; it is only centred, to silence.
+            float scale = max > ranMax ? 1.0f / (max - ranMax) : 1.0f;
 
             floats = OffsetAudio(floats, -ranMax);
 

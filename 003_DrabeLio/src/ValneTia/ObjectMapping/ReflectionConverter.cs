@@ -92,7 +92,8 @@ namespace ValneTia.ObjectMapping
                     // When mapping from the roadmap side, the mapper gives a member chain; the
                     // converter targets the type of its last member.
                     MemberInfo[] memberInfosInChain = (mappingDirection == ObjectMappingDirection.MapTo ? new MemberInfo[] { memberInfo } : this.ObjectMapper.MapFieldFromRoadmapObjectToObject(memberInfo));
-                    MemberInfo lastMemberInfo = memberInfosInChain.Last();
+                    MemberInfo lastMemberInfo = memberInfosInChain?.LastOrDefault();
+                    if (lastMemberInfo == null) continue; // no counterpart: the member is skipped
                     valueToSet = (mappingDirection == ObjectMappingDirection.MapTo ? nestedConverter.ConvertToNestedType(lastMemberInfo.GetUnderlyingType(), valueFromSource) : nestedConverter.ConvertFromNestedType(valueFromSource));
                 }
                 else
@@ -129,7 +130,7 @@ namespace ValneTia.ObjectMapping
         private void SetValueOnMappedObjectForProperty(object value, object mappedObject, MemberInfo roadmapPropertyInfo)
         {
             var treeOfMemberInfos = this.ObjectMapper.MapFieldFromRoadmapObjectToObject(roadmapPropertyInfo);
-            if (treeOfMemberInfos != null) this.ObjectMapper.SetValueOnMappedObjectProperty(mappedObject, treeOfMemberInfos, value);
+            if (treeOfMemberInfos != null && treeOfMemberInfos.Length > 0) this.ObjectMapper.SetValueOnMappedObjectProperty(mappedObject, treeOfMemberInfos, value);
         }
 
         private IList CreateListFromSourceForPropertyUsingMapping(IList listFromSource, MemberInfo roadmapPropertyInfo, ObjectMappingDirection mappingDirection)
@@ -139,7 +140,7 @@ namespace ValneTia.ObjectMapping
             // The element type on the other side comes from the last member in the chain, or the
             // member itself when mapping to the roadmap object.
             MemberInfo[] memberInfosInChain = (mappingDirection == ObjectMappingDirection.MapTo ? new MemberInfo[] { roadmapPropertyInfo } : this.ObjectMapper.MapFieldFromRoadmapObjectToObject(roadmapPropertyInfo));
-            MemberInfo lastMemberInfo = memberInfosInChain.Last();
+            MemberInfo lastMemberInfo = memberInfosInChain?.LastOrDefault();
             if (lastMemberInfo != null)
             {
                 var roadmapListType = roadmapPropertyInfo.GetUnderlyingType().GetArgumentTypeFromGenericInterface(typeof(IList<>));
@@ -174,7 +175,7 @@ namespace ValneTia.ObjectMapping
                 else
                 {
                     Type listImpl = typeof(ReadOnlyCollection<>).MakeGenericType(new Type[] { listType });
-                    newList = (listType == listImpl) ? (IList)Activator.CreateInstance(listImpl, new object[] { arrayForMapped }) : (IList)Activator.CreateInstance(lastMemberInfo.GetUnderlyingType(), new object[] { arrayForMapped });
+                    newList = lastMemberInfo.GetUnderlyingType().IsAssignableFrom(listImpl) ? (IList)Activator.CreateInstance(listImpl, new object[] { arrayForMapped }) : (IList)Activator.CreateInstance(lastMemberInfo.GetUnderlyingType(), new object[] { arrayForMapped });
                 }
             }
             return newList;

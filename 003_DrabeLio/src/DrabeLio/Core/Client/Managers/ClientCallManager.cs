@@ -414,7 +414,12 @@ namespace DrabeLio.Core.Client.Managers
 
         private void RequestTransmission(AUDIO_DIRECTION dir, User user)
         {
-            if (isCallInProgress()) return;
+            if (isCallInProgress())
+            {
+                // No request goes out, so no reply will clear the pending flag.
+                lock (StopTransmitMutex) inRequestToTransmit = false;
+                return;
+            }
 
             // Each request takes the next stream number, so a reply for an earlier request no
             // longer matches and is treated as cancelled.

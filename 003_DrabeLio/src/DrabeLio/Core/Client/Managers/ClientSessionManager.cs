@@ -168,6 +168,7 @@ namespace DrabeLio.Core.Client.Managers
                 FirmwareVersion fwv = args.Payload.version;
                 if(fwv != null)
                 { 
+                    this.RadioVersion = fwv;
                     // Done
                     if (this.GatewayRadioVersionChanged != null)
                     {

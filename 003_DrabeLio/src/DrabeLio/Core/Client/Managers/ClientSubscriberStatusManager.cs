@@ -431,8 +431,9 @@ namespace DrabeLio.Core.Client.Managers {
         }
 
         public void Dispose() {
-            // The timers are not disposed here, only the message handlers are unregistered.
             UnregisterEvents();
+            clientInactivateTimer.Dispose();
+            clientRemoveTimer.Dispose();
         }
 
         private void processInactivateClientTimer(object state) {

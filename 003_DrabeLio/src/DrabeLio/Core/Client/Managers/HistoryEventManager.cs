@@ -293,11 +293,15 @@ namespace DrabeLio.Core.Client.Managers {
         }
       }
 
-      // Removal happens outside the lock, after the keys have been collected, because the
-      // dictionary cannot be changed while it is being enumerated.
+      // Removal happens after the keys have been collected, because the dictionary cannot be
+      // changed while it is being enumerated; each removal takes the lock again and skips a key
+      // that a reconnect or another event has removed meanwhile.
       foreach (User user in itemsToRemove) {
-        GWHistoryEvent item = recentHistory[user];
-        recentHistory.Remove(user);
+        GWHistoryEvent item;
+        lock (recentHistory) {
+          if (!recentHistory.TryGetValue(user, out item)) continue;
+          recentHistory.Remove(user);
+        }
         OnRemoveItem(item);
       }
 
@@ -492,11 +496,8 @@ namespace DrabeLio.Core.Client.Managers {
       events.AddRange(args.Payload.text);
       events.AddRange(args.Payload.emergency);
 
-      // The sorted result is discarded, so the list keeps the order audio, text, emergency, and
-      // addItemToRecentHistory keeps the last one per user.
-      events.OrderByDescending(s => s.timestamp);
-
-      addItemToRecentHistory(events.ToArray());
+      // Oldest first, since addItemToRecentHistory keeps the last one per user: the newest.
+      addItemToRecentHistory(events.OrderBy(s => s.timestamp).ToArray());
     }
 
     /// <summary>

@@ -77,7 +77,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // Releases with null any waiter left on this id from an earlier wrap of the counter.
             RemoveWaitEvent(id);
             var waitEvent = new WaitEvent();
-            this.waitEvents[id] = waitEvent;
+            lock (waitEvents) this.waitEvents[id] = waitEvent;
             
             // Sent only after the waiter is stored, so the reply handler can always find it.
             this.Send(packetPayload, id, false);            
@@ -101,7 +101,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // replaced.
             RemoveWaitEvent(headerId);
             var waitEvent = new WaitEvent();
-            this.waitEvents[headerId] = waitEvent;
+            lock (waitEvents) this.waitEvents[headerId] = waitEvent;
             this.Send(packetPayload, headerId, isReply);
             bool result = waitEvent.Wait(timeout);
             object returnData = waitEvent.Data;

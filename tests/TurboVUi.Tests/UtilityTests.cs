@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TurboVUi.Tests
 {
-    public class SharedCollectionTests
+    public class UtilityTests
     {
         [Fact]
         public void ClearedItemsDoNotExpireTheItemAddedAgainUnderTheirKey()
@@ -28,6 +28,12 @@ namespace TurboVUi.Tests
             pairs.Add("bob", new Version(2, 0));
             Assert.Null(pairs.Get("ann"));
             Assert.Equal("bob", pairs.Get(new Version(2, 0)));
+        }
+
+        [Fact]
+        public void NormalizingAConstantSignalCentresItToSilence()
+        {
+            Assert.Equal(new float[] { 0, 0 }, ValneTia.Audio.AudioUtil.NormalizeAudio(new float[] { 0.25f, 0.25f }));
         }
     }
 }
