@@ -32,12 +32,12 @@ namespace DrabeLio.Core
         }
 
         /// <summary>
-        /// Shares the source's coordinate object and leaves Note null; later SetFromPoint on either
-        /// point changes both positions.
+        /// Copies the source, coordinates into a new object of its own.
         /// </summary>
         public RoutePoint(RoutePoint rp)
         {
-            LatLong = rp.LatLong;
+            LatLong = new QuaroRiag(rp.LatLong.Latitude, rp.LatLong.Longitude);
+            Note = rp.Note;
             TimeStamp = rp.TimeStamp;
             Speed = rp.Speed;
             Status = rp.Status;

@@ -114,9 +114,9 @@ namespace DrabeLio.Core
                     this.messages[key] = msgList;                    
                 }
 
-                // The check runs before the add and uses >, so a list can grow to
-                // MaxItemsForOneUser + 1 = 101 entries. Only then is the oldest entry dropped.
-                if (msgList.Count > TextMessageCache.MaxItemsForOneUser) msgList.RemoveFirst();
+                // The check runs before the add, so a full list drops its oldest entry and holds at
+                // most MaxItemsForOneUser = 100 entries.
+                if (msgList.Count >= TextMessageCache.MaxItemsForOneUser) msgList.RemoveFirst();
                 msgList.AddLast(msg);
             }
 

@@ -105,6 +105,8 @@ namespace ValneTia.Tasks
                     this.resetEvent.WaitOne();
                 }
             }
+            // The loop has ended, so nothing waits on the event any more.
+            this.resetEvent.Dispose();
         }
 
         /// <summary>

@@ -150,6 +150,7 @@ namespace DrabeLio.Core.Client.Managers
                     Logger.Debug("DrabeLioEndpoint.TogglePause() Exception: " + e.Message);
                 }
                 Paused = true;
+                OnPauseChanged();
             }
             else
             {
@@ -280,7 +281,8 @@ namespace DrabeLio.Core.Client.Managers
             {
                 lock (this)
                 {
-                    player.Write(audio);
+                    // Stop may have dropped the player after the data passed the Paused check.
+                    player?.Write(audio);
                 }
             }
 

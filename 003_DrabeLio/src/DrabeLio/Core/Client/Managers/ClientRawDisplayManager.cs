@@ -98,13 +98,14 @@ namespace DrabeLio.Core.Client.Managers
         private void RECV_RadioDisplay2Msg(Object connection, MessageReceivedArgs<RadioDisplay2Msg> args)
         {
             // A different line count alone means a change. The loop runs only when the counts
-            // match and stops at the first differing line, so DisplayItems[i] stays in range.
+            // match and stops at the first differing line, so displayItems[i] stays in range.
             // Example: 4 stored lines against 4 incoming lines whose third differs stops at i = 2.
-            bool updateDisplayFlag = this.DisplayItems.Count != args.Payload.lines.Count();
+            // One read of DisplayItems, so a reset on another thread cannot shrink it mid-loop.
+            var displayItems = this.DisplayItems;
+            bool updateDisplayFlag = displayItems.Count != args.Payload.lines.Count();
             for (int i = 0; i < args.Payload.lines.Count() && updateDisplayFlag == false; i++)
             {
-                // Each read of DisplayItems takes the lock and builds a new wrapper.
-                updateDisplayFlag = !this.DisplayItems[i].Equals(args.Payload.lines[i]);
+                updateDisplayFlag = !displayItems[i].Equals(args.Payload.lines[i]);
             }
 
             // Don't send unecessary updates

@@ -23,7 +23,7 @@ namespace DrabeLio.Core.Client.Managers
         /// </summary>
         public override int GetHashCode()
         {
-            return audioId.GetHashCode();
+            return audioId == null ? 0 : audioId.GetHashCode();
         }
         public override bool Equals(object obj)
         {

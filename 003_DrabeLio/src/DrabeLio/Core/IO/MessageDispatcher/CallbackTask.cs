@@ -37,7 +37,8 @@ namespace DrabeLio.Core.IO.MessageDispatcher
         public void AsyncProcessTask()
         {
             MessageHandleBase[] cb = null;
-            if (this.callbacks != null)
+            // A task cancelled while it waited in the queue runs no handler.
+            if (this.callbacks != null && !this.IsCanceled)
             {
                 lock (this.callbacks)
                 {

@@ -78,7 +78,8 @@ namespace DrabeLio.Core.IO.MessageDispatcher
                         // When true, the callback runs on another thread. When false, it runs on
                         // the dispatching thread.
                         if (CallAsync)
-                            System.Threading.Tasks.Task.Run(() => this.callback(connection, message)); // Not calling back on the main thread is safer and more efficient.
+                            System.Threading.Tasks.Task.Run(() => this.callback(connection, message)) // Not calling back on the main thread is safer and more efficient.
+                                .ContinueWith(t => Logger.Exception(t.Exception), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
                         else
                             this.callback(connection, message);
                     }

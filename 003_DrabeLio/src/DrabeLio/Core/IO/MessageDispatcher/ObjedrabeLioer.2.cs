@@ -50,11 +50,13 @@ namespace DrabeLio.Core.IO.MessageDispatcher
             Type objectType = typeof(T);
 
             List<MessageHandleBase> callbacks;
-            if(registeredCallbacks.ContainsKey(objectType)) {
-                callbacks = registeredCallbacks[objectType];
-            } else {
-                callbacks = new List<MessageHandleBase>();
-                registeredCallbacks.Add(objectType, callbacks);
+            lock (registeredCallbacks) {
+                if(registeredCallbacks.ContainsKey(objectType)) {
+                    callbacks = registeredCallbacks[objectType];
+                } else {
+                    callbacks = new List<MessageHandleBase>();
+                    registeredCallbacks.Add(objectType, callbacks);
+                }
             }
 
             lock(callbacks) {
@@ -109,7 +111,9 @@ namespace DrabeLio.Core.IO.MessageDispatcher
 
                 // The matching handlers are copied to an array, so handlers that register or
                 // unregister while being called do not change this pass.
-                MessageHandleBase[] synchronousHandles = registeredHandles.Where(s => s.CallAsync).ToArray();
+                MessageHandleBase[] handles;
+                lock (registeredHandles) handles = registeredHandles.ToArray();
+                MessageHandleBase[] synchronousHandles = handles.Where(s => s.CallAsync).ToArray();
 
                 foreach (MessageHandleBase handle in synchronousHandles) {
                     try {
@@ -123,7 +127,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
                     }
                 }
 
-                CallbackTask task = new CallbackTask(sender, packet, registeredHandles.Where(s => !s.CallAsync).ToArray());
+                CallbackTask task = new CallbackTask(sender, packet, handles.Where(s => !s.CallAsync).ToArray());
                 threadPool.QueueUserWorkItem(task, null);
             }
         }

@@ -13,7 +13,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
     {
         private Timer timer;
         private TaskTimerDelegate taskTimerDelegate;
-        private bool lockCallback = false;
+        private int lockCallback = 0;
 
         public TaskTimer(TaskTimerDelegate taskTimerDelegate, int interval)
         {
@@ -26,12 +26,11 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             if(this.taskTimerDelegate != null)
             {
                 // A tick that arrives while the previous run is still busy is skipped, not queued.
-                if (this.lockCallback == true)
+                if (Interlocked.CompareExchange(ref this.lockCallback, 1, 0) != 0)
                     return;
 
                 try
                 {
-                    this.lockCallback = true;
                     this.taskTimerDelegate();
                 }
                 catch (Exception ex)
@@ -41,7 +40,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
                 }
                 finally
                 {
-                    this.lockCallback = false;
+                    Interlocked.Exchange(ref this.lockCallback, 0);
                 }
             }
         }
