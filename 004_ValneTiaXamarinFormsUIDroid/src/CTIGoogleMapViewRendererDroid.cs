@@ -74,10 +74,10 @@ namespace ValneTia.XamarinFormsUI.Droid
             }
 
             if (e.OldElement != null)
-               curCTIMapView.ResetBoundsRequested -= OnResetBounds;
+               e.OldElement.ResetBoundsRequested -= OnResetBounds;
 
             if (e.NewElement != null)
-               curCTIMapView.ResetBoundsRequested += OnResetBounds;
+               e.NewElement.ResetBoundsRequested += OnResetBounds;
         }
 
         /// <summary>
@@ -204,6 +204,7 @@ namespace ValneTia.XamarinFormsUI.Droid
                             setToBounds();
                             break;
 
+                        case NotifyCollectionChangedAction.Replace:
                         case NotifyCollectionChangedAction.Remove:
 
                             foreach (Route rt in e.OldItems)
@@ -212,6 +213,16 @@ namespace ValneTia.XamarinFormsUI.Droid
                                 rt.routeUpdate -= Rt_routeUpdate;
                             }
 
+                            // A replaced route is removed above and its replacement added as new.
+                            if (e.Action == NotifyCollectionChangedAction.Replace)
+                                goto case NotifyCollectionChangedAction.Add;
+                            break;
+
+                        case NotifyCollectionChangedAction.Reset:
+
+                            // A cleared collection names no old routes; their markers are all the
+                            // map holds.
+                            map.Clear();
                             break;
                     }
                 }

@@ -32,6 +32,7 @@ namespace ValneTia.XamarinFormsUI.Droid
         {
             _map = map;
             _latlong = new QuaroRiag(opts.Position.Latitude, opts.Position.Longitude);
+            _name = opts.Title ?? "";
             _status = status;
 
             DroidMarker = _map.AddMarker(opts);

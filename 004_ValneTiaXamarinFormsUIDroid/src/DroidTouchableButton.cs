@@ -23,6 +23,8 @@ namespace ValneTia.XamarinFormsUI.Droid
             if (e.NewElement != null)
             {
                 button = (TouchableButton)e.NewElement;
+                // A new element keeps the native button, whose handler reads the field above.
+                if (e.OldElement != null) return;
 
                 Control.Touch += (object sender, global::Android.Views.View.TouchEventArgs e2) =>
                 {
@@ -40,10 +42,11 @@ namespace ValneTia.XamarinFormsUI.Droid
                             Control.TextAlignment = global::Android.Views.TextAlignment.Gravity;
                             e2.Handled = false;
                             break;
+                        default:
+                            // Press and release go on to the native button; other touches stop here.
+                            e2.Handled = true;
+                            break;
                     }
-                    // This overrides the false set in the cases above, so every touch is reported
-                    // as handled.
-                    e2.Handled = true;
                 };
             }
         }

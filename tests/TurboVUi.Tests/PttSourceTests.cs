@@ -98,6 +98,21 @@ namespace TurboVUi.Tests
         }
 
         [Fact]
+        public void ThePttButtonReportsPressAndReleaseAndLeavesThemToTheNativeButton()
+        {
+            var ptt = new ValneTia.XamarinFormsUI.TouchableButton();
+            int downs = 0, ups = 0;
+            ptt.TouchDown += b => downs++;
+            ptt.TouchUp += b => ups++;
+            var renderer = (Xamarin.Forms.Platform.Android.ButtonRenderer)Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(ptt, app.Activity);
+
+            Assert.False(renderer.Control.DispatchTouch(new MotionEvent(MotionEventActions.Down)));
+            Assert.False(renderer.Control.DispatchTouch(new MotionEvent(MotionEventActions.Up)));
+            Assert.Equal(1, downs);
+            Assert.Equal(1, ups);
+        }
+
+        [Fact]
         public void TappingANotificationClearsIt()
         {
             TurboVUIClient.Instance.DeviceNativeCall.LocalNotification(11, "Text message received from ann: hi");
