@@ -89,6 +89,13 @@ namespace TurboVUi.Tests
                 app.Do("tap Use Hardware PTT Button");
 
                 Assert.Equal(1, app.Host.Dialogs.Count(d => d.IsShowing));
+
+                // A key beyond the offered keycodes, then OK, ends the configuration with no key.
+                app.Do("key down 300");
+                app.Do("key up 300");
+                app.Do("choose OK");
+                Assert.False(TurboVUIClient.Instance.AltPttSources.InHardwarePttConfig);
+                Assert.Equal(0, TurboVUIClient.Instance.AltPttSources.HardwarePttButtonId);
             }
             finally
             {

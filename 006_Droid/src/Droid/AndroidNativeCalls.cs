@@ -572,6 +572,8 @@ namespace Droid
                 {
                     logBuilder.Append(line);
                 }
+                bufferedReader.Close();
+                process.Destroy();
                 logs = logBuilder.ToString();
                 if (logs.Length > kMaxLogFilesLengthSent)
                 {
@@ -670,14 +672,14 @@ namespace Droid
                 task.ip = ip;
                 task.Execute();
                 int totalWait = 0;
-                // The task writes result on a background thread, and this loop reads it. An empty
-                // string means the task has not finished.
-                while ((String.IsNullOrEmpty(task.result)) && totalWait < 6)
+                // The task writes result on a background thread, and this loop reads it once the
+                // task reports it done.
+                while (!task.done && totalWait < 6)
                 {
                     totalWait++;
                     Thread.Sleep(100);
                 }
-                if (String.IsNullOrEmpty(task.result))
+                if (!task.done)
                 {
                     rVal += "  - Timed out\n";
                     task.Cancel(true);
@@ -712,7 +714,7 @@ namespace Droid
 
             try
             {
-                Socket socket = new Socket(addressFamily, SocketType.Stream, ProtocolType.Tcp);
+                using Socket socket = new Socket(addressFamily, SocketType.Stream, ProtocolType.Tcp);
                 // DualMode applies only to IPv6 sockets. Setting it on an InterNetwork socket
                 // throws, and the catch below reports that as the result.
                 socket.DualMode = dualSocket;
@@ -765,12 +767,12 @@ namespace Droid
                 task.Execute();
                 Thread.Sleep(100);
                 int totalWait = 0;
-                while ((String.IsNullOrEmpty(task.result)) && totalWait < 16)
+                while (!task.done && totalWait < 16)
                 {
                     totalWait++;
                     Thread.Sleep(100);
                 }
-                if (String.IsNullOrEmpty(task.result))
+                if (!task.done)
                 {
                     rVal += "  - Timed out\n";
                     task.Cancel(true);
@@ -808,12 +810,12 @@ namespace Droid
                 task.Execute();
                 Thread.Sleep(100);
                 int totalWait = 0;
-                while ((String.IsNullOrEmpty(task.result)) && totalWait < 16)
+                while (!task.done && totalWait < 16)
                 {
                     totalWait++;
                     Thread.Sleep(100);
                 }
-                if (String.IsNullOrEmpty(task.result))
+                if (!task.done)
                 {
                     rVal += "  - Timed out\n";
                     task.Cancel(true);
@@ -848,6 +850,7 @@ namespace Droid
             public string host { get; set; }
             public int ip { get; set; }
             public string result { get; set; } = "";
+            public bool done { get; private set; } // set once result is complete
 
             Java.Net.Socket testSocket;
 
@@ -888,6 +891,7 @@ namespace Droid
                     this.result += "]\n";
                 }
 
+                this.done = true;
                 return "";
             }
         }
@@ -900,6 +904,7 @@ namespace Droid
         {
             public string host { get; set; }
             public string result { get; set; } = "";
+            public bool done { get; private set; } // set once result is complete
 
 
             protected override string RunInBackground(params string[] @params)
@@ -925,6 +930,7 @@ namespace Droid
                     this.result += "]\n";
                 }
 
+                this.done = true;
                 return "";
             }
         }
@@ -938,6 +944,7 @@ namespace Droid
         {
             public string host { get; set; }
             public string result { get; set; } = "";
+            public bool done { get; private set; } // set once result is complete
 
             protected override string RunInBackground(params string[] @params)
             {
@@ -991,6 +998,7 @@ namespace Droid
                     }
                     this.result += "]\n";
                 }
+                this.done = true;
                 return "";
             }
         }

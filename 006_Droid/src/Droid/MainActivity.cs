@@ -79,7 +79,7 @@ namespace Droid
 			pttKeycodeValues = new List<string>();
 
 			// Offers keycodes 0 to 288; a key outside this range gives IndexOf of -1 when it is
-			// pressed.
+			// pressed, and OK then saves no key.
 			for (int i = 0; i <= 288; i++)
 			{
 				pttKeycodeValues.Add(i.ToString());
@@ -90,6 +90,8 @@ namespace Droid
 
 			// Add the spinner into the view of the alert
 			var builder = new AlertDialog.Builder(this);
+			// Only OK or Cancel ends configuration, so a tap outside must not close the dialog.
+			builder.SetCancelable(false);
 			builder.SetPositiveButton("OK", HardwarePttSettingsOkAction);
 			builder.SetNegativeButton("Cancel", HardwarePttSettingsCancelAction);
 			hardwarePttConfigAlert = builder.Create();
@@ -126,7 +128,7 @@ namespace Droid
 
 				if (numberSpinner != null)
 				{
-					string pttNumber = pttKeycodeValues[numberSpinner.SelectedItemPosition];
+					string pttNumber = numberSpinner.SelectedItemPosition >= 0 ? pttKeycodeValues[numberSpinner.SelectedItemPosition] : null;
 
 					if(!int.TryParse(pttNumber, out ptt))
 					{
@@ -598,8 +600,8 @@ namespace Droid
 
 		protected override void OnResume() //on Maximize
 		{
-			// Errors while resuming are reported rather than allowed to crash the app; if
-			// OnAppForeground throws, base.OnResume is skipped.
+			// Errors while resuming are reported rather than allowed to crash the app; base.OnResume
+			// runs whatever OnAppForeground does.
 			try
 			{
 				if (bUseTimer)
@@ -609,12 +611,12 @@ namespace Droid
 				}
 
 				TurboVUIClient.Instance.OnAppForeground(false);
-				base.OnResume();
 			}
 			catch(Exception ex)
 			{
 				Crashes.TrackError(ex);
 			}
+			base.OnResume();
 		}
 
 		protected override void OnNewIntent(Intent intent)

@@ -109,7 +109,8 @@ namespace TurboVUiForms.Android.Services
             _powerManager = (PowerManager)this.GetSystemService(global::Android.Content.Context.PowerService);
             Log.Debug(logTag, logTag + " got powermanager");
             // A partial wake lock keeps the CPU running while the screen is off. It is held until
-            // StopBackgroundService releases it.
+            // StopBackgroundService releases it; a repeated start releases the one it replaces.
+            if (_wakeLock != null && _wakeLock.IsHeld) _wakeLock.Release();
             _wakeLock = _powerManager.NewWakeLock(WakeLockFlags.Partial, "FGService_Lock");
             Log.Debug(logTag, logTag + " Got wakelock");
             _wakeLock.Acquire();
@@ -272,12 +273,12 @@ namespace TurboVUiForms.Android.Services
                 return;
             }
 
+            // The flag is set before the task starts, so a second call finds it set.
+            updating = true;
             new Task(() =>
             {
-                // The flag is set inside the task, so it is true only once the task has started.
-                // The loop then posts one letter every 5000 ms (5 s) until StopUpdating clears the
+                // The loop posts one letter every 5000 ms (5 s) until StopUpdating clears the
                 // flag. The current sleep finishes first, so one more event can follow the stop.
-                updating = true;
 
                 while (updating)
                 {
