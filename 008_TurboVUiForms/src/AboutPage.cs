@@ -122,7 +122,7 @@ namespace TurboVUiForms
                                                           "Network Diagnostics=" + client.DeviceNativeCall.getNetworkDiagnostics() + "\n" +
                                                           "PTT Command Debug History=" + TurboVUIClient.Instance.BluetoothManager.PttProcessorCommandDebugHistory,
                                                             "sales@vendor.example");
-                });
+                }).ContinueWith(t => Device.BeginInvokeOnMainThread(() => lblContactUs.Text = "Contact Us"));
             };
 
             var productsStackLayout = new StackLayout

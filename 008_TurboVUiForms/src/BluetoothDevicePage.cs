@@ -272,9 +272,8 @@ namespace TurboVUiForms
 
             // show supported features.
             List<String> services = new List<String>();
-            // Unlike the analytics block above, this loop does not check ServiceClassList for
-            // null.
-            foreach (String s in bluetoothDevice.ServiceClassList)
+            // Like the analytics block above, a null ServiceClassList lists no features.
+            foreach (String s in bluetoothDevice.ServiceClassList ?? new List<String>())
             {
                 services.Add(GetNameFromServiceUuid(s));
             }

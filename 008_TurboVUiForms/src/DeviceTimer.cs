@@ -51,6 +51,7 @@ namespace TurboVUiForms
 			lock (this) {
 				if (!running) {
 					stopped.Set ();
+					stopped.Dispose (); // the timer ends with this tick and nothing waits on it
 				}
 
 				return running;

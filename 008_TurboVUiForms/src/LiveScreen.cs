@@ -138,19 +138,21 @@ namespace TurboVUiForms
             radioDisplay.ClearDisplay();
         }
 
+        void session_GatewayNameChanged(object sender, string gwName)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                this.Title = gwName;
+            });
+        }
+
         void updateUIFromClient()
         {
             Title = Instance.ClientController.Session.GatewayName;
 
-            // A new handler is added on every Appearing and none is removed in this class, so each
-            // return to this page adds another title update.
-            client.ClientController.Session.GatewayNameChanged += (sender, gwName) =>
-            {
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    this.Title = gwName;
-                });
-            };
+            // Removed first, so each return to this page keeps one title update.
+            client.ClientController.Session.GatewayNameChanged -= session_GatewayNameChanged;
+            client.ClientController.Session.GatewayNameChanged += session_GatewayNameChanged;
 
             updateChannelDisplay();
             updateCallStatusDisplay();
@@ -245,9 +247,8 @@ namespace TurboVUiForms
 
 
         /// <summary>
-        /// Detaches the client listeners and message subscriptions and disposes the subscriber
-        /// list. The handlers added in updateUIFromClient and the Connection status handler are not
-        /// detached here.
+        /// Detaches the client listeners, the title and Connection status handlers and the message
+        /// subscriptions, and disposes the subscriber list.
         /// </summary>
         public override void Dispose()
         {
@@ -269,6 +270,8 @@ namespace TurboVUiForms
             client.Channels.ChannelChanged -= onChannelChanged;
             client.Display.DisplayChanged -= onDisplayChanged;
             client.Calls.CallStatusChanged -= onCallStatusChanged;
+            client.Session.GatewayNameChanged -= session_GatewayNameChanged;
+            TurboVUIClient.Instance.ClientController.Connection.ConnectionStatusChanged -= Connection_ConnectionStatusChanged;
         }
 
         bool _hasDoneMappingPermission = false;
@@ -777,9 +780,8 @@ namespace TurboVUiForms
             AudioDisplayAvailability showDisplay = AudioDisplayAvailability.NoAudioForSubscriber;
 
             AudioDisplayAvailability newshowDisplay = String.IsNullOrEmpty(historyButtonTitle) ? AudioDisplayAvailability.NoAudioForSubscriber : AudioDisplayAvailability.Available;
-            // This blocks on the permission result with .Result while the method is still on the
-            // UI thread.
-            if (newshowDisplay == AudioDisplayAvailability.Available && TurboVUIClient.Instance.PermissionHelper.RequestAsyncPermission(TVUi_Permission.TVPERMISSION_READ_EXTERNAL_STORAGE, "This app needs permission to access storage on your device so that it can reply to the associate's voice communications").Result)
+            // The permission result is awaited, so the UI thread stays free for the prompt.
+            if (newshowDisplay == AudioDisplayAvailability.Available && await TurboVUIClient.Instance.PermissionHelper.RequestAsyncPermission(TVUi_Permission.TVPERMISSION_READ_EXTERNAL_STORAGE, "This app needs permission to access storage on your device so that it can reply to the associate's voice communications"))
             {
                 opts.Add(ContextReplay);
                 showDisplay = AudioDisplayAvailability.Available;

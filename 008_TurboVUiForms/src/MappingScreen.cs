@@ -27,6 +27,7 @@ namespace TurboVUiForms
         private TurboVUIClient client;
 
         private ObservableCollection<Route> pageRoutes;
+        private bool mapLoaded;
 
         
         private CTIGoogleMapView ctimapView;
@@ -178,6 +179,7 @@ namespace TurboVUiForms
         /// </summary>
         private void mapIsLoaded()
         {
+            mapLoaded = true;
             if (client.ClientController.Session.MobileMappingEnabled && gpsAvailable)
             {
                 foreach (UserAvailabilityStructV2 s in client.ClientController.Statuses.GetAllSubscriberStatus())
@@ -196,6 +198,8 @@ namespace TurboVUiForms
             if (client.ClientController.Session.MobileMappingEnabled && gpsAvailable)
             {
                 registerClientListeners();
+                // On a return the map is loaded already; the routes cleared on leaving are drawn again.
+                if (mapLoaded) mapIsLoaded();
             }
         }
 

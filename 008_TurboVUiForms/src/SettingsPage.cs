@@ -58,7 +58,7 @@ namespace TurboVUiForms
             };
             // The tab title replaces the "Settings" title set above, and is updated whenever the
             // selected tab changes.
-            Title = gatewaySettingsPage.Title;
+            Title = CurrentPage.Title;
             Disappearing += SettingsPage_Disappearing;
 
             Appearing += delegate

@@ -433,6 +433,8 @@ namespace TurboVUiForms
         /// </summary>
         public void buildUIAfterBindings()
         {
+            // The binding has raised its Toggled by now, if it raised one; the next one is the user's.
+            isInitialToggle = false;
             if (TurboVUIClient.Instance.AltPttSources.SupportsHardwarePttButton)
             {
                 chkUseHardwarePtt.Toggled -= ChkUseHardwarePtt_Toggled;

@@ -524,6 +524,9 @@ namespace TurboVUiForms
                 var item = this.FirstOrDefault((s) => s.Status.user.Equals(msg.user));
                 if (item != null)
                 {
+                    // Detached and disposed as Clear does, so its subscription and timer end with it.
+                    item.ContextMenuClickCommand.OnClick -= OnItemContextMenuClicked;
+                    item.Dispose();
                     this.Remove(item);
                 }
             });
