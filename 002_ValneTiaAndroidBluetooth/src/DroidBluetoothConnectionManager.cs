@@ -150,9 +150,8 @@ namespace ValneTia.Android.Bluetooth
 
         private void Disconnected(BluetoothDevice device)
         {
-            // Unlike Connected, this raises without a subscriber check, so it throws if nobody
-            // subscribed.
-            OnDisconnected(this, device);
+            // Like Connected, this raises only when someone subscribed.
+            OnDisconnected?.Invoke(this, device);
         }
     }
 }

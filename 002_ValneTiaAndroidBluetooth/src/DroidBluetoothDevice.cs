@@ -283,8 +283,9 @@ namespace ValneTia.Android.Bluetooth
                 
                 if (isAlreadyConnected == false)
                 {
-                    // A new socket replaces any earlier one that is not connected; the earlier
-                    // one's handlers are not removed here.
+                    // A new socket replaces any earlier one that is not connected; the earlier one
+                    // is closed and loses its handlers first.
+                    detachRfCommSocket();
                     _pttRfCommSocket = new DroidBluetoothRfcommSocket(_bluetoothDevice, "00001101-0000-1000-8000-00805f9b34fb");
 
                     _pttRfCommSocket.OnByteRead += PTTByteRead;
@@ -332,13 +333,10 @@ namespace ValneTia.Android.Bluetooth
             {
                 try
                 {
-                    // Only a connected socket is closed and disposed; one still connecting just
-                    // loses its handlers and reference.
-                    if (_pttRfCommSocket.IsRfCommConnected == true)
-                    {
-                        _pttRfCommSocket.DisconnectFromRfcommSocket();
-                        _pttRfCommSocket.Dispose();
-                    }
+                    // Closed and disposed whether connected, still connecting or failed, so a
+                    // pending connect cannot hold the link open.
+                    _pttRfCommSocket.DisconnectFromRfcommSocket();
+                    _pttRfCommSocket.Dispose();
                 }
                 catch (Exception e)
                 {

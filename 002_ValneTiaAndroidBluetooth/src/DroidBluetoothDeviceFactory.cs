@@ -34,7 +34,7 @@ namespace ValneTia.Android.Bluetooth
                         bool isPTT = false;
                         // A bonded device is listed when its name contains APTT (any case) and it
                         // needs an SCO link, or when it is the device the user chose for PTT.
-                        if( bdevice.Name.ToUpper().Contains("APTT"))
+                        if( (bdevice.Name ?? "").ToUpper().Contains("APTT"))
                         {
                             isPTT = true;
                         }

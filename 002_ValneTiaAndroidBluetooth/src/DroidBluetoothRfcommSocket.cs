@@ -20,6 +20,7 @@ namespace ValneTia.Android.Bluetooth
         private string _uuid;
         private BluetoothDevice _device;
         private Thread rfCommSocketThread;
+        private Task connectTask;
         Stream str;
         private bool IsDisconnecting;
 
@@ -60,7 +61,7 @@ namespace ValneTia.Android.Bluetooth
                     {
                         // Connects to the service record for the UUID given at construction.
                         _socket = _device.CreateRfcommSocketToServiceRecord(id);
-                        _socket.ConnectAsync();
+                        connectTask = _socket.ConnectAsync();
                         // Set under the lock before the thread starts so a concurrent call cannot
                         // start a second socket or thread.
                         _isRfCommThreadStarted = true;
@@ -174,9 +175,9 @@ namespace ValneTia.Android.Bluetooth
             try
             {
                 IsDisconnecting = false;
-                // Polls every 100 ms until connected, or until the socket is cleared or a
-                // disconnect is requested.
-                while (_socket != null && _socket.IsConnected == false && IsDisconnecting == false)
+                // Polls every 100 ms until connected, or until the connect fails, the socket is
+                // cleared or a disconnect is requested.
+                while (_socket != null && _socket.IsConnected == false && IsDisconnecting == false && !connectTask.IsFaulted)
                 {
                     {
                         System.Diagnostics.Debug.Print("Waiting for _socket.IsConnected to connect");
@@ -185,8 +186,9 @@ namespace ValneTia.Android.Bluetooth
                     Thread.Sleep(100);
                 }
 
-                // If the socket was cleared while waiting, this throws and the catch below handles
-                // it; no connected event was raised, so no disconnect event follows.
+                // A failed connect, or a socket cleared while waiting, throws here and the catch
+                // below handles it; no connected event was raised, so no disconnect event follows.
+                if (connectTask.IsFaulted) throw connectTask.Exception.InnerException;
                 str = _socket.InputStream;
 
                 if (_socket != null)
@@ -232,15 +234,17 @@ namespace ValneTia.Android.Bluetooth
                             }
                             catch (Exception ex)
                             {
-                                // This closed-socket message only produces a reset hint and a 100
-                                // ms pause; the loop goes on while the socket still reports
-                                // connected.
+                                // This closed-socket message means the remote end dropped the link:
+                                // it produces a reset hint, and as the socket still reports
+                                // connected until it is closed here, the loop ends after the pause
+                                // and reports the disconnect.
                                 if (ex.Message == "Java.IO.IOException: bt socket closed, read return: -1" || ex.Message == "bt socket closed, read return: -1")
                                 {
                                     if (OnDebugMessage != null)
                                     {
                                         OnDebugMessage(this, "Please reset Aina ptt device.  Press both arrow buttons, PTT1 and PTT2 for 6 seconds.");
                                     }
+                                    IsDisconnecting = true;
                                 }
                                 else
                                 {

@@ -51,6 +51,38 @@ namespace TurboVUi.Tests
             }
         }
 
+        /// <summary>
+        /// A serial port whose remote end has dropped the link, as Android reports it on a read.
+        /// </summary>
+        private sealed class DroppedLink : MemoryStream
+        {
+            public override int ReadByte() => throw new IOException("bt socket closed, read return: -1");
+        }
+
+        [Fact]
+        public void ASerialLinkThatFailsOrDropsEndsSoTheNextConnectStarts()
+        {
+            const string serialPort = "00001101-0000-1000-8000-00805f9b34fb";
+            var device = new Android.Bluetooth.BluetoothDevice("APTT Away", "00:11:22:33:44:66", Android.Bluetooth.BluetoothDeviceType.Classic, serialPort);
+            var link = new ValneTia.Android.Bluetooth.DroidBluetoothRfcommSocket(device, serialPort);
+            var messages = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            link.OnDebugMessage += (sender, message) => messages.Enqueue(message);
+
+            // Out of range: the connect fails and the attempt ends.
+            Assert.True(link.ConnectRfCommSocketAsClient());
+            Assert.True(Wait.Until(() => messages.Any(m => m.StartsWith("RfComm socket exception"))));
+            Assert.True(Wait.Until(() => link.ConnectRfCommSocketAsClient() && messages.Count(m => m.StartsWith("RfComm Client ConnectAsync")) >= 2));
+
+            // In range, then the remote end drops the link: it is reported disconnected.
+            link.DisconnectFromRfcommSocket();
+            device.RfcommPeer = () => new DroppedLink();
+            bool disconnected = false;
+            link.OnRfCommDisconnected += (sender, e) => disconnected = true;
+            Assert.True(Wait.Until(() => link.ConnectRfCommSocketAsClient() && link.IsRfCommConnected));
+            Assert.True(Wait.Until(() => disconnected));
+            Assert.False(link.IsRfCommConnected);
+        }
+
         [Fact]
         public void TheConfiguredHardwareKeyReachesPttDownAndUpAndOtherKeysDoNot()
         {
