@@ -35,7 +35,7 @@ namespace TurboVUiAppController
         public void Clear()
         {
             hasGottenRecentTexts = false;
-            userTexts.Clear();
+            lock (this) userTexts.Clear();
         }
 
         private void OnConnectionStatusChange(object sender, ClientConnectionStatus status)
@@ -43,7 +43,7 @@ namespace TurboVUiAppController
             // A disconnect drops the cache so that the next request queries the gateway again.
             if (status == ClientConnectionStatus.Disconnected)
             {
-                userTexts.Clear();
+                lock (this) userTexts.Clear();
                 hasGottenRecentTexts = false;
             }
         }
@@ -131,9 +131,9 @@ namespace TurboVUiAppController
         private void connection_QueryMostRecentHistoryReply(object connection, MessageDispatcher.MessageReceivedArgs<QueryMostRecentHistoryReply> args)
         {
             var payload = args.Payload;
-            // Only a reply that has texts and no audio or emergency entries counts as the answer
-            // to the text query.
-            if (payload.text.Count() > 0 && payload.audio.Count() == 0 && payload.emergency.Count() == 0)
+            // Only a reply with no audio or emergency entries counts as the answer to the text
+            // query, whether or not it has texts.
+            if (payload.audio.Count() == 0 && payload.emergency.Count() == 0)
             {
                 hasGottenRecentTexts = true;
                 queryReplyEvent.Set();

@@ -48,8 +48,8 @@ namespace TurboVUiAppController
                 locator.DesiredAccuracy = LOCATION_MIN_DISTANCE_LOW;  // in meters
             }
 
-            // Each Start call adds another handler, so calling it twice without a Stop delivers
-            // every update twice.
+            // Removed first, so a Start call without a Stop in between keeps one handler.
+            locator.PositionChanged -= Loc_PositionChanged;
             locator.PositionChanged += Loc_PositionChanged;
             localStartUpdate();
         }

@@ -642,6 +642,8 @@ namespace TurboVUiAppController
 
         void clientSession_GatewayLoginChange(object sender, LOGIN_REPLY loginStatus)
         {
+            // Only a login that succeeded stamps the saved gateway.
+            if (loginStatus != LOGIN_REPLY.LOGIN_REPLY_APPROVED && loginStatus != LOGIN_REPLY.LOGIN_REPLY_ALREADY_LOGGED_IN) return;
             EditGateway(this.getEditableAddress()??"", ClientController.Session.GatewayHost.Endpoint.Port, (gw) =>
             {
                 gw.LastConnected = DateTime.Now;
