@@ -102,8 +102,8 @@ namespace TurboVUiAppController
 
         public IEnumerable<TextMessage> GetMostRecentFromEachUser()
         {
-            // Queries the gateway only until one text-only reply has arrived; after that the cache
-            // is served.
+            // Queries the gateway only until one reply without audio or emergency entries has
+            // arrived; after that the cache is served.
             if (!hasGottenRecentTexts)
             {
                 var msg = new QueryMostRecentHistoryMsg();

@@ -658,8 +658,7 @@ namespace Droid
 
         /// <summary>
         /// The Java socket runs on an AsyncTask, and its result is polled 6 times at 100 ms, about
-        /// 600 ms in total. A result still empty after that is reported as timed out and the task
-        /// is cancelled.
+        /// 600 ms in total. A task not done after that is reported as timed out and cancelled.
         /// </summary>
         string TestJavaSocketConnection(string host, int ip)
         {

@@ -166,8 +166,9 @@ namespace ValneTia.ObjectMapping
                     }
                 }
                 var listType = lastMemberInfo.GetUnderlyingType().GetArgumentTypeFromGenericInterface(typeof(IList<>));
-                // Array targets get the array directly; other list types are built by passing the
-                // array to their constructor, which must accept one.
+                // Array targets get the array directly; a target a ReadOnlyCollection fits, such as
+                // a list interface, gets one over the array; other list types are built by passing
+                // the array to their constructor, which must accept one.
                 if (lastMemberInfo.GetUnderlyingType().IsArray)
                 {
                     newList = arrayForMapped;
