@@ -74,7 +74,6 @@ namespace TurboVUi.Tests
             Assert.True(Wait.Until(() => link.ConnectRfCommSocketAsClient() && messages.Count(m => m.StartsWith("RfComm Client ConnectAsync")) >= 2));
 
             // In range, then the remote end drops the link: it is reported disconnected.
-            link.DisconnectFromRfcommSocket();
             device.RfcommPeer = () => new DroppedLink();
             bool disconnected = false;
             link.OnRfCommDisconnected += (sender, e) => disconnected = true;
