@@ -85,7 +85,9 @@ namespace Shared
                 if (hash.ContainsKey(aid))
                 {
                     strmHolder = hash[aid];
-                    strmHolder.lastUsed = DateTime.Now; // under the hash lock, so the cleanup pass cannot dispose it before Convert uses it
+                    // Marked used under the hash lock, so the cleanup pass cannot dispose it
+                    // before Convert uses it.
+                    strmHolder.lastUsed = DateTime.Now;
                 }
                 else
                 {
