@@ -94,7 +94,7 @@ namespace AsyncSocket
                 lock (this)
                 {
                     isWaitingForConnectCallback = true;
-                    var ar = Socket.BeginConnect(ip, port, BeginConnectCallback, null);
+                    Socket.BeginConnect(ip, port, BeginConnectCallback, null);
                     connectCallback = DelayedCallback.Invoke(timeout, BeginConnectCallback, new object[1]);
                 }
             }

@@ -126,7 +126,7 @@ namespace AsyncSocket
 					try { CleanupSocket(); }
 					catch { }
 						
-					var udpClient = TryConnnect();
+					var udpClient = TryBind();
 						
 					if (udpClient != null)
 					{
@@ -158,7 +158,7 @@ namespace AsyncSocket
         /// <summary>
         /// Returns null when Bind or a multicast join fails, so the next tick tries again.
         /// </summary>
-        private UdpClient TryConnnect()
+        private UdpClient TryBind()
         {
             var udpClient = new UdpClient();
             var sock = udpClient.Client;
