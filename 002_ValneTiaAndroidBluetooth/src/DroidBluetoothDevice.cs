@@ -26,9 +26,9 @@ namespace ValneTia.Android.Bluetooth
             get
             {
                 List<string> matchUuids = new List<string>();
-                matchUuids.Add("00001108-0000-1000-8000-00805f9b34fb"); // Headset Profile
-                matchUuids.Add("0000111e-0000-1000-8000-00805f9b34fb"); // Handsfree Device
-                matchUuids.Add("0000110b-0000-1000-8000-00805f9b34fb"); // AudioSink
+                matchUuids.Add(BluetoothServiceProtocol.HSP); // Headset Profile
+                matchUuids.Add(BluetoothServiceProtocol.HFP); // Handsfree Device
+                matchUuids.Add(BluetoothServiceProtocol.A2DP); // AudioSink
                 return hasAnyOfProfileUUIDs(matchUuids);
             }
         }
@@ -119,20 +119,19 @@ namespace ValneTia.Android.Bluetooth
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // A failure yields the classes gathered so far, possibly an empty list, rather
                     // than throwing.
-                    var msg1 = ex.Message;
                 }
 
                 return serviceClasses;
             }
         }
 
-        public bool HasSerialPortProfile => (hasProfileUUID("00001101-0000-1000-8000-00805f9b34fb")); // Serial Port Profile
+        public bool HasSerialPortProfile => (hasProfileUUID(BluetoothServiceProtocol.SPP)); // Serial Port Profile
 
-        public bool HasHeadsetProfile => (hasProfileUUID("00001108-0000-1000-8000-00805f9b34fb"));
+        public bool HasHeadsetProfile => (hasProfileUUID(BluetoothServiceProtocol.HSP));
 
         public bool hasAnyOfProfileUUIDs(List<string> matchUuids)
         {
@@ -286,7 +285,7 @@ namespace ValneTia.Android.Bluetooth
                     // A new socket replaces any earlier one that is not connected; the earlier one
                     // is closed and loses its handlers first.
                     detachRfCommSocket();
-                    _pttRfCommSocket = new DroidBluetoothRfcommSocket(_bluetoothDevice, "00001101-0000-1000-8000-00805f9b34fb");
+                    _pttRfCommSocket = new DroidBluetoothRfcommSocket(_bluetoothDevice, BluetoothServiceProtocol.SPP);
 
                     _pttRfCommSocket.OnByteRead += PTTByteRead;
 

@@ -21,7 +21,7 @@ namespace ValneTia.Android.Bluetooth
         private BluetoothDevice _device;
         private Thread rfCommSocketThread;
         private Task connectTask;
-        Stream str;
+        Stream inputStream;
         private bool IsDisconnecting;
 
         private bool _isRfCommThreadStarted;
@@ -103,20 +103,17 @@ namespace ValneTia.Android.Bluetooth
                 // socket are closed under it.
                 Thread.Sleep(10);
 
-                if (str != null)
+                if (inputStream != null)
                 {
-                    if (str != null)
+                    try
                     {
-                        try
-                        {
-                            str.Close();
-                        } catch { }
-                    }
+                        inputStream.Close();
+                    } catch { }
                     // A disconnect event is only considered when there was a stream or socket to
                     // close.
                     oldIsConnected = true;
 
-                    str = null;
+                    inputStream = null;
                 }
 
                 if (_socket != null)
@@ -189,7 +186,7 @@ namespace ValneTia.Android.Bluetooth
                 // A failed connect, or a socket cleared while waiting, throws here and the catch
                 // below handles it; no connected event was raised, so no disconnect event follows.
                 if (connectTask.IsFaulted) throw connectTask.Exception.InnerException;
-                str = _socket.InputStream;
+                inputStream = _socket.InputStream;
 
                 if (_socket != null)
                 {
@@ -226,7 +223,7 @@ namespace ValneTia.Android.Bluetooth
                             {
                                 // Blocks until a byte arrives; ReadByte returns -1 at end of
                                 // stream, which is passed on as is.
-                                int b = str.ReadByte();
+                                int b = inputStream.ReadByte();
                                 if (OnByteRead != null)
                                 {
                                     OnByteRead(this, b);
@@ -283,8 +280,6 @@ namespace ValneTia.Android.Bluetooth
                 }
                 _isRfCommConnected = false;
 
-                string excepMessage = ex.Message;
-
                 // Listeners only get a disconnect, with the exception message, if a connected
                 // event was raised first.
                 if (wasRfCommConnected)
@@ -296,7 +291,7 @@ namespace ValneTia.Android.Bluetooth
                         {
                             Uuid = _uuid,
                             IsServer = _connectedAsServer,
-                            ExceptionMessage = excepMessage
+                            ExceptionMessage = ex.Message
                         };
                         OnRfCommDisconnected(this, ec);
                     }
@@ -315,10 +310,10 @@ namespace ValneTia.Android.Bluetooth
         /// </summary>
         public void Dispose()
         {
-            if (str != null)
+            if (inputStream != null)
             {
-                str.Dispose();
-                str = null;
+                inputStream.Dispose();
+                inputStream = null;
             }
             if (_socket != null)
             {

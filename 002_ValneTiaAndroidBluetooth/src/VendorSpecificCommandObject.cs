@@ -169,9 +169,8 @@ namespace ValneTia.Android.Bluetooth
                                 break;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        ex.ToString();
                     }
                 }
             }
