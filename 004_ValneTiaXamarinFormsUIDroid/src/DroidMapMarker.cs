@@ -18,7 +18,7 @@ namespace ValneTia.XamarinFormsUI.Droid
     public class DroidMapMarker : IMapMarker
     {
         public Marker DroidMarker;
-        QuaroRiag _latlong;
+        LatLong _latlong;
         RouteStatus _status;
         GoogleMap _map;
         bool _visible;
@@ -31,7 +31,7 @@ namespace ValneTia.XamarinFormsUI.Droid
         public DroidMapMarker(MarkerOptions opts, RouteStatus status, GoogleMap map)
         {
             _map = map;
-            _latlong = new QuaroRiag(opts.Position.Latitude, opts.Position.Longitude);
+            _latlong = new LatLong(opts.Position.Latitude, opts.Position.Longitude);
             _name = opts.Title ?? "";
             _status = status;
 
@@ -41,7 +41,7 @@ namespace ValneTia.XamarinFormsUI.Droid
         public DroidMapMarker(string name, string info, double latitude, double longitude, RouteStatus status, RouteType type, GoogleMap map)
         {
             _map = map;
-            _latlong = new QuaroRiag(latitude, longitude);
+            _latlong = new LatLong(latitude, longitude);
             _name = name;
             _status = status;
 
@@ -78,7 +78,7 @@ namespace ValneTia.XamarinFormsUI.Droid
 
             return ret;
         }
-        public QuaroRiag LatLong
+        public LatLong LatLong
         {
             get
             {
@@ -121,7 +121,7 @@ namespace ValneTia.XamarinFormsUI.Droid
                 DroidMarker.Remove();
         }
 
-        public void ChangePosition(QuaroRiag latlong, string title)
+        public void ChangePosition(LatLong latlong, string title)
         {
             // Title and position are sent to the map only when the coordinates actually change.
             if (latlong.Latitude != _latlong.Latitude

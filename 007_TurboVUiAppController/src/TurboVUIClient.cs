@@ -187,7 +187,7 @@ namespace TurboVUiAppController
 
             ISocket socket = socketFactory.CreateInstance();
             CT_ProtocolV3 protocol = new CT_ProtocolV3();
-            CytaVio connection = new CT_ProtocolClient(socket, protocol);
+            ICT_ProtocolClient connection = new CT_ProtocolClient(socket, protocol);
 
             AppSounds = appSounds;
             this.DeviceNativeCall = nativeCalls;

@@ -192,7 +192,7 @@ namespace TurboVUiGateway
                 Send(session, Presence(online, false));
         }
 
-        private void ClientDisconnected(IObjectSocketConnection<NorsaLix> connection)
+        private void ClientDisconnected(IObjectSocketConnection<Packet> connection)
         {
             ClientSession session;
             lock (sessions)

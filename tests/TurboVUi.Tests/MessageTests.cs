@@ -24,9 +24,9 @@ namespace TurboVUi.Tests
             foreach (Type type in MessageTypes)
             {
                 object message = Fill(type, 0);
-                byte[] frame = sender.Serialize(new NorsaLix(message, new NorsaLixHeader(uid, CT_BaseHeaderType.CompactSerializer)));
+                byte[] frame = sender.Serialize(new Packet(message, new PacketHeader(uid, CT_BaseHeaderType.CompactSerializer)));
 
-                NorsaLix packet = Assert.Single(receiver.Deserialize(frame));
+                Packet packet = Assert.Single(receiver.Deserialize(frame));
                 Assert.Equal(uid++, packet.Header.UniqueID);
                 Assert.IsType(type, packet.Payload);
                 AssertSameFields(type, message, packet.Payload);

@@ -6,11 +6,11 @@ namespace DrabeLio.Core
     /// </summary>
     public interface IMapMarker
     {
-        QuaroRiag LatLong { get; }
+        LatLong LatLong { get; }
         RouteStatus Status { get; }
         bool Visible { get; set; }
 
-        void ChangePosition(QuaroRiag latlong, string title);
+        void ChangePosition(LatLong latlong, string title);
         void ChangeStatus(RouteStatus status, RouteType type, string title);
 
         void Remove();

@@ -9,7 +9,7 @@ namespace DrabeLio.Core
     /// </summary>
     public class RoutePoint
     {
-        public QuaroRiag LatLong { get; private set; }
+        public LatLong LatLong { get; private set; }
         public string Note { get; private set; }
         public DateTime TimeStamp { get; private set; }
         public double Speed { get; private set; }
@@ -24,7 +24,7 @@ namespace DrabeLio.Core
 
         public RoutePoint(double latitude, double longitude, string note, DateTime timestamp, double speed, RouteStatus status)
         {
-            this.LatLong = new QuaroRiag(latitude, longitude);
+            this.LatLong = new LatLong(latitude, longitude);
             this.Note = note;
             this.TimeStamp = timestamp;
             this.Speed = speed;
@@ -36,7 +36,7 @@ namespace DrabeLio.Core
         /// </summary>
         public RoutePoint(RoutePoint rp)
         {
-            LatLong = new QuaroRiag(rp.LatLong.Latitude, rp.LatLong.Longitude);
+            LatLong = new LatLong(rp.LatLong.Latitude, rp.LatLong.Longitude);
             Note = rp.Note;
             TimeStamp = rp.TimeStamp;
             Speed = rp.Speed;

@@ -144,17 +144,17 @@ namespace ValneTia.ObjectMapping
             if (lastMemberInfo != null)
             {
                 var roadmapListType = roadmapPropertyInfo.GetUnderlyingType().GetArgumentTypeFromGenericInterface(typeof(IList<>));
-                var erstinListType = lastMemberInfo.GetUnderlyingType().GetArgumentTypeFromGenericInterface(typeof(IList<>));
+                var mappedListType = lastMemberInfo.GetUnderlyingType().GetArgumentTypeFromGenericInterface(typeof(IList<>));
                 // The array has the other side's element type and the same length as the source;
                 // elements must be assignable to it.
-                Array arrayForMapped = Array.CreateInstance(erstinListType, listFromSource.Count);
+                Array arrayForMapped = Array.CreateInstance(mappedListType, listFromSource.Count);
                 ICustomNestedTypeConverter nestedConverter = this.GetCustomConverterForType(roadmapListType);
                 if (nestedConverter != null)
                 {
-                    arrayForMapped = Array.CreateInstance(erstinListType, listFromSource.Count);
+                    arrayForMapped = Array.CreateInstance(mappedListType, listFromSource.Count);
                     for (int i = 0; i < listFromSource.Count; i++)
                     {
-                        object valToSet = (mappingDirection == ObjectMappingDirection.MapTo ? nestedConverter.ConvertToNestedType(erstinListType, listFromSource[i]) : nestedConverter.ConvertFromNestedType(listFromSource[i]));
+                        object valToSet = (mappingDirection == ObjectMappingDirection.MapTo ? nestedConverter.ConvertToNestedType(mappedListType, listFromSource[i]) : nestedConverter.ConvertFromNestedType(listFromSource[i]));
                         arrayForMapped.SetValue(valToSet, i);
                     }
                 }

@@ -22,7 +22,7 @@ namespace DrabeLio.Core.Client
 
         private bool isDisposed;
         
-        public ClientController(CytaVio socketClient, IAudioPlayerFactory audioPlayerFactory, IAudioRecorderFactory audioRecorderFactory, ClientSettings settings)
+        public ClientController(ICT_ProtocolClient socketClient, IAudioPlayerFactory audioPlayerFactory, IAudioRecorderFactory audioRecorderFactory, ClientSettings settings)
         {
             if (socketClient == null)
                 throw new ArgumentNullException("socketClient");

@@ -3,12 +3,12 @@ using ValneTia.IO.Sockets.ObjectSockets;
 
 namespace DrabeLio.Core.Serialization {
 
-  public abstract class AbstractCT_SocketSerializer : ISocketSerializer<NorsaLix> {
+  public abstract class AbstractCT_SocketSerializer : ISocketSerializer<Packet> {
     public abstract void Clear();
 
-    public abstract byte[] Serialize(NorsaLix obj);
+    public abstract byte[] Serialize(Packet obj);
 
-    public abstract NorsaLix[] Deserialize(byte[] data);
+    public abstract Packet[] Deserialize(byte[] data);
 
     public CT_BaseHeaderType HeaderType { get; private set; }
 

@@ -78,7 +78,7 @@ namespace DrabeLio.Core.Client.Managers
         /// </summary>
         /// <param name="socketClient">Protocol socket client.</param>
         /// <param name="settings">Client settings.</param>
-        public ClientConnectionManager(CytaVio socketClient, ClientSettings settings)
+        public ClientConnectionManager(ICT_ProtocolClient socketClient, ClientSettings settings)
         {
             if (socketClient == null)
                 throw new ArgumentNullException("socketClient");
@@ -113,7 +113,7 @@ namespace DrabeLio.Core.Client.Managers
         /// Occurs when the socket connected to the end point.
         /// </summary>
         /// <param name="socket"></param>
-        void Socket_OnConnectAttempt(IObjectSocketClient<NorsaLix> socket)
+        void Socket_OnConnectAttempt(IObjectSocketClient<Packet> socket)
         {
             // Only a connected socket moves the status on and sends the login.
             if (socket.Connected)
@@ -131,7 +131,7 @@ namespace DrabeLio.Core.Client.Managers
             }
         }
 
-        void Socket_OnClose(IObjectSocketClient<NorsaLix> socket)
+        void Socket_OnClose(IObjectSocketClient<Packet> socket)
         {
             Logger.Debug("ClientConnectionManager: Socket_OnClose, shouldAutoReconnect=" + shouldAutoReconnect.ToString());
             // An unexpected close returns to Connecting and retries, unless the public
@@ -393,7 +393,7 @@ namespace DrabeLio.Core.Client.Managers
         /// Sends a packet to the gateway.
         /// </summary>
         /// <param name="packet"></param>
-        public void SendPacket(NorsaLix packet)
+        public void SendPacket(Packet packet)
         {
             VerifyCanSend();
             client.Send(packet);
@@ -631,7 +631,7 @@ namespace DrabeLio.Core.Client.Managers
 
 
 
-        private CytaVio client;
+        private ICT_ProtocolClient client;
 
         private readonly ClientSettings clientSettings;
         #endregion

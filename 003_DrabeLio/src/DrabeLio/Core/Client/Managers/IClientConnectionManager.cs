@@ -69,9 +69,9 @@ namespace DrabeLio.Core.Client.Managers
         /// </summary>
         object SendAndWait(object packetPayload, TimeSpan timeout);
         /// <summary>
-        /// Takes a built NorsaLix, whereas Send takes only a payload.
+        /// Takes a built Packet, whereas Send takes only a payload.
         /// </summary>
-        void SendPacket(NorsaLix packet);
+        void SendPacket(Packet packet);
 
         /// <summary>
         /// Should we disconnect if we aren't receiving pings

@@ -14,13 +14,13 @@ namespace DrabeLio.Core.IO.MessageDispatcher
     {
         private object sender;
 
-        private NorsaLix packet;
+        private Packet packet;
 
         private IEnumerable<MessageHandleBase> callbacks;
 
         protected bool IsCanceled { get; set; }
 
-        public CallbackTask(object sender, NorsaLix packet, IEnumerable<MessageHandleBase> callbacks)
+        public CallbackTask(object sender, Packet packet, IEnumerable<MessageHandleBase> callbacks)
         {
             this.IsCanceled = false;
             

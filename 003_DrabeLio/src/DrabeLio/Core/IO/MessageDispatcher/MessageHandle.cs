@@ -41,7 +41,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
         /// <param name="connection">The connection.</param>
         /// <param name="packet">The packet.</param>
         /// <exception cref="ArgumentException">Null packet, wrong payload type or missing header.</exception>
-        public override void Call(Object connection, NorsaLix packet)
+        public override void Call(Object connection, Packet packet)
         {
             try
             {

@@ -30,6 +30,6 @@ namespace DrabeLio.Core.IO.MessageDispatcher
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="packet">The packet.</param>
-        public abstract void Call(Object sender, NorsaLix packet);
+        public abstract void Call(Object sender, Packet packet);
     }
 }

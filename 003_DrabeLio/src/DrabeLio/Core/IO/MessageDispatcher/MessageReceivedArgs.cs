@@ -7,13 +7,13 @@ namespace DrabeLio.Core.IO.MessageDispatcher
     /// </summary>
     public class MessageReceivedArgs<TPayloadType>
     {
-        public MessageReceivedArgs(TPayloadType payload, NorsaLixHeader header) 
+        public MessageReceivedArgs(TPayloadType payload, PacketHeader header) 
         {
             Payload = payload;
             Header = header;
         }
 
         public TPayloadType Payload { get; private set; }
-        public NorsaLixHeader Header { get; private set; }
+        public PacketHeader Header { get; private set; }
     }
 }

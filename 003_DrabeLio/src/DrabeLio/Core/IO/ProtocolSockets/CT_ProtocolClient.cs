@@ -16,13 +16,13 @@ namespace DrabeLio.Core.IO.ProtocolSockets
     /// Subclass of ObjectSocketClient where the object is a packet,
     /// adding automatic ping transmission and disconnection detection.
     /// </summary>
-    public class CT_ProtocolClient : ObjectSocketClient<NorsaLix>, CytaVio
+    public class CT_ProtocolClient : ObjectSocketClient<Packet>, ICT_ProtocolClient
     {
         #region Variables
         private bool isDisposed = false; // To detect redundant calls
 
         private ushort uidCounter;
-        private readonly ObjedrabeLioer dispatcher;
+        private readonly ObjectDispatcher dispatcher;
         private readonly Dictionary<ushort, WaitEvent> waitEvents;
         private readonly System.Threading.Timer pingTimer;
         private AbstractCT_SocketSerializer serializer;
@@ -44,11 +44,11 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             this.Socket.ConnectionAttempted += new OnAsyncSocketEventDel(Socket_ConnectionAttempted);
             this.Socket.DataReceived += new OnAsyncSocketEventDel(Socket_DataReceived);
 
-            this.OnPacketReceived += new PacketReceivedHandler<NorsaLix>(protocol_connection_MessageReceived);
+            this.OnPacketReceived += new PacketReceivedHandler<Packet>(protocol_connection_MessageReceived);
 
             this.uidCounter = 0;
             this.waitEvents = new Dictionary<ushort, WaitEvent>();
-            this.dispatcher = new ObjedrabeLioer();
+            this.dispatcher = new ObjectDispatcher();
             // Created stopped (-1 means infinite). It is started only when a connection attempt
             // succeeds or DisconnectOnNoPing is set.
             this.pingTimer = new System.Threading.Timer(this.TimerPing, null, -1, -1);
@@ -117,7 +117,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         /// Only packets sent through this overload move LastTx. SendPing and the payload overloads
         /// call base.Send directly.
         /// </summary>
-        public override void Send(NorsaLix packet)
+        public override void Send(Packet packet)
         {
             base.Send(packet);
             LastTx = DateTime.UtcNow;
@@ -136,7 +136,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
                     this.Disconnect();
 
                     // Dispose other stuff
-                    this.OnPacketReceived -= new PacketReceivedHandler<NorsaLix>(protocol_connection_MessageReceived);
+                    this.OnPacketReceived -= new PacketReceivedHandler<Packet>(protocol_connection_MessageReceived);
                     this.Socket.ConnectionAttempted -= new OnAsyncSocketEventDel(Socket_ConnectionAttempted);
 
                     dispatcher.Dispose();
@@ -173,7 +173,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             dispatcher.RegisterObject(callback, callAsync);
         }
 
-        private void protocol_connection_MessageReceived(ObjectSocketClient<NorsaLix> connection, NorsaLix packet)
+        private void protocol_connection_MessageReceived(ObjectSocketClient<Packet> connection, Packet packet)
         {            
             CheckIfDisposed();
 
@@ -190,7 +190,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
 
         private void SendPing()
         {
-            var ping = new NorsaLix(null, new NorsaLixHeader(0, CT_BaseHeaderType.Ping));
+            var ping = new Packet(null, new PacketHeader(0, CT_BaseHeaderType.Ping));
             base.Send(ping);
         }
 
@@ -254,7 +254,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
 
         public void Send(object packetPayload)
         {
-            base.Send(new NorsaLix(packetPayload, new NorsaLixHeader(this.GetHeaderId(), serializer.HeaderType)));
+            base.Send(new Packet(packetPayload, new PacketHeader(this.GetHeaderId(), serializer.HeaderType)));
         }
 
         public void Send(object packetPayload, ushort headerId, bool isReply)
@@ -262,10 +262,10 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // Throws if the serializer type is not in ProtocolSerializerToHeaderValueIndex. The
             // single-argument overload uses serializer.HeaderType instead.
             CT_BaseHeaderType? serializerValue = ProtocolSerializerToHeaderValueIndex.GetHeaderValueForSerializer(this.Serializer.GetType());
-            base.Send(new NorsaLix(packetPayload, new NorsaLixHeader(headerId, serializerValue.Value, isReply)));
+            base.Send(new Packet(packetPayload, new PacketHeader(headerId, serializerValue.Value, isReply)));
         }
 
-        private void SignalWaitEvent(NorsaLix packet)
+        private void SignalWaitEvent(Packet packet)
         {
             lock (waitEvents)
             {

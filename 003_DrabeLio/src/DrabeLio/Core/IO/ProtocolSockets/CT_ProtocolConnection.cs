@@ -12,7 +12,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
     /// Subclass of ObjectSocketConnection where the object is a packet,
     /// adding ping transmission and waiting for replies.
     /// </summary>
-    public class CT_ProtocolConnection : ObjectSocketConnection<NorsaLix>, ICT_ProtocolConnection
+    public class CT_ProtocolConnection : ObjectSocketConnection<Packet>, ICT_ProtocolConnection
     {
         #region Variables
         private bool isDisposed = false; // To detect redundant calls
@@ -36,7 +36,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         {
             this.DisconnectIfNoRecv = DisconnectIfNoRecv;
             this.TransmitPingRate = TransmitPingRate;
-            this.MessageReceived += new MessageReceivedHandler<NorsaLix>(ValneTiaSocket_MessageReceived);
+            this.MessageReceived += new MessageReceivedHandler<Packet>(ValneTiaSocket_MessageReceived);
         }
         #endregion
 
@@ -49,7 +49,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         public void SendPing()
         {
             // Each ping takes a fresh header id, unlike the client's ping, which always uses 0.
-            var ping = new NorsaLix(null, new NorsaLixHeader(this.GetHeaderId(), CT_BaseHeaderType.Ping));
+            var ping = new Packet(null, new PacketHeader(this.GetHeaderId(), CT_BaseHeaderType.Ping));
             base.Send(ping);
         }
 
@@ -58,13 +58,13 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // Throws if the serializer type is not registered in
             // ProtocolSerializerToHeaderValueIndex.
             CT_BaseHeaderType? serializerValue = ProtocolSerializerToHeaderValueIndex.GetHeaderValueForSerializer(this.SocketSerializer.GetType());
-            base.Send(new NorsaLix(packetPayload, new NorsaLixHeader(this.GetHeaderId(), serializerValue.Value)));
+            base.Send(new Packet(packetPayload, new PacketHeader(this.GetHeaderId(), serializerValue.Value)));
         }
         
         public void Send(object packetPayload, ushort headerId, bool isReply)
         {
             CT_BaseHeaderType? serializerValue = ProtocolSerializerToHeaderValueIndex.GetHeaderValueForSerializer(this.SocketSerializer.GetType());
-            base.Send(new NorsaLix(packetPayload, new NorsaLixHeader(headerId, serializerValue.Value, isReply)));
+            base.Send(new Packet(packetPayload, new PacketHeader(headerId, serializerValue.Value, isReply)));
         }
         #endregion
 
@@ -133,7 +133,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         }
         #endregion
 
-        private void ValneTiaSocket_MessageReceived(IObjectSocketConnection<NorsaLix> connection, NorsaLix packet)
+        private void ValneTiaSocket_MessageReceived(IObjectSocketConnection<Packet> connection, Packet packet)
         {            
             // Only completes waiters. Dispatch to handlers is done by the listener's own
             // subscription.
@@ -154,7 +154,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             {
                 if (disposing)
                 {
-                    this.MessageReceived -= new MessageReceivedHandler<NorsaLix>(ValneTiaSocket_MessageReceived);
+                    this.MessageReceived -= new MessageReceivedHandler<Packet>(ValneTiaSocket_MessageReceived);
                 }
 
                 base.Dispose(disposing);

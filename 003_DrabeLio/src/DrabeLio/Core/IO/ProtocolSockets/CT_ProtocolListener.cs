@@ -14,16 +14,16 @@ namespace DrabeLio.Core.IO.ProtocolSockets
     /// Accepts connections and feeds every payload through one dispatcher shared by all
     /// connections. Every 3 s it pings idle links and drops silent ones.
     /// </summary>
-    public class CT_ProtocolListener : ObjectSocketListener<NorsaLix>
+    public class CT_ProtocolListener : ObjectSocketListener<Packet>
     {
         private bool isDisposed = false; // To detect redundant calls
         private TaskTimer timer;
-        protected ObjedrabeLioer dispatcher;
+        protected ObjectDispatcher dispatcher;
 
         public CT_ProtocolListener(ISocketServer socket_server)
             : base(socket_server)
         {
-            dispatcher = new ObjedrabeLioer();
+            dispatcher = new ObjectDispatcher();
         }
 
         #region IDisposable Members
@@ -44,7 +44,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         #endregion
 
         #region Listening Functions
-        public override void StartListening(ISocketSerializer<NorsaLix> socketSerializer, ValneTia.Networking.IPEndPoint endpoint)
+        public override void StartListening(ISocketSerializer<Packet> socketSerializer, ValneTia.Networking.IPEndPoint endpoint)
         {            
             base.StartListening(socketSerializer, endpoint);
 
@@ -65,14 +65,14 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             }
         }
 
-        protected override IObjectSocketConnection<NorsaLix> EstablishConnection(ISocket socket)
+        protected override IObjectSocketConnection<Packet> EstablishConnection(ISocket socket)
         {
             // Each accepted socket gets the default 10 s and 3 s limits.
-            IObjectSocketConnection<NorsaLix> connection = new CT_ProtocolConnection(socket);
+            IObjectSocketConnection<Packet> connection = new CT_ProtocolConnection(socket);
             // Subscribed before Establish, which hands on bytes that arrived already; each
             // connection gets its own serializer, since CT_ProtocolV3 keeps a receive buffer.
-            connection.MessageReceived += new MessageReceivedHandler<NorsaLix>(connection_MessageReceived);
-            connection.Establish((ISocketSerializer<NorsaLix>)Activator.CreateInstance(this.socketSerializer.GetType()));
+            connection.MessageReceived += new MessageReceivedHandler<Packet>(connection_MessageReceived);
+            connection.Establish((ISocketSerializer<Packet>)Activator.CreateInstance(this.socketSerializer.GetType()));
             return connection;
         }
 
@@ -83,9 +83,9 @@ namespace DrabeLio.Core.IO.ProtocolSockets
 
         protected override void server_OnSocketRemoval(ISocket socket)
         {
-            IObjectSocketConnection<NorsaLix> connection = this.hash.Get(socket);
+            IObjectSocketConnection<Packet> connection = this.hash.Get(socket);
             // Unsubscribed before the base call removes the connection from the hash.
-            if (connection != null) connection.MessageReceived -= new MessageReceivedHandler<NorsaLix>(connection_MessageReceived);
+            if (connection != null) connection.MessageReceived -= new MessageReceivedHandler<Packet>(connection_MessageReceived);
             base.server_OnSocketRemoval(socket);
         }
         #endregion
@@ -101,7 +101,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             dispatcher.RegisterObject(callback, callAsync);
         }
 
-        private void connection_MessageReceived(IObjectSocketConnection<NorsaLix> connection, NorsaLix packet)
+        private void connection_MessageReceived(IObjectSocketConnection<Packet> connection, Packet packet)
         {
             // The connection is passed as sender so handlers can reply on the same link.
             dispatcher.DispatchObject(connection, packet);
@@ -136,7 +136,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // are being enumerated.
             foreach (var connection in remove_list)
             {
-                var socket = this.hash.Get((IObjectSocketConnection<NorsaLix>)connection);
+                var socket = this.hash.Get((IObjectSocketConnection<Packet>)connection);
                 if (socket != null)
                 {
                     socket.Dispose();

@@ -11,12 +11,12 @@ namespace DrabeLio.Core.IO.ProtocolSockets
     /// <summary>
     /// This interface defines the basic functions that a connection SHOULD have
     /// </summary>
-    public interface ICT_ProtocolConnection : IObjectSocketConnection<NorsaLix>
+    public interface ICT_ProtocolConnection : IObjectSocketConnection<Packet>
     {
         /// <summary>
         /// This is the event dispatcher that will be called when we receive a message from the connection
         /// </summary>
-        event MessageReceivedHandler<NorsaLix> MessageReceived;
+        event MessageReceivedHandler<Packet> MessageReceived;
 
         /// <summary>
         /// This is the base socket on a level lower than this connection
@@ -61,7 +61,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         /// <summary>
         /// Sends a message
         /// </summary>
-        void Send(NorsaLix packet);
+        void Send(Packet packet);
         /// <summary>
         /// Payload-only overload; the header values are not given by the caller.
         /// </summary>
@@ -89,13 +89,13 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         /// <summary>
         /// Opens the connection setting the stream and begin recieving data
         /// </summary>
-        void Establish(ISocketSerializer<NorsaLix> socketSerializer);
+        void Establish(ISocketSerializer<Packet> socketSerializer);
 
         /// <summary>
         /// Unlike Establish, this takes the target host and a connect timeout along with the
         /// serializer.
         /// </summary>
-        void Connect(ISocketSerializer<NorsaLix> socketSerializer, IPEndPoint host, TimeSpan timeout);
+        void Connect(ISocketSerializer<Packet> socketSerializer, IPEndPoint host, TimeSpan timeout);
 
         /// <summary>
         /// Disconnects the connection cleaning up any streaming resources and closes the connection

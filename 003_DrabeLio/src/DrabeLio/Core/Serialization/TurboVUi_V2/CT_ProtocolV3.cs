@@ -29,7 +29,7 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2 {
       }
     }
 
-    public override byte[] Serialize(NorsaLix packet) {
+    public override byte[] Serialize(Packet packet) {
       // Ping packets carry no payload, only a header.
       if (packet.Header.BaseType == CT_BaseHeaderType.Ping) {
         return SocketUtil.GetBytesFromPacketHeader(SocketUtil.CreatePingHeader());
@@ -38,8 +38,8 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2 {
       }
     }
 
-    public override NorsaLix[] Deserialize(byte[] data) {
-      List<NorsaLix> retVal = new List<NorsaLix>();
+    public override Packet[] Deserialize(byte[] data) {
+      List<Packet> retVal = new List<Packet>();
       // Incoming bytes are added to a buffer kept across calls, so partial packets finish on later
       // calls. Clear drops anything left half-read.
       recvStream.Write(data);
@@ -53,10 +53,10 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2 {
           formattingScheme = CT_BaseHeaderType.Protobuf;
 
         bool isReply = (dso.Header.DataFormat & PacketDataFormat.Reply) > 0;
-        NorsaLixHeaderV2 header = new NorsaLixHeaderV2(dso.Header.uid, formattingScheme, isReply, dso.Header.Length, dso.Header.checksum);
+        PacketHeaderV2 header = new PacketHeaderV2(dso.Header.uid, formattingScheme, isReply, dso.Header.Length, dso.Header.checksum);
 
 
-        NorsaLix packet = new NorsaLix(dso.Object, header);
+        Packet packet = new Packet(dso.Object, header);
         retVal.Add(packet);
       }
 

@@ -3,9 +3,9 @@ namespace DrabeLio.Core
     /// <summary>
     /// A latitude and longitude pair, mutable so route points can be updated in place.
     /// </summary>
-    public class QuaroRiag
+    public class LatLong
     {
-        public QuaroRiag(double lat, double lon)
+        public LatLong(double lat, double lon)
         {
             this.Latitude = lat;
             this.Longitude = lon;

@@ -12,7 +12,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
     /// Routes each packet to the handlers registered for the exact runtime type of its payload;
     /// handlers for a base type or interface are not matched.
     /// </summary>
-    public class ObjedrabeLioer : IDisposable
+    public class ObjectDispatcher : IDisposable
     {
         private bool isDisposed = false;
 
@@ -20,7 +20,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
 
         private Dictionary<Type, List<MessageHandleBase>> registeredCallbacks = new Dictionary<Type, List<MessageHandleBase>>();
 
-        public ObjedrabeLioer()
+        public ObjectDispatcher()
         {
             threadPool = new CallbackQueue();
         }
@@ -31,7 +31,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
 		public void RegisterObject<T>(OnReceiveMessageDel<T> callback) 
 		{
 			if (isDisposed)
-				throw new ObjectDisposedException("ObjedrabeLioer");
+				throw new ObjectDisposedException("ObjectDispatcher");
 			
 			RegisterObject(callback, true);
 		}
@@ -42,7 +42,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
         public void RegisterObject<T>(OnReceiveMessageDel<T> callback, bool callAsync)
         {
 			if (isDisposed)
-				throw new ObjectDisposedException("ObjedrabeLioer");
+				throw new ObjectDisposedException("ObjectDispatcher");
 			
 			if (callback == null)
 				throw new ArgumentNullException("callback");
@@ -72,7 +72,7 @@ namespace DrabeLio.Core.IO.MessageDispatcher
         public bool UnregisterObject<T>(OnReceiveMessageDel<T> callback)
         {
 			if (isDisposed)
-				throw new ObjectDisposedException("ObjedrabeLioer");
+				throw new ObjectDisposedException("ObjectDispatcher");
 			
 			if (callback == null)
 				throw new ArgumentNullException("callback");
@@ -95,10 +95,10 @@ namespace DrabeLio.Core.IO.MessageDispatcher
             return false;
         }
        
-		public void DispatchObject(object sender, NorsaLix packet)
+		public void DispatchObject(object sender, Packet packet)
         {
 			if (isDisposed)
-				throw new ObjectDisposedException("ObjedrabeLioer");
+				throw new ObjectDisposedException("ObjectDispatcher");
 			
 			if (packet == null)
 				throw new ArgumentNullException("packet");

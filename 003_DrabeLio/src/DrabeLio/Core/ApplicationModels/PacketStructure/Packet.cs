@@ -5,14 +5,14 @@ namespace DrabeLio.Core.ApplicationModels.PacketStructure {
   /// contains the fully qualified data class that was sent from the server (which is recompiled
   /// on the client).
   /// </summary>
-  public class NorsaLix {
+  public class Packet {
     /// <summary>
-    /// Initialize a new NorsaLix.
+    /// Initialize a new Packet.
     /// </summary>
     /// <param name="payload">contains the serialized version of the expected data class that was
     /// sent by the server</param>
     /// <param name="header">Packet header</param>
-    public NorsaLix(object payload, NorsaLixHeader header) {
+    public Packet(object payload, PacketHeader header) {
       // The header fields are copied as given and can only be set here.
       Payload = payload;
       Header = header;
@@ -21,7 +21,7 @@ namespace DrabeLio.Core.ApplicationModels.PacketStructure {
     /// <summary>
     /// The packet header
     /// </summary>
-    public NorsaLixHeader Header { get; private set; }
+    public PacketHeader Header { get; private set; }
 
     /// <summary>
     /// The data class sent by the packet.

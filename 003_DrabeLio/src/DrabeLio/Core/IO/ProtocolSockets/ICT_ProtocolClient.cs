@@ -9,10 +9,10 @@ namespace DrabeLio.Core.IO.ProtocolSockets
     /// <summary>
     /// This class is the actual communicator with the dispatch console.
     /// </summary>
-    public interface CytaVio : IDisposable
+    public interface ICT_ProtocolClient : IDisposable
     {
-        event OnSocketConnectDel<NorsaLix> OnConnectAttempt;
-        event OnSocketDisconnectDel<NorsaLix> OnDisconnect;
+        event OnSocketConnectDel<Packet> OnConnectAttempt;
+        event OnSocketDisconnectDel<Packet> OnDisconnect;
 
         /// <summary>
         /// timeout bounds the connect attempt itself.
@@ -25,7 +25,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
         /// <summary>
         /// This overload takes a built packet; the one below takes only a payload.
         /// </summary>
-        void Send(NorsaLix packet);
+        void Send(Packet packet);
         void Send(object packetPayload);
         /// <summary>
         /// The reply is returned as object, so the caller casts it.

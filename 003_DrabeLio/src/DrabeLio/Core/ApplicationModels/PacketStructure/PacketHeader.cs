@@ -2,29 +2,29 @@ namespace DrabeLio.Core.ApplicationModels.PacketStructure {
   /// <summary>
   /// This class represents the header of a packet exchanged with the server.
   /// </summary>
-  public class NorsaLixHeader {
+  public class PacketHeader {
     /// <summary>
     /// 28527 equals 0x6f6f, the value the constructor assigns.
     /// </summary>
     public const ushort MAGIC_NUMBER = 28527;
 
     /// <summary>
-    /// Initialize a new NorsaLixHeader.
+    /// Initialize a new PacketHeader.
     /// </summary>
     /// <param name="unique_id">Unique id of the packet</param>
-    public NorsaLixHeader(ushort unique_id)
+    public PacketHeader(ushort unique_id)
       : this(unique_id, CT_BaseHeaderType.CompactSerializer, false, 0, 0) {
     }
 
-    public NorsaLixHeader(ushort unique_id, bool is_reply)
+    public PacketHeader(ushort unique_id, bool is_reply)
       : this(unique_id, CT_BaseHeaderType.CompactSerializer, is_reply, 0, 0) {
     }
 
-    public NorsaLixHeader(ushort unique_id, CT_BaseHeaderType base_type)
+    public PacketHeader(ushort unique_id, CT_BaseHeaderType base_type)
       : this(unique_id, base_type, false, 0, 0) {
     }
 
-    public NorsaLixHeader(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply)
+    public PacketHeader(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply)
       : this(unique_id, base_type, is_reply, 0, 0) {
     }
 
@@ -32,7 +32,7 @@ namespace DrabeLio.Core.ApplicationModels.PacketStructure {
     /// <summary>
     /// IsEncrypted and IsCompressed are never set here, so they stay false.
     /// </summary>
-    public NorsaLixHeader(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply, ushort length, uint checksum) {
+    public PacketHeader(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply, ushort length, uint checksum) {
       MagicNumber = 0x6f6f;
       UniqueID = unique_id;
       BaseType = base_type;

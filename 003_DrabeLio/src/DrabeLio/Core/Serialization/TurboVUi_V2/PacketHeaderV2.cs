@@ -3,40 +3,40 @@ using DrabeLio.Core.ApplicationModels.PacketStructure;
 namespace DrabeLio.Core.Serialization.TurboVUi_V2
 {
     /// <summary>
-    /// Header for the V2 wire format. It converts between the NorsaLixHeader fields and the flat
+    /// Header for the V2 wire format. It converts between the PacketHeader fields and the flat
     /// CT_RawPacketHeader, whose DataFormat byte holds the format and option bits.
     /// </summary>
-    public class NorsaLixHeaderV2 : NorsaLixHeader
+    public class PacketHeaderV2 : PacketHeader
     {
         /// <summary>
         /// Defaults to the CompactSerializer format, not a reply.
         /// </summary>
-        public NorsaLixHeaderV2(ushort unique_id) : base(unique_id, CT_BaseHeaderType.CompactSerializer, false)
+        public PacketHeaderV2(ushort unique_id) : base(unique_id, CT_BaseHeaderType.CompactSerializer, false)
         {
 
         }
 
-        public NorsaLixHeaderV2(ushort unique_id, bool is_reply) : base(unique_id, CT_BaseHeaderType.CompactSerializer, is_reply)
+        public PacketHeaderV2(ushort unique_id, bool is_reply) : base(unique_id, CT_BaseHeaderType.CompactSerializer, is_reply)
         {
 
         }
 
-        public NorsaLixHeaderV2(ushort unique_id, CT_BaseHeaderType base_type) : base(unique_id, base_type, false)
+        public PacketHeaderV2(ushort unique_id, CT_BaseHeaderType base_type) : base(unique_id, base_type, false)
         {
 
         }
 
-        public NorsaLixHeaderV2(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply) : base(unique_id, base_type, is_reply)
+        public PacketHeaderV2(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply) : base(unique_id, base_type, is_reply)
         {
 
         }
 
-        public NorsaLixHeaderV2(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply, ushort length, uint checksum) : base(unique_id, base_type, is_reply, length, checksum)
+        public PacketHeaderV2(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply, ushort length, uint checksum) : base(unique_id, base_type, is_reply, length, checksum)
         {
 
         }
 
-        public NorsaLixHeaderV2(NorsaLixHeader header) : base(header.UniqueID, header.BaseType, header.IsReply, header.Length, header.Checksum)
+        public PacketHeaderV2(PacketHeader header) : base(header.UniqueID, header.BaseType, header.IsReply, header.Length, header.Checksum)
         {
         }
 
@@ -45,7 +45,7 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2
         /// own. If several format bits are set, NetSerialized wins over CompactSerialized, which
         /// wins over Ping. If none is set, BaseType stays as the base constructor left it.
         /// </summary>
-        public NorsaLixHeaderV2(CT_RawPacketHeader raw_header) : base(raw_header.uid)
+        public PacketHeaderV2(CT_RawPacketHeader raw_header) : base(raw_header.uid)
         {
             Length = (ushort)raw_header.Length;
             Checksum = raw_header.checksum;
