@@ -68,7 +68,7 @@ namespace ValneTia.Audio
                     short val = BitConverter.ToInt16(data, i);
 
                     // Dividing by 32767 makes -32768 map just below -1; callers clamp later.
-                    result[i / 2] = (float)val / 32767f; // -32768 to +32767 normalized to -1.0 to +1.0
+                    result[i / 2] = val / 32767f; // -32768 to +32767 normalized to -1.0 to +1.0
                 }
                 return result;
             }

@@ -33,9 +33,7 @@ namespace ValneTia.Bluetooth
 
         private void AddToCommand(char commandAddition)
         {
-            string temp = "";
-            temp += commandAddition;
-            AddToCommand(temp);
+            AddToCommand(commandAddition.ToString());
         }
         private void AddToCommand(string commandAddition)
         {
@@ -104,10 +102,9 @@ namespace ValneTia.Bluetooth
                     tryProcessCommand();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // All exceptions are swallowed so a malformed byte never stops the reader.
-                string derp = ex.ToString();
             }
             return;
         }

@@ -41,7 +41,7 @@ namespace ValneTia.Common.ExtensionMethods
             }
             else if( field != null )
             {
-                outputProperty = ((FieldInfo)(member)).GetValue(obj);
+                outputProperty = field.GetValue(obj);
             }
             else
             {
@@ -147,13 +147,13 @@ namespace ValneTia.Common.ExtensionMethods
             EventInfo evt = member as EventInfo;
             MethodInfo meth = member as MethodInfo;
             if (evt != null)
-                type = ((EventInfo)(member)).EventHandlerType;
+                type = evt.EventHandlerType;
             else if (field != null)
-                type = ((FieldInfo)(member)).FieldType;
+                type = field.FieldType;
             else if (meth != null)
-                type = ((MethodInfo)(member)).ReturnType;
+                type = meth.ReturnType;
             else if (prop != null)
-                type = ((PropertyInfo)(member)).PropertyType;
+                type = prop.PropertyType;
             else
             {
                 throw new ArgumentException("Input MemberInfo must be of type EventInfo, FieldInfo, MethodInfo, or PropertyInfo");

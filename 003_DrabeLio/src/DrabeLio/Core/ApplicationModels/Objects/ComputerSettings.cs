@@ -41,12 +41,11 @@ namespace DrabeLio.Core.ApplicationModels.Objects {
         // Colons are removed only for the hex check, and the value is stored unchanged. A null
         // value throws here, before the check.
         string formattedMac = value.Replace(":", "");
-        ulong res = 0;
         if (!string.IsNullOrEmpty(formattedMac)) {
           try {
             // Any non-empty value that is not hex, or is longer than 16 hex digits, is rejected
             // with an ArgumentException.
-            res = Convert.ToUInt64(formattedMac, 16);
+            Convert.ToUInt64(formattedMac, 16);
           }
           catch (Exception E) {
             Logger.Exception(E);

@@ -33,7 +33,7 @@ namespace DrabeLio.Core.ApplicationModels.PacketStructure {
     /// IsEncrypted and IsCompressed are never set here, so they stay false.
     /// </summary>
     public PacketHeader(ushort unique_id, CT_BaseHeaderType base_type, bool is_reply, ushort length, uint checksum) {
-      MagicNumber = 0x6f6f;
+      MagicNumber = MAGIC_NUMBER;
       UniqueID = unique_id;
       BaseType = base_type;
       IsReply = is_reply;

@@ -41,11 +41,11 @@ namespace DrabeLio.Core.Client.Managers
         /// Holds the text of the last recorder created; ToString returns it, or "no info" before
         /// the first recorder is created.
         /// </summary>
-        string temp = "no info";
+        string lastRecorderText = "no info";
         public IAudioRecorder CreateAudioRecorder()
         {
             IAudioRecorder t = recorderFactory.CreateAudioRecorder(settings.AudioRecorderUID);
-            temp = t.ToString();
+            lastRecorderText = t.ToString();
             return t;
         }
 
@@ -56,7 +56,7 @@ namespace DrabeLio.Core.Client.Managers
 
         public override string ToString()
         {
-            return temp;
+            return lastRecorderText;
         }
 
         public void StopAllRecording()

@@ -162,13 +162,13 @@ namespace DrabeLio.Core.Client.Managers
 
             // A random value is used when the address is missing or is not valid hex. The random
             // value differs on every run.
-            UInt64 num = CreateRandomMac();  // this will be used if the client can't get
-                                            // the mac address properly.
+            UInt64 sourceMac = CreateRandomMac();  // this will be used if the client can't get
+                                                  // the mac address properly.
             if (!string.IsNullOrEmpty(mac))
             {
                 try
                 {
-                    num = Convert.ToUInt64(mac, 16);
+                    sourceMac = Convert.ToUInt64(mac, 16);
                 }
                 catch (Exception ex)
                 {
@@ -181,8 +181,8 @@ namespace DrabeLio.Core.Client.Managers
             _sourceStreamId = 0;
             // The user id may still be 0 here. It is replaced once the connection reports
             // LoggedIn.
-            _sourceUserId = (ulong)(user != null ? user.id : 0);
-            _sourceMac = num;
+            _sourceUserId = user != null ? user.id : 0;
+            _sourceMac = sourceMac;
 
         }
 
@@ -227,11 +227,10 @@ namespace DrabeLio.Core.Client.Managers
         //-----------------------------------------------------------------
         private UInt64 CreateRandomMac()
         {
-            Byte[] num = new Byte[8];
+            Byte[] bytes = new Byte[8];
             Random rnd = new Random();
-            rnd.NextBytes(num);
-            UInt64 newNum = BitConverter.ToUInt64(num, 0);
-            return newNum;
+            rnd.NextBytes(bytes);
+            return BitConverter.ToUInt64(bytes, 0);
         }
 
 
@@ -304,9 +303,8 @@ namespace DrabeLio.Core.Client.Managers
             Int16[] input = new Int16[buffer.Length / 2];
             // BlockCopy counts bytes, not elements, so the full buffer length fills the short
             // array.
-            System.Buffer.BlockCopy(buffer, 0, input, 0, (int)buffer.Length);
-            Byte[] encoded = encoder.encode(input);
-            return encoded;
+            System.Buffer.BlockCopy(buffer, 0, input, 0, buffer.Length);
+            return encoder.encode(input);
         }//encodeToGSM
 
         //--------------------------------------------------------------------

@@ -116,7 +116,7 @@ namespace DrabeLio.Core.Client.Managers
                 lock (zones)
                 {
                     // Get the ID as well as the zone in one lock.
-                    var id = ((ZoneChannelId)CurrentZoneChannelId);
+                    var id = CurrentZoneChannelId;
 
                     // Get the zone object.
                     var zone = zones.FirstOrDefault(s => s.id == id.ZoneId);

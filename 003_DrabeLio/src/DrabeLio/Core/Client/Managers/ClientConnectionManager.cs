@@ -350,9 +350,8 @@ namespace DrabeLio.Core.Client.Managers
                 {
                     lock (this.timerLock)
                     {
-                        // -1 for both due time and period is Timeout.Infinite. The timer stays
-                        // allocated but never fires until Connect replaces it.
-                        reconnectTimer.Change(-1, -1);
+                        // The timer stays allocated but never fires until Connect replaces it.
+                        reconnectTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
                     ConnectionStatus = ClientConnectionStatus.Disconnected;
                     // We're longer connected to the gateway?

@@ -316,7 +316,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             var waitEvent = this.AddWaitEvent(id);
             this.Send(payload, id, false);
 
-            bool result = waitEvent.Wait(timeout);
+            waitEvent.Wait(timeout);
             object returnData = waitEvent.Data;
             this.RemoveWaitEvent(id);
 

@@ -81,7 +81,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             
             // Sent only after the waiter is stored, so the reply handler can always find it.
             this.Send(packetPayload, id, false);            
-            bool result = waitEvent.Wait(timeout);
+            waitEvent.Wait(timeout);
             object returnData = waitEvent.Data;
             this.RemoveWaitEvent(id);            
             return returnData;
@@ -103,7 +103,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             var waitEvent = new WaitEvent();
             lock (waitEvents) this.waitEvents[headerId] = waitEvent;
             this.Send(packetPayload, headerId, isReply);
-            bool result = waitEvent.Wait(timeout);
+            waitEvent.Wait(timeout);
             object returnData = waitEvent.Data;
             this.RemoveWaitEvent(headerId);
             return returnData;

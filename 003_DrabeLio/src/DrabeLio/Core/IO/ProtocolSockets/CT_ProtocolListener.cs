@@ -136,7 +136,7 @@ namespace DrabeLio.Core.IO.ProtocolSockets
             // are being enumerated.
             foreach (var connection in remove_list)
             {
-                var socket = this.hash.Get((IObjectSocketConnection<Packet>)connection);
+                var socket = this.hash.Get(connection);
                 if (socket != null)
                 {
                     socket.Dispose();

@@ -47,7 +47,7 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2
         /// </summary>
         public PacketHeaderV2(CT_RawPacketHeader raw_header) : base(raw_header.uid)
         {
-            Length = (ushort)raw_header.Length;
+            Length = raw_header.Length;
             Checksum = raw_header.checksum;
             IsReply = ((byte)raw_header.DataFormat & (byte)PacketDataFormat.Reply) > 0;
             IsEncrypted = ((byte)raw_header.DataFormat & (byte)PacketDataFormat.ENCRYPTED) > 0;
@@ -102,7 +102,7 @@ namespace DrabeLio.Core.Serialization.TurboVUi_V2
                     formatFlags |= PacketDataFormat.Compressed;
                 }
                 // Example: a compressed CompactSerializer reply gives DataFormat 2 | 16 | 4 = 22.
-                return new CT_RawPacketHeader { MagicNumber = this.MagicNumber, uid = UniqueID, DataFormat = formatFlags, Length = (ushort)Length, checksum = Checksum };
+                return new CT_RawPacketHeader { MagicNumber = this.MagicNumber, uid = UniqueID, DataFormat = formatFlags, Length = Length, checksum = Checksum };
             }
         }
     }
