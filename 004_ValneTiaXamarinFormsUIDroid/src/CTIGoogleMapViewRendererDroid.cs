@@ -240,8 +240,7 @@ namespace ValneTia.XamarinFormsUI.Droid
 
             // Any existing marker is removed above, so each route holds at most one marker on the
             // map.
-            DroidMapMarker dmm = new DroidMapMarker(rt.Name, generateDateTimeTitle(rt.CurrentPoint.TimeStamp), rt.CurrentPoint.LatLong.Latitude, rt.CurrentPoint.LatLong.Longitude, rt.CurrentPoint.Status, rt.RouteType, map);
-            rt.MarkerInstance = dmm;
+            rt.MarkerInstance = new DroidMapMarker(rt.Name, generateDateTimeTitle(rt.CurrentPoint.TimeStamp), rt.CurrentPoint.LatLong.Latitude, rt.CurrentPoint.LatLong.Longitude, rt.CurrentPoint.Status, rt.RouteType, map);
         }
 
         /// <summary>

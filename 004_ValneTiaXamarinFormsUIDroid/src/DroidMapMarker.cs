@@ -167,21 +167,21 @@ namespace ValneTia.XamarinFormsUI.Droid
         /// </summary>
         Bitmap drawMarker(string text, RouteStatus markerStatus, RouteType markerType)
         {
-            Color color1;
-            Color color2;
-            Color color3;
+            Color fillColor;
+            Color textColor;
+            Color outlineColor;
 
             if (markerStatus == RouteStatus.Unavailable)
             {
-                color1 = Color.Gray;
-                color2 = Color.Black;
-                color3 = Color.Black;
+                fillColor = Color.Gray;
+                textColor = Color.Black;
+                outlineColor = Color.Black;
             }
             else
             {
-                color1 = Color.ForestGreen;
-                color2 = Color.White;
-                color3 = Color.Red;
+                fillColor = Color.ForestGreen;
+                textColor = Color.White;
+                outlineColor = Color.Red;
             }
 
             int iHeight = 55;
@@ -205,7 +205,7 @@ namespace ValneTia.XamarinFormsUI.Droid
 
             Canvas canvas = new Canvas(tmpBitmap);
             // The outline rectangle is 2 px larger on every side than the filled shape, leaving a
-            // border in color3.
+            // border in the outline colour.
             RectF rectOutline = new RectF(0, 0, 31.0f + width, 35.0f + fm.Bottom);
             RectF rectShape = new RectF(2, 2, 29.0f + width, 33.0f + fm.Bottom);
 
@@ -214,25 +214,25 @@ namespace ValneTia.XamarinFormsUI.Droid
                 paint.Color = Color.Blue;
                 canvas.DrawCircle(iWidth/2, iHeight/2, 30, paint);
 
-                paint.Color = color2;
+                paint.Color = textColor;
                 canvas.DrawText(text, 15, 42, paint);
                 return tmpBitmap;
             }
 
             if (markerType == RouteType.Radio)
             {
-                paint.Color = color3;
+                paint.Color = outlineColor;
                 canvas.DrawOval(rectOutline, paint);
 
-                paint.Color = color1;
+                paint.Color = fillColor;
                 canvas.DrawOval(rectShape, paint);
             }
             else
             {
-                paint.Color = color3;
+                paint.Color = outlineColor;
                 canvas.DrawRoundRect(rectOutline, 10.0f, 10.0f, paint);
 
-                paint.Color = color1;
+                paint.Color = fillColor;
                 canvas.DrawRoundRect(rectShape, 10.0f, 10.0f, paint);
             }
 
@@ -249,7 +249,7 @@ namespace ValneTia.XamarinFormsUI.Droid
 
             canvas.DrawPath(path, paint);
 
-            paint.Color = color2;
+            paint.Color = textColor;
             canvas.DrawText(text, 15, 34, paint);
 
             return tmpBitmap;

@@ -31,12 +31,10 @@ namespace ValneTia.XamarinFormsUI.Droid
                 // 20 px of left padding keeps text clear of the background's border.
                 Control.SetPadding(20, 5, 5, 5);
 
-                var element = e.NewElement as HintTextField;
+                field.PlaceholderColorChanged -= this.textChanged;
+                field.PlaceholderColorChanged += this.textChanged;
 
-                element.PlaceholderColorChanged -= this.textChanged;
-                element.PlaceholderColorChanged += this.textChanged;
-
-                this.SetBorderColor(element.PlaceholderColor);
+                this.SetBorderColor(field.PlaceholderColor);
             }
         }
 
