@@ -91,10 +91,10 @@ namespace Shared
                 }
                 else
                 {
-                    int bps = GlobalAudioSettings.AudioSettings.SamplesPerSecond;
-                    short bitsPerSample = (short)GlobalAudioSettings.AudioSettings.BitsPerSample;
+                    int samplesPerSecond = GlobalAudioSettings.AudioSettings.SamplesPerSecond;
+                    short bitsPerSample = GlobalAudioSettings.AudioSettings.BitsPerSample;
                     var fmt = AudioFormat.CreatePCM(
-                        bps,
+                        samplesPerSecond,
                         1,
                         bitsPerSample);
 

@@ -52,7 +52,7 @@ namespace Shared
         {
             if (data != null)
             {
-                var strmHolder = GetACMConvertStreamHolder(aid);
+                var strmHolder = GetOpenGSMStreamHolder(aid);
                 if (strmHolder != null)
                 {
                     lock (strmHolder)
@@ -83,7 +83,7 @@ namespace Shared
             return new byte[0];
         }
 
-        private OpenGSMStreamHolder GetACMConvertStreamHolder(AudioID aid)
+        private OpenGSMStreamHolder GetOpenGSMStreamHolder(AudioID aid)
         {
             if (aid == null)
             {

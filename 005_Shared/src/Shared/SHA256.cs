@@ -11,8 +11,7 @@ namespace Shared
             {
                 ASCIIEncoding encoding = new ASCIIEncoding();
                 byte[] result = sha256.ComputeHash(encoding.GetBytes(password));
-                string str = encoding.GetString(result);
-                return str;
+                return encoding.GetString(result);
             }
         }
     }
