@@ -506,8 +506,7 @@ namespace DrabeLio.Core.Client.Managers {
     /// <param name="user">User to get history events for</param>
     /// <returns>HistoryFetcher</returns>
     public HistoryFetcher GetHistoryFetcherForUser(User user) {
-      HistoryFetcher fetcher = new HistoryFetcher(connection, user);
-      return fetcher;
+      return new HistoryFetcher(connection, user);
     }
 
     /// <summary>
