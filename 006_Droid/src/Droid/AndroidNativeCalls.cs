@@ -215,8 +215,7 @@ namespace Droid
 
             if (subnetMask != null)
             {
-                String ipAddress = intToIp((int)subnetMask);
-                return ipAddress;
+                return intToIp((int)subnetMask);
             }
 
             return "";
@@ -240,7 +239,7 @@ namespace Droid
                 {
                     // VibrationEffect needs API 26. Older devices use the millisecond overload,
                     // with the same 300 ms.
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                    if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
                     {
                         v.Vibrate(VibrationEffect.CreateOneShot(300, VibrationEffect.DefaultAmplitude));
                     }
@@ -321,7 +320,7 @@ namespace Droid
         /// </summary>
         public void LocalNotification(int id, string msg)
         {
-            const int textMessagesNotificationId = 11;
+            const int textMessagesNotificationId = TurboVUIClient.NotificationID_TextReceived;
 
             System.Console.WriteLine("Android Local Notification:" + id.ToString() + " - " + msg);
 
@@ -333,7 +332,7 @@ namespace Droid
 
             // Notification channels exist from API 26. Below that, sound and vibration are set on
             // the builder through defaults.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 string NOTIFICATION_CHANNEL_ID = "";
                 NotificationChannel channel;
@@ -410,7 +409,7 @@ namespace Droid
         public Notification.Builder OBSOLETE_NotificationBuilder(PendingIntent pendingIntent, string msg, int id)
         {
             // Must stay equal to the constant in LocalNotification.
-            const int textMessagesNotificationId = 11;
+            const int textMessagesNotificationId = TurboVUIClient.NotificationID_TextReceived;
 
             Notification.Builder builder = new Notification.Builder(context)
             .SetContentIntent(pendingIntent)
@@ -524,8 +523,7 @@ namespace Droid
                 {
                     if (tmpIP.AddressFamily == AddressFamily.InterNetwork)
                     {
-                        string IPv4Address = tmpIP.MapToIPv4().ToString();
-                        return IPv4Address;
+                        return tmpIP.MapToIPv4().ToString();
                     }
                 }
 
@@ -533,8 +531,7 @@ namespace Droid
                 {
                     if (tmpIP.AddressFamily == AddressFamily.InterNetworkV6)
                     {
-                        string IPv6Address = tmpIP.MapToIPv6().ToString();
-                        return IPv6Address;
+                        return tmpIP.MapToIPv6().ToString();
                     }
                 }
             }
@@ -1023,7 +1020,7 @@ namespace Droid
                 Intent mIntent = new Intent("android.settings.ACCESSIBILITY_SETTINGS");
                 // NewTask is added only at API 23 and below, or at API 28 and above. From 24 to 27
                 // the intent starts without it.
-                if (((int)Android.OS.Build.VERSION.SdkInt <= 23) || (int)Android.OS.Build.VERSION.SdkInt >= 28)
+                if ((Android.OS.Build.VERSION.SdkInt <= Android.OS.BuildVersionCodes.M) || Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.P)
                 {
                     mIntent.AddFlags(ActivityFlags.NewTask);
                 }

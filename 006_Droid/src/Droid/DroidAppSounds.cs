@@ -32,7 +32,7 @@ namespace Droid
 
         public DroidAppSounds(Context context)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 // Only one stream plays at a time, so a new cue cuts off any cue still playing.
                 soundPool = new SoundPool.Builder().SetMaxStreams(1).Build();

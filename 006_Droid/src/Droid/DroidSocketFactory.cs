@@ -13,8 +13,7 @@ namespace Droid
 
 		public ISocket CreateInstance()
 		{
-			DroidSocket socket = new DroidSocket();
-			return socket;
+			return new DroidSocket();
 		}
 		#endregion
 	}

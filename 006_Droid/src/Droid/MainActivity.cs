@@ -60,7 +60,7 @@ namespace Droid
 		private static int BACKGROUND_NOTIFICATION_ITERATION = 1;
 		private List<string> pttKeycodeValues;
 		private NavigationPage page;
-		private const int notificationId = 10;
+		private const int notificationId = TurboVUIClient.NotificationID_Connection;
 		private bool bUseTimer;
 		private Timer backgroundTimer;
 		// Background timer period in milliseconds (30 s).
