@@ -469,20 +469,20 @@ namespace TurboVUiAppController
 
                 if (status == LOGIN_REPLY.LOGIN_REPLY_INCORRECT_USERNAME_PASSWORD)
                 {
-                    bool UserSpecifiedMajorVerison = false;
+                    bool userSpecifiedMajorVersion = false;
                     try
                     {
                         // A major-version override below 8 chooses the generic message; if the
                         // cast fails, no override is assumed.
                         var mgr = (ClientConnectionManager)TurboVUIClient.Instance.ClientController.Connection;
-                        UserSpecifiedMajorVerison = (mgr.ClientMajorVersionOverride && mgr.ClientMajorVersionOverrideValue < 8);
+                        userSpecifiedMajorVersion = (mgr.ClientMajorVersionOverride && mgr.ClientMajorVersionOverrideValue < 8);
                     }
                     catch(Exception e)
                     {
-                        UserSpecifiedMajorVerison = false;
+                        userSpecifiedMajorVersion = false;
                     }
 
-                    if (ClientController.Connection.GatewayVersion.major < 8 && !UserSpecifiedMajorVerison)
+                    if (ClientController.Connection.GatewayVersion.major < 8 && !userSpecifiedMajorVersion)
                     {
                         throw new Exception("Version 7 Incorrect username or password");
                     }
@@ -559,8 +559,7 @@ namespace TurboVUiAppController
 
         void HandleLocationChanged(object sender, LocationUpdateEventArgs e)
         {
-            LocationUpdateEventArgs lc = e as LocationUpdateEventArgs;
-            sendMobileGpsInfo(lc.Latitude, lc.Longitude, lc.Speed);
+            sendMobileGpsInfo(e.Latitude, e.Longitude, e.Speed);
         }
 
         /// <summary>
