@@ -420,7 +420,7 @@ namespace TurboVUiForms
                 // The arguments are positional and must follow the constructor's parameter order.
                 // All fields except the Bluetooth PTT ones are copied unchanged from the stored
                 // preferences.
-                UserPreferencesData srpd = new UserPreferencesData(
+                UserPreferencesData newPreferences = new UserPreferencesData(
                     // (bool vibrateOnRxCall, 
                     clientData.UserPreferences.VibrateOnRxCall,
                     // bool vibrateOnRxText, 
@@ -488,7 +488,7 @@ namespace TurboVUiForms
                 );
                 // The stored gateways are carried over so that writing the preferences does not
                 // drop them.
-                ClientData clientDataNew = new ClientData(clientData.Gateways, srpd);
+                ClientData clientDataNew = new ClientData(clientData.Gateways, newPreferences);
 
                 // write the client data
                 api.WriteClientData(clientDataNew);
@@ -781,10 +781,6 @@ namespace TurboVUiForms
         /// <param name="rfCommConnectionEventArgs"></param>
         private void DeviceRfCommConnected(Object sender, RfCommConnectionEventArgs rfCommConnectionEventArgs)
         {
-            bool isServer = rfCommConnectionEventArgs.IsServer;
-            string btSppUuid = rfCommConnectionEventArgs.Uuid;
-            string btProfileDescription = BluetoothServiceProtocol.getNameFromUuid(btSppUuid);
-
             // An RfComm connection replaces the BLE and vendor-specific data from earlier events,
             // so the last connection kind alone decides what a later press verifies.
             lastBTMessageVendorSpecificHeadsetEvent = false;
@@ -906,14 +902,13 @@ namespace TurboVUiForms
         /// <returns></returns>
         private string GetNameFromServiceUuid(string uuid)
         {
-            string s = uuid;
-            s = BluetoothServiceProtocol.getNameFromUuid(uuid);
+            string s = BluetoothServiceProtocol.getNameFromUuid(uuid);
             // Only a standard base UUID is shortened. For example
             // "0000110b-0000-1000-8000-00805f9b34fb" becomes "0000110b" and then "0x110b". Any
             // other name passes through unchanged.
-            if (s.Contains("-0000-1000-8000-00805f9b34fb"))
+            if (s.Contains(BluetoothServiceProtocol.BASE_UUID))
             {
-                s = s.Replace("-0000-1000-8000-00805f9b34fb", "");
+                s = s.Replace(BluetoothServiceProtocol.BASE_UUID, "");
                 if (s.Contains("0000"))
                 {
                     // Replace changes every "0000" in the remaining text, not only the leading

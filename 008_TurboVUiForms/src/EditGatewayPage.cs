@@ -406,8 +406,8 @@ namespace TurboVUiForms
         private string ConnectToGateway(GatewayItemModel model)
         {
             string address = IPAddressHelper.AddressPart(model.Address.Trim());
-            // When the address has no port, 48222 is used.
-            int port = IPAddressHelper.PortPart(model.Address.Trim(), 48222);
+            // When the address has no port, the default port is used.
+            int port = IPAddressHelper.PortPart(model.Address.Trim(), TurboVUIClient.DefaultPort);
             // try to extract dns from address.
             if (IPDNSHelper.CanParseToIp(address) == false
                 && IPDNSHelper.CanParseToDNS(address))

@@ -216,7 +216,7 @@ namespace TurboVUiForms
         }
 
         /// <summary>
-        /// With no ":" or more than one, the default port 48222 is used; a non-numeric port after a
+        /// With no ":" or more than one, the default port is used; a non-numeric port after a
         /// single ":" throws from int.Parse.
         /// </summary>
         int parsePortFromAddress(string address)
@@ -225,7 +225,7 @@ namespace TurboVUiForms
             if (parts.Length == 2)
                 return int.Parse(parts[1]);
 
-            return 48222;
+            return TurboVUIClient.DefaultPort;
         }
 
         string parseIpFromAddress(string address)

@@ -280,7 +280,7 @@ namespace TurboVUiForms
             recordGain = CreateSlider(lblRecordGain, layout, -300, 2000, "RecordGainmB");
             // Starts from the stored preference. The binding may later replace this value with the
             // view model's value.
-            recordGain.Value = (double)TurboVUIClient.Instance.ClientPreferences.RecordGainmB;
+            recordGain.Value = TurboVUIClient.Instance.ClientPreferences.RecordGainmB;
             if (client.DeviceNativeCall.DevicePlatform == "Android")
             {
                 recordGain.BackgroundColor = Color.FromRgb(0.95, 0.95, 0.95);
@@ -334,7 +334,7 @@ namespace TurboVUiForms
             };
             // Range -3000..2000 mB, which is -30 dB to +20 dB.
             playbackGain = CreateSlider(lblPlaybackGain, layout, -3000, 2000, "PlaybackGainmB");
-            playbackGain.Value = (double)TurboVUIClient.Instance.ClientPreferences.PlaybackGainmB;
+            playbackGain.Value = TurboVUIClient.Instance.ClientPreferences.PlaybackGainmB;
             if (client.DeviceNativeCall.DevicePlatform == "Android")
             {
                 playbackGain.BackgroundColor = Color.FromRgb(0.95, 0.95, 0.95);
