@@ -11,7 +11,7 @@ using Xunit;
 namespace TurboVUi.Tests
 {
     /// <summary>
-    /// A CT_ProtocolClient and a CT_ProtocolListener over loopback TCP, through 001's sockets.
+    /// A CT_ProtocolClient and a CT_ProtocolListener over loopback TCP, through the AsyncSocket sockets.
     /// </summary>
     public sealed class TransportTests : IDisposable
     {
