@@ -408,7 +408,6 @@ namespace Droid
         /// </summary>
         public Notification.Builder OBSOLETE_NotificationBuilder(PendingIntent pendingIntent, string msg, int id)
         {
-            // Must stay equal to the constant in LocalNotification.
             const int textMessagesNotificationId = TurboVUIClient.NotificationID_TextReceived;
 
             Notification.Builder builder = new Notification.Builder(context)
@@ -592,7 +591,7 @@ namespace Droid
         /// </summary>
         public string getNetworkDiagnostics()
         {
-            const int kDataObleRoLocationPort = 48222;
+            const int kDataObleRoLocationPort = TurboVUIClient.DefaultPort;
             string RVal = "";
             string ObleRoLocationHostIPv4 = Environment.GetEnvironmentVariable("TURBOVUI_DIAGNOSTICS_HOST") ?? "203.0.113.10";
             string ObleRoLocationHostIPv6 = "::ffff:" + ObleRoLocationHostIPv4;

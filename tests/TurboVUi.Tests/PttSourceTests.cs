@@ -62,7 +62,7 @@ namespace TurboVUi.Tests
         [Fact]
         public void ASerialLinkThatFailsOrDropsEndsSoTheNextConnectStarts()
         {
-            const string serialPort = "00001101-0000-1000-8000-00805f9b34fb";
+            const string serialPort = ValneTia.Bluetooth.BluetoothServiceProtocol.SPP;
             var device = new Android.Bluetooth.BluetoothDevice("APTT Away", "00:11:22:33:44:66", Android.Bluetooth.BluetoothDeviceType.Classic, serialPort);
             var link = new ValneTia.Android.Bluetooth.DroidBluetoothRfcommSocket(device, serialPort);
             var messages = new System.Collections.Concurrent.ConcurrentQueue<string>();
